@@ -116,8 +116,8 @@ public static partial class ServerHost
 			var action = call.Arg<WorkflowActionType>("ActionType");
 			var (type, id) = state.ResolveRuleDestination(item, state.FindWorkflowRule(item.RuleID), item.StepIndex,
 				call.Arg<WorkflowDestinationType>("DestinationType"), call.Arg<string>("ToID"), action);
-			if (action != WorkflowActionType.Reject)
-				item.StepIndex++;
+			// A rejection returns to the originator, who then takes the same step again.
+			item.StepIndex = action == WorkflowActionType.Reject ? Math.Max(0, item.StepIndex - 1) : item.StepIndex + 1;
 			state.Move(item, call.User, type, id, action, call.Arg<TraceAction>("TraceAction"));
 			return true;
 		});
@@ -302,7 +302,7 @@ public partial class ServerState
 		WorkflowDestinationType.User => UserNameOf(id),
 		WorkflowDestinationType.Group => FindWorkflowGroup(id)?.Name ?? "",
 		WorkflowDestinationType.Rule => Rules.FirstOrDefault(r => r.RuleID == id)?.Name ?? "",
-		_ => id > 0 ? FindFolder(item?.CabinetID ?? 0, id) is { } f ? DefaultFolderName(f) : "" : "its folder",
+		_ => FindFolder(item?.CabinetID ?? 0, id > 0 ? id : item?.FolderID ?? 0) is { } f ? DefaultFolderName(f) : "its folder",
 	};
 
 	/// <summary>The destination a rule step gives for the destination and ToID the app sends back (ToID "0": the

@@ -1,7 +1,6 @@
 // Stand-in for the document-management server: its workflow part (groups, routing rules, inbox items with their
 // trace), kept in memory and loaded at start from Seed/workflow.json.
 using Cabinet.Portable.Models;
-using Newtonsoft.Json;
 using WfStatus = Cabinet.Portable.Enumerations.Status;
 using WorkFlowType = Cabinet.Portable.Models.Workflow.Enumerations.WorkFlowType;
 using WorkflowDestinationType = Cabinet.Portable.Models.Workflow.Enumerations.WorkflowDestinationType;
