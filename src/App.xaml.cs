@@ -20,10 +20,11 @@ using Microsoft.AppCenter.Crashes;
 using System.IO;
 using IxbeLio.ViewModels;
 using IxbeLio.UI.Folder;
+using IxbeLio.Services;
 
 namespace IxbeLio
 {
-	public partial class App : Application, ILoginManager
+	public partial class App : Application, ILoginManager, IPartCreationPolicy
 	{
 		public static double ScreenWidth = 0;
 		public static double ScreenHeight = 0;
@@ -36,6 +37,41 @@ namespace IxbeLio
 		public static int DeviceStartupScreenWidth = 0;
 		public static TargetIdiom DetectedIdiom;
         public static string NameOfApp = "Galtarix SellaLix Mobile";
+
+        public static ITormeVikClient m_YogaClient = null;
+
+        public static bool CanCreateNewPreLoginPart
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Post-login parts need a client. This is true only once YogaClient has been set to a
+        /// non-null value.
+        /// </summary>
+        public static bool CanCreateNewPostLoginPart
+        {
+            get
+            {
+                return m_YogaClient != null;
+            }
+        }
+
+        public static ITormeVikClient YogaClient
+        {
+            get
+            {
+                return m_YogaClient;
+            }
+
+            set
+            {
+                m_YogaClient = value;
+            }
+        }
 
         // Phone Views
         CustomNavigationPage RefNavCabinetPage = null;
@@ -152,7 +188,18 @@ namespace IxbeLio
         /// </summary>
         public App()
 		{
+            //Default culture to en-US                        
+            System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo("en-US");
+            // This sets the default culture for threads that have no culture of their own, so it
+            // comes before any page is built.
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = ci;
+
 			InitializeComponent();
+
+            // Starts with no client, so CanCreateNewPostLoginPart is false until a client is
+            // assigned.
+            YogaClient = null;
+
 			try
 			{
 				DetectedIdiom = Device.Idiom;
@@ -702,8 +749,25 @@ namespace IxbeLio
 			}
 		}
 
+		/// <summary>
+		/// Runs on every start. Only the first launch of a new build, not the very first install,
+		/// resets the failed-login flag and the active user.
+		/// </summary>
 		protected override void OnStart()
 		{
+            string CurType = Xamarin.Essentials.VersionTracking.CurrentVersion;
+            string PrevType = Xamarin.Essentials.VersionTracking.PreviousBuild;
+
+            if (Xamarin.Essentials.VersionTracking.IsFirstLaunchEver)
+            {
+
+            }
+            else if (Xamarin.Essentials.VersionTracking.IsFirstLaunchForCurrentBuild)
+            {
+                Settings.LastLoginAttemptFailed = false;
+                Settings.ActiveUserGuid = string.Empty;
+            }
+
             try
             {
                 // The download size limit in megabytes and the warning flag come from persisted

@@ -1,12 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
-using IxbeLio.Models.FolderInfoModel;
-using IxbeLio.Models.Helpers;
 using IxbeLio.Services;
-using IxbeLio.ViewModels.Base;
-using IxbeLio.ViewModels.Base.ControlViewModels;
-using IxbeLio.ViewModels.Base.ControlViewModels.Events;
-using Cabinet.Portable.Models.FolderInfoModel;
+using static Cabinet.Portable.Models.FolderInfoModel;
 using Cabinet.Portable.Models.FolderIndexingSupportModel;
 
 namespace IxbeLio.ViewModels {

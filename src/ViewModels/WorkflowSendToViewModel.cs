@@ -1,5 +1,5 @@
 using Cabinet.Portable.Models.Workflow;
-using Cabinet.Portable.Models.Workflow.Enumerations;
+using static Cabinet.Portable.Models.Workflow.Enumerations;
 
 namespace IxbeLio.ViewModels
 {

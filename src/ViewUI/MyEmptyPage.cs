@@ -618,7 +618,7 @@ namespace IxbeLio.ViewUI
                     await this.DisplayAlert(App.NameOfApp, "Your Galtarix SellaLix user account does not have create rights for this cabinet.", "Ok");
                     return;
                 }
-                var nextAdd = new IxbeLio.UI.Folder.AddEditFolderPage(IsAdd: true);
+                var nextAdd = new IxbeLio.UI.Folder.AddEditFolderPage(IsNew: true);
                 nextAdd.CabinetID = this.CurrentCabinetMdl.CabinetID;
                 nextAdd.FolderID = 0;
                 await this.Navigation.PushModalAsync(nextAdd);
@@ -665,7 +665,7 @@ namespace IxbeLio.ViewUI
                             await this.DisplayAlert(App.NameOfApp, "Your Galtarix SellaLix user account does not have edit rights for this folder.", "Ok");
                             return;
                         }
-                        var nextEdit = new IxbeLio.UI.Folder.AddEditFolderPage(IsAdd: false);
+                        var nextEdit = new IxbeLio.UI.Folder.AddEditFolderPage(IsNew: false);
                         nextEdit.CabinetID = FolderViewMdl.CabinetID;
                         nextEdit.FolderID = FolderViewMdl.FolderID;
                         await this.Navigation.PushModalAsync(nextEdit);

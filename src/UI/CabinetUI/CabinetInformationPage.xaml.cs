@@ -143,19 +143,19 @@ namespace IxbeLio.UI.CabinetUI
             {
                 // Not awaited, so it runs only up to its delay and the fetch starts at once.
                 ShowLoadingViewerIfLongRunning();
-                Cabinet.Portable.clsCabinet Cabinet = new Cabinet.Portable.clsCabinet();
+                global::Cabinet.Portable.clsCabinet Cabinet = new global::Cabinet.Portable.clsCabinet();
                 if (CancelSource == null)
                 {
                     CancelSource = new System.Threading.CancellationTokenSource();
                 }
-                Cabinet.Portable.Models.CabinetModel CabinetModel = await Cabinet.GetCabinetAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID);
+                global::Cabinet.Portable.Models.CabinetModel CabinetModel = await Cabinet.GetCabinetAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID);
                 NeedToShowLoadingView = false;
-                List<Cabinet.Portable.Models.CommonTwoItemModel> lstCommonTwoItemModel = new List<Cabinet.Portable.Models.CommonTwoItemModel>();
-                lstCommonTwoItemModel.Add(new Cabinet.Portable.Models.CommonTwoItemModel() { DataName = "Name:", DataValue1 = (CabinetModel.Name) });
-                lstCommonTwoItemModel.Add(new Cabinet.Portable.Models.CommonTwoItemModel() { DataName = "Created:", DataValue1 = (CabinetModel.CreateDateTime.ToString()) });
-                lstCommonTwoItemModel.Add(new Cabinet.Portable.Models.CommonTwoItemModel() { DataName = "Modified:", DataValue1 = (CabinetModel.ModifyDateTime.ToString()) });
-                lstCommonTwoItemModel.Add(new Cabinet.Portable.Models.CommonTwoItemModel() { DataName = "Repository:", DataValue1 = (CabinetModel.RepositoryName) });
-                lstCommonTwoItemModel.Add(new Cabinet.Portable.Models.CommonTwoItemModel() { DataName = "Read Only:", DataValue1 = (CabinetModel.IsReadOnly.ToString()) });
+                List<global::Cabinet.Portable.Models.CommonTwoItemModel> lstCommonTwoItemModel = new List<global::Cabinet.Portable.Models.CommonTwoItemModel>();
+                lstCommonTwoItemModel.Add(new global::Cabinet.Portable.Models.CommonTwoItemModel() { DataName = "Name:", DataValue1 = (CabinetModel.Name) });
+                lstCommonTwoItemModel.Add(new global::Cabinet.Portable.Models.CommonTwoItemModel() { DataName = "Created:", DataValue1 = (CabinetModel.CreateDateTime.ToString()) });
+                lstCommonTwoItemModel.Add(new global::Cabinet.Portable.Models.CommonTwoItemModel() { DataName = "Modified:", DataValue1 = (CabinetModel.ModifyDateTime.ToString()) });
+                lstCommonTwoItemModel.Add(new global::Cabinet.Portable.Models.CommonTwoItemModel() { DataName = "Repository:", DataValue1 = (CabinetModel.RepositoryName) });
+                lstCommonTwoItemModel.Add(new global::Cabinet.Portable.Models.CommonTwoItemModel() { DataName = "Read Only:", DataValue1 = (CabinetModel.IsReadOnly.ToString()) });
 
                 // Rows appear in this order, one label and value each.
                 lstCabinetInfo.ItemsSource = lstCommonTwoItemModel;

@@ -11,7 +11,7 @@ namespace IxbeLio.UI.CabinetUI
         /// Raised with the cell's BindingContext as a CabinetModel, or null when the context is
         /// another type or unset.
         /// </summary>
-        public delegate void InfoRequestedEventHandler(Cabinet.Portable.Models.CabinetModel SelectedCabinet);
+        public delegate void InfoRequestedEventHandler(global::Cabinet.Portable.Models.CabinetModel SelectedCabinet);
         public event InfoRequestedEventHandler InfoRequested;
 
         public CabinetPageListViewCell()
@@ -33,7 +33,7 @@ namespace IxbeLio.UI.CabinetUI
                 Image img = (Image)sender;
                 try
                 {
-                    var model = this.BindingContext as Cabinet.Portable.Models.CabinetModel;
+                    var model = this.BindingContext as global::Cabinet.Portable.Models.CabinetModel;
                     // No-op when no handler is attached; handler exceptions are swallowed too.
                     this.InfoRequested?.Invoke(model);
                 }

@@ -337,7 +337,7 @@ namespace IxbeLio.UI.Checkout
             {
                 CancelSource = new CancellationTokenSource();
 
-                Cabinet.Portable.clsCabinet CabinetDL = new Cabinet.Portable.clsCabinet();
+                global::Cabinet.Portable.clsCabinet CabinetDL = new global::Cabinet.Portable.clsCabinet();
                 // The cabinet must be fetched before the folder information page can be built,
                 // because that page takes the cabinet model.
                 CabinetModel CM = await CabinetDL.GetCabinetAsync(App.ServerURL, App.Token, CancelSource.Token, CheckoutModel.CabinetID);
@@ -425,12 +425,12 @@ namespace IxbeLio.UI.Checkout
                 // the page.
                 CancelSource = new CancellationTokenSource();
 
-                Cabinet.Portable.clsDocument PCLDL = new Cabinet.Portable.clsDocument();
+                global::Cabinet.Portable.clsDocument PCLDL = new global::Cabinet.Portable.clsDocument();
 
-                Cabinet.Portable.Models.Document.DocumentModel dInfo = await PCLDL.GetDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, CheckoutModel.CabinetID, CheckoutModel.DocumentID);
+                global::Cabinet.Portable.Models.Document.DocumentModel dInfo = await PCLDL.GetDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, CheckoutModel.CabinetID, CheckoutModel.DocumentID);
 
                 Stream sTrmFile;
-                sTrmFile = await PCLDL.DownloadDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, dInfo, new Cabinet.Portable.clsDocument.ProgressCallback(PBackDL));
+                sTrmFile = await PCLDL.DownloadDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, dInfo, new global::Cabinet.Portable.clsDocument.ProgressCallback(PBackDL));
                 // The file name is built from the title, cabinet ID, document ID and extension
                 // with its dots removed. For example, title "Report", cabinet 3, document 42 and
                 // extension ".pdf" give "ReportCID3DID42.pdf".
@@ -480,7 +480,7 @@ namespace IxbeLio.UI.Checkout
             {
                 CancelSource = new CancellationTokenSource();
 
-                Cabinet.Portable.clsFavorites CFavorites = new Cabinet.Portable.clsFavorites();
+                global::Cabinet.Portable.clsFavorites CFavorites = new global::Cabinet.Portable.clsFavorites();
 
                 FavoriteModel favMdl = new FavoriteModel
                 {
@@ -718,7 +718,7 @@ namespace IxbeLio.UI.Checkout
 
                 this.CancelSource = new CancellationTokenSource();
 
-                Cabinet.Portable.clsCheckout CKOUT = new Cabinet.Portable.clsCheckout();
+                global::Cabinet.Portable.clsCheckout CKOUT = new global::Cabinet.Portable.clsCheckout();
 
                 var RtnItems = await CKOUT.GetCheckoutItemsAsync(App.ServerURL, App.Token, this.CancelSource.Token);
 

@@ -2,8 +2,6 @@ using Xamarin.Forms;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using CabinetPortable;
-using IxbeLio.ViewModel;
-using IxbeLio.Technical;
 using System.Runtime.CompilerServices;
 
 namespace IxbeLio.UI.Document

@@ -73,12 +73,12 @@ namespace IxbeLio.UI.Document
                 // fetched only once; whoever clears it controls when fresh data is loaded.
                 if (DocumentInformationPage.CachedDocInfoAndTraceData == null)
                 {
-                    Cabinet.Portable.clsDocument clsDocument = new Cabinet.Portable.clsDocument();
+                    global::Cabinet.Portable.clsDocument clsDocument = new global::Cabinet.Portable.clsDocument();
                     DocumentInformationPage.CachedDocInfoAndTraceData = await clsDocument.GetDocumentInfoAsync(App.ServerURL, App.Token, CancellationToken.None, DocumentViewMdl.CabinetID, DocumentViewMdl.DocumentID);
                 }
                 // Only the first entry of Info is shown; an empty Info throws here and the catch
                 // shows the error text instead of the list.
-                Cabinet.Portable.Models.Document.DocumentInfoModel.DocumentInformationModel DocInfo = DocumentInformationPage.CachedDocInfoAndTraceData.Info[0];
+                global::Cabinet.Portable.Models.Document.DocumentInfoModel.DocumentInformationModel DocInfo = DocumentInformationPage.CachedDocInfoAndTraceData.Info[0];
 
 
                 List<CommonTwoItemViewModel> DataSource = new List<CommonTwoItemViewModel>();
@@ -151,7 +151,7 @@ namespace IxbeLio.UI.Document
 
     //Values shorter than 30 characters are shown in a single horizontal row,
     //longer values are shown in a two column grid.
-    public class CommonTwoItemViewModel : Cabinet.Portable.Models.CommonTwoItemModel
+    public class CommonTwoItemViewModel : global::Cabinet.Portable.Models.CommonTwoItemModel
     {
         public bool slShortStringVisible 
         { 

@@ -29,7 +29,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IxbeLio.UI.Document
 {
-    [XamlFilePath("UI/Document/DocumentPage.xaml")]
     public partial class DocumentPage : ContentPage
     {
         #region Constructor & Loaded Events
@@ -337,7 +336,7 @@ namespace IxbeLio.UI.Document
                 }
 
                 this.CancelSource = new System.Threading.CancellationTokenSource();
-                var cls = new Cabinet.Portable.clsDocument();
+                var cls = new global::Cabinet.Portable.clsDocument();
 
                 // Only classes the user may create in this cabinet are returned. An empty list
                 // stops here with an alert, before the action sheet is shown.
@@ -942,7 +941,7 @@ namespace IxbeLio.UI.Document
                     }
 
                     this.CancelSource = new System.Threading.CancellationTokenSource();
-                    var doc = new Cabinet.Portable.clsDocument();
+                    var doc = new global::Cabinet.Portable.clsDocument();
                     var Docs = await doc.GetChildDocumentsAsync(App.ServerURL, App.Token, this.CancelSource.Token, CurrentFolder.CabinetID, DocumentIDForAttachments);
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -990,7 +989,7 @@ namespace IxbeLio.UI.Document
                     }
 
                     this.CancelSource = new System.Threading.CancellationTokenSource();
-                    var doc = new Cabinet.Portable.clsDocument();
+                    var doc = new global::Cabinet.Portable.clsDocument();
                     var Docs = await doc.GetDocumentsAsync(App.ServerURL, App.Token, this.CancelSource.Token, CurrentFolder.CabinetID, CurrentFolder.FolderID, string.Format("cmd:like:contains:{0}", paramText), LastUsedTabID, LastLoadedPage, PageSize, GetSortOnColumn(), 0, 0, "", "");
                     // This is cleared only once the server has answered, so a first request that
                     // is cancelled or throws leaves it set.
@@ -1466,7 +1465,7 @@ namespace IxbeLio.UI.Document
                             this.CancelSource = null;
                         }
                         this.CancelSource = new System.Threading.CancellationTokenSource();
-                        var cls = new Cabinet.Portable.clsFavorites();
+                        var cls = new global::Cabinet.Portable.clsFavorites();
                         if (DocumentViewMdl.BookmarkID == 0)
                         {
                             var favMdl = new FavoriteModel

@@ -30,8 +30,8 @@ namespace IxbeLio.UI.Document{
         /// </summary>
         private async void LoadTabsAndLoadSettings() {
             try{
-                Cabinet.Portable.clsTab CT = new Cabinet.Portable.clsTab();
-                Cabinet.Portable.Models.TabModel[] TMs = await CT.GetTabsAsync(App.ServerURL, App.Token, default(System.Threading.CancellationToken), CabinetID);
+                global::Cabinet.Portable.clsTab CT = new global::Cabinet.Portable.clsTab();
+                global::Cabinet.Portable.Models.TabModel[] TMs = await CT.GetTabsAsync(App.ServerURL, App.Token, default(System.Threading.CancellationToken), CabinetID);
                 var tabs = new System.Collections.Generic.List<ViewModels.TabViewModel>();
 
                 for (int x = 0; x < TMs.Length - 1; x++){

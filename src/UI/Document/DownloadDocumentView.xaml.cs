@@ -1,6 +1,5 @@
 using IxbeLio.Common;
 using IxbeLio.UI;
-using IxbeLio.UI.LoginAndSettings;
 using IxbeLio.ViewModels;
 using Cabinet.Portable;
 using System;
@@ -34,7 +33,7 @@ namespace IxbeLio.UI.Document
         /// <summary>
         /// Download a document and call OpenInFor.
         /// </summary>
-        public async void OpenInForDocument(int CabinetID, int DocumentID, bool IsCheckout)
+        public async void OpenInForDocument(int CabinetID, int DocumentID, bool IsCheckout = false)
         {
             // This is async void, so the caller cannot observe errors. Every failure is caught
             // here and shown to the user.

@@ -1,5 +1,4 @@
 using IxbeLio.Common;
-using IxbeLio.Common.Constants;
 using IxbeLio.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ namespace IxbeLio.UI.Favorites
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     
-    [XamlFilePathAttribute("UI/Favorites/FavoriteListViewCell.xaml")]
     public partial class FavoriteListViewCell : ViewCell
     {
         public FavoriteListViewCell()

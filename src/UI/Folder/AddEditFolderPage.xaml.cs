@@ -92,7 +92,7 @@ namespace IxbeLio.UI.Folder
                     CancelSource = new CancellationTokenSource();
                 }
 
-                bool userHasRights = await new Cabinet.Portable.clsFolder().FolderActionCheckAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, FolderID, Cabinet.Portable.Enumerations.FolderAction.Edit);
+                bool userHasRights = await new global::Cabinet.Portable.clsFolder().FolderActionCheckAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, FolderID, global::Cabinet.Portable.Enumerations.FolderAction.Edit);
                 return userHasRights;                
             }
             catch (Exception)
@@ -366,13 +366,13 @@ namespace IxbeLio.UI.Folder
                         }
                     }
 
-                    Cabinet.Portable.clsFolder Fol = new Cabinet.Portable.clsFolder();
+                    global::Cabinet.Portable.clsFolder Fol = new global::Cabinet.Portable.clsFolder();
 
                     if (IsNew)
                     {
                         // Create rights are checked against a fresh server list of classes at save
                         // time, not against the list loaded when the page opened.
-                        if (!await DoWeHaveRightsToTheSelectedClass(Cabinet.Portable.Enumerations.enumRights.folderCreate))
+                        if (!await DoWeHaveRightsToTheSelectedClass(global::Cabinet.Portable.Enumerations.enumRights.folderCreate))
                         {
                             await DisplayAlert(App.NameOfApp, "You do not have create rights for this class.", "Ok");
                         }
@@ -400,7 +400,7 @@ namespace IxbeLio.UI.Folder
                     {
                         // The edit path also checks folderCreate, not folderEdit. The picker list,
                         // however, offers classes from both lists.
-                        if (!await DoWeHaveRightsToTheSelectedClass(Cabinet.Portable.Enumerations.enumRights.folderCreate))
+                        if (!await DoWeHaveRightsToTheSelectedClass(global::Cabinet.Portable.Enumerations.enumRights.folderCreate))
                         {
                             await DisplayAlert(App.NameOfApp, "You do not have create rights for this class.", "Ok");
                         }
@@ -446,7 +446,7 @@ namespace IxbeLio.UI.Folder
         /// Returns true only when the class selected in the picker is in the server's list of
         /// classes that carry the given right. Any failure returns false.
         /// </summary>
-        private async Task<bool> DoWeHaveRightsToTheSelectedClass(Cabinet.Portable.Enumerations.enumRights TheRight)
+        private async Task<bool> DoWeHaveRightsToTheSelectedClass(global::Cabinet.Portable.Enumerations.enumRights TheRight)
         {
             try
             {
@@ -455,7 +455,7 @@ namespace IxbeLio.UI.Folder
                     CancelSource = new CancellationTokenSource();
                 }
 
-                var SensitivityList = await new Cabinet.Portable.clsFolder().GetFolderClassesAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, TheRight);
+                var SensitivityList = await new global::Cabinet.Portable.clsFolder().GetFolderClassesAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, TheRight);
                 FolderSensitivityModel[] items = cmbFolderSensitivity.ItemsSource as FolderSensitivityModel[];
                 int ClassID = items[cmbFolderSensitivity.SelectedIndex].ClassID;
                 if ((SensitivityList.FirstOrDefault(i => i.ClassID == ClassID)) == null)
@@ -506,7 +506,7 @@ namespace IxbeLio.UI.Folder
                     // binding then updates the text box.
                     PP.ItemSelected += (s) =>
                     {
-                        FolderIdxVM.Value = (s as Cabinet.Portable.Models.IndexPickListItemModel).IndexText;
+                        FolderIdxVM.Value = (s as global::Cabinet.Portable.Models.IndexPickListItemModel).IndexText;
                     };
 
                     // Pushing a modal makes OnAppearing fire again when it closes.
@@ -536,7 +536,7 @@ namespace IxbeLio.UI.Folder
 
                 List<Task> TaskList = new List<Task>();
 
-                Cabinet.Portable.clsCabinet Cab = new global::Cabinet.Portable.clsCabinet();
+                global::Cabinet.Portable.clsCabinet Cab = new global::Cabinet.Portable.clsCabinet();
                 var CabInfoTask = Cab.GetCabinetAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID);
                 TaskList.Add(CabInfoTask);
 
@@ -561,8 +561,8 @@ namespace IxbeLio.UI.Folder
 
                 global::Cabinet.Portable.clsFolder Fol = new global::Cabinet.Portable.clsFolder();
 
-                var FolderCreateSensitivityTask = Fol.GetFolderClassesAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, Cabinet.Portable.Enumerations.enumRights.folderCreate);
-                var FolderEditSensitivityTask = Fol.GetFolderClassesAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, Cabinet.Portable.Enumerations.enumRights.folderEdit);
+                var FolderCreateSensitivityTask = Fol.GetFolderClassesAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, global::Cabinet.Portable.Enumerations.enumRights.folderCreate);
+                var FolderEditSensitivityTask = Fol.GetFolderClassesAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, global::Cabinet.Portable.Enumerations.enumRights.folderEdit);
 
                 TaskList.Add(FolderCreateSensitivityTask);
                 TaskList.Add(FolderEditSensitivityTask);

@@ -6,7 +6,7 @@ namespace IxbeLio.UI.Folder
 {
 	public partial class FolderIndexInfoPage : ContentPage
     {
-        public Cabinet.Portable.Models.CabinetModel CabinetMdl;
+        public global::Cabinet.Portable.Models.CabinetModel CabinetMdl;
         public ViewModels.FolderViewModel Folder;
 
         public FolderIndexInfoPage()
@@ -50,7 +50,7 @@ namespace IxbeLio.UI.Folder
                 // cached object is reused without a server call.
                 if (FolderInformationPage.CachedFolderInfo == null)
                 {
-                    FolderInformationPage.CachedFolderInfo = await new Cabinet.Portable.clsFolder().GetFolderInfoAsync(App.ServerURL, App.Token, new System.Threading.CancellationToken(), CabinetMdl.CabinetID, Folder.FolderID);
+                    FolderInformationPage.CachedFolderInfo = await new global::Cabinet.Portable.clsFolder().GetFolderInfoAsync(App.ServerURL, App.Token, new System.Threading.CancellationToken(), CabinetMdl.CabinetID, Folder.FolderID);
                 }
 
                 List<ViewModels.FolderIndexesViewModel> FolderIndexList = new List<ViewModels.FolderIndexesViewModel>();

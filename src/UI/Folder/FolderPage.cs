@@ -302,7 +302,7 @@ namespace IxbeLio.UI.Folder
 
 					this.CancelSource = new CancellationTokenSource();
 
-					FolderModel theModel = await new Cabinet.Portable.clsFolder().GetFolderAsync(
+					FolderModel theModel = await new global::Cabinet.Portable.clsFolder().GetFolderAsync(
 																	  App.ServerURL,
 																	  App.Token,
 																	  this.CancelSource.Token,
@@ -338,7 +338,7 @@ namespace IxbeLio.UI.Folder
 						}
 
 						this.CancelSource = new CancellationTokenSource();
-						FolderModel theModel = await new Cabinet.Portable.clsFolder().GetFolderAsync(
+						FolderModel theModel = await new global::Cabinet.Portable.clsFolder().GetFolderAsync(
 																		  App.ServerURL,
 																		  App.Token,
 																		  this.CancelSource.Token,
@@ -753,7 +753,7 @@ namespace IxbeLio.UI.Folder
 			try
 			{
 				this.ViewTapOut.IsVisible = true;
-				Cabinet.Portable.clsFolder Fld = new Cabinet.Portable.clsFolder();
+				global::Cabinet.Portable.clsFolder Fld = new global::Cabinet.Portable.clsFolder();
 
 				if (this.CancelSource != null)
 				{
@@ -763,9 +763,9 @@ namespace IxbeLio.UI.Folder
 
 				//check if they have rights to add a folder
 				this.CancelSource = new CancellationTokenSource();
-				Task<enumRights[]> TaskGetClsFolder = Fld.GetFolderClassesAsync(App.ServerURL, App.Token, CancelSource.Token, this.CurrentCabinetMdl.CabinetID, enumRights.Write);
+				var TaskGetClsFolder = Fld.GetFolderClassesAsync(App.ServerURL, App.Token, CancelSource.Token, this.CurrentCabinetMdl.CabinetID, enumRights.Write);
 
-				enumRights[] theRights = await TaskGetClsFolder;
+				var theRights = await TaskGetClsFolder;
 				// An empty rights array means the user has no write rights on this cabinet, so no
 				// add page is shown.
 				if (theRights.Length == 0)
@@ -811,7 +811,7 @@ namespace IxbeLio.UI.Folder
 				}
 				else if (action == "Edit")
 				{
-					Cabinet.Portable.clsFolder Fld = new Cabinet.Portable.clsFolder();
+					global::Cabinet.Portable.clsFolder Fld = new global::Cabinet.Portable.clsFolder();
 
 					if (this.CancelSource != null)
 					{
@@ -820,8 +820,8 @@ namespace IxbeLio.UI.Folder
 					}
 					//check if they have rights to update
 					this.CancelSource = new CancellationTokenSource();
-					Task<enumRights[]> TaskGetClsFolder = Fld.GetFolderClassesAsync(App.ServerURL, App.Token, CancelSource.Token, this.CurrentCabinetMdl.CabinetID, enumRights.Update);
-					enumRights[] theRights = await TaskGetClsFolder;
+					var TaskGetClsFolder = Fld.GetFolderClassesAsync(App.ServerURL, App.Token, CancelSource.Token, this.CurrentCabinetMdl.CabinetID, enumRights.Update);
+					var theRights = await TaskGetClsFolder;
 					if (theRights.Length == 0)
 					{
 						await this.DisplayAlert(App.NameOfApp, "Your Galtarix SellaLix user account does not have edit rights for this folder.", "Ok");
@@ -859,7 +859,7 @@ namespace IxbeLio.UI.Folder
 					favMdl.UserID = App.CabinetUserID;
 
 
-					Cabinet.Portable.clsFavorites Fav = new Cabinet.Portable.clsFavorites();
+					global::Cabinet.Portable.clsFavorites Fav = new global::Cabinet.Portable.clsFavorites();
 					// A BookMarkID of 0 means the folder is not a favorite yet. Adding stores the
 					// new ID, and removing sends ID 0, which FavoriteToggled writes back onto the
 					// row.
@@ -975,17 +975,17 @@ namespace IxbeLio.UI.Folder
 			}
 		}
 
-		private Cabinet.Portable.Enumerations.FolderSortOn GetSortOnColumn()
+		private global::Cabinet.Portable.Enumerations.FolderSortOn GetSortOnColumn()
 		{
 
 			try
 			{
-				var SortOnColumn = (IxbeLio.Helpers.Settings.SortDirectionForFolderList == "Ascending" ? Cabinet.Portable.Enumerations.FolderSortOn.DefaultIndexAscending : Cabinet.Portable.Enumerations.FolderSortOn.DefaultIndexDescending);
+				var SortOnColumn = (IxbeLio.Helpers.Settings.SortDirectionForFolderList == "Ascending" ? global::Cabinet.Portable.Enumerations.FolderSortOn.DefaultIndexAscending : global::Cabinet.Portable.Enumerations.FolderSortOn.DefaultIndexDescending);
 				return SortOnColumn;
 			}
 			catch (Exception)
 			{
-				return Cabinet.Portable.Enumerations.FolderSortOn.DefaultIndexAscending;
+				return global::Cabinet.Portable.Enumerations.FolderSortOn.DefaultIndexAscending;
 			}
 		}
 

@@ -1,6 +1,5 @@
 using Cabinet.Portable;
 using Cabinet.Portable.Models;
-using IxbeLio.Interfaces;
 using IxbeLio.Helpers;
 using System;
 using System.Collections.Generic;
@@ -12,7 +11,6 @@ using Xamarin.Forms.Xaml;
 using Plugin.DeviceInfo;
 using Plugin.DeviceInfo.Abstractions;
 using Plugin.Settings;
-using IxbeLio.UI.Core;
 
 namespace IxbeLio.UI.Folder
 {

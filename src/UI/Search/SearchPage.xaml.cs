@@ -144,7 +144,7 @@ namespace IxbeLio.UI.Search
                                                                                       i.FolderID == FolderID);
                         if (FoundSearchItem != null)
                         {
-                            var FolderDataModel = await new Cabinet.Portable.clsFolder().GetFolderAsync(App.ServerURL, App.Token, System.Threading.CancellationToken.None, CabinetID, FolderID);
+                            var FolderDataModel = await new global::Cabinet.Portable.clsFolder().GetFolderAsync(App.ServerURL, App.Token, System.Threading.CancellationToken.None, CabinetID, FolderID);
                             // The cabinet info is loaded before the indexes are read into the two
                             // display names.
                             await FolderDataModel.PopulateCabinetInfo(App.ServerURL, App.Token, System.Threading.CancellationToken.None, null);
@@ -680,7 +680,7 @@ namespace IxbeLio.UI.Search
                 #endregion
                 // Fuzzy, phonic and keyword matching are always sent as off. Only the three
                 // switches, the cabinet filter and the limit come from the screen.
-                var SrchModel = new Cabinet.Portable.Models.Search.SearchModel.SearchInputModel()
+                var SrchModel = new global::Cabinet.Portable.Models.Search.SearchModel.SearchInputModel()
                 {
                     CabinetSearchString = this.txtSearchCabinetString.Text,
                     ItemSearchString = txtSearch.Text,
@@ -694,7 +694,7 @@ namespace IxbeLio.UI.Search
                     SearchKeyWords = false
                 };
 
-                Cabinet.Portable.clsSearch Search = new Cabinet.Portable.clsSearch();
+                global::Cabinet.Portable.clsSearch Search = new global::Cabinet.Portable.clsSearch();
                 var SearchResults = await Search.DoSearchAsync(App.ServerURL, App.Token, CancelSource.Token, SrchModel);
                 // Each result group is ordered on its own field before the groups are merged.
                 // Concatenation order sets the group order shown on screen.
@@ -937,7 +937,7 @@ namespace IxbeLio.UI.Search
 
                 if ((IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType)SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
                 {
-                    var CabinetDataModel = new Cabinet.Portable.Models.CabinetModel();
+                    var CabinetDataModel = new global::Cabinet.Portable.Models.CabinetModel();
                     CabinetDataModel.CabinetID = SelectedSearchResultsItem.CabinetID;
 
                     var FolderParentModel = new IxbeLio.ViewModels.FolderViewModel()
@@ -1025,7 +1025,7 @@ namespace IxbeLio.UI.Search
                     await this.Navigation.PushModalAsync(NP_EditFldPg);
                     break;
                 case "Folder Info":
-                    var CabinetDataModel = new Cabinet.Portable.Models.CabinetModel();
+                    var CabinetDataModel = new global::Cabinet.Portable.Models.CabinetModel();
                     CabinetDataModel.CabinetID = SelectedSearchResultsItem.CabinetID;
 
                     var FolderParentModel = new IxbeLio.ViewModels.FolderViewModel()
@@ -1068,9 +1068,9 @@ namespace IxbeLio.UI.Search
                 case "Favorite":
                     this.CancelSource = new System.Threading.CancellationTokenSource();
                     
-                    Cabinet.Portable.clsFavorites FavoritesObj = new Cabinet.Portable.clsFavorites();
+                    global::Cabinet.Portable.clsFavorites FavoritesObj = new global::Cabinet.Portable.clsFavorites();
 
-                    var favMdl = new Cabinet.Portable.Models.FavoriteModel()
+                    var favMdl = new global::Cabinet.Portable.Models.FavoriteModel()
                     {
                         CabinetID = SelectedSearchResultsItem.CabinetID,
                         FolderID = SelectedSearchResultsItem.FolderID,
@@ -1117,7 +1117,7 @@ namespace IxbeLio.UI.Search
             
             this.CancelSource = new System.Threading.CancellationTokenSource();
 
-            Cabinet.Portable.clsDocument DocObj = new Cabinet.Portable.clsDocument();
+            global::Cabinet.Portable.clsDocument DocObj = new global::Cabinet.Portable.clsDocument();
             var DocInfo = await DocObj.GetDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, SelectedSearchResultsItem.CabinetID, SelectedSearchResultsItem.DocumentID);
 
 
@@ -1163,7 +1163,7 @@ namespace IxbeLio.UI.Search
                     SharedDocLoader.UndoCheckout(SelectedSearchResultsItem.CabinetID, SelectedSearchResultsItem.DocumentID);
                     break;
                 case "Folder Information":
-                    var CabinetDataModel = new Cabinet.Portable.Models.CabinetModel();
+                    var CabinetDataModel = new global::Cabinet.Portable.Models.CabinetModel();
                     CabinetDataModel.CabinetID = SelectedSearchResultsItem.CabinetID;
 
                     var FolderParentModel = new IxbeLio.ViewModels.FolderViewModel()
@@ -1241,8 +1241,8 @@ namespace IxbeLio.UI.Search
                 case "Favorite":
                     this.CancelSource = new System.Threading.CancellationTokenSource();
 
-                    Cabinet.Portable.clsFavorites FavoritesObj = new Cabinet.Portable.clsFavorites();
-                    var favMdl = new Cabinet.Portable.Models.FavoriteModel()
+                    global::Cabinet.Portable.clsFavorites FavoritesObj = new global::Cabinet.Portable.clsFavorites();
+                    var favMdl = new global::Cabinet.Portable.Models.FavoriteModel()
                     {
                         CabinetID = SelectedSearchResultsItem.CabinetID,
                         FolderID = SelectedSearchResultsItem.FolderID,
@@ -1285,7 +1285,7 @@ namespace IxbeLio.UI.Search
             switch (localFavoriteActionOption)
             {
                 case "Folder Information":
-                    var CabinetDataModel = new Cabinet.Portable.Models.CabinetModel();
+                    var CabinetDataModel = new global::Cabinet.Portable.Models.CabinetModel();
                     CabinetDataModel.CabinetID = SelectedSearchResultsItem.CabinetID;
 
                     var FolderParentModel = new IxbeLio.ViewModels.FolderViewModel()
@@ -1366,8 +1366,8 @@ namespace IxbeLio.UI.Search
                 case "Favorite":
                     this.CancelSource = new System.Threading.CancellationTokenSource();
 
-                    Cabinet.Portable.clsFavorites FavoritesObj = new Cabinet.Portable.clsFavorites();
-                    var favMdl = new Cabinet.Portable.Models.FavoriteModel()
+                    global::Cabinet.Portable.clsFavorites FavoritesObj = new global::Cabinet.Portable.clsFavorites();
+                    var favMdl = new global::Cabinet.Portable.Models.FavoriteModel()
                     {
                         CabinetID = SelectedSearchResultsItem.CabinetID,
                         FolderID = SelectedSearchResultsItem.FolderID,

@@ -1,4 +1,3 @@
-using IxbeLio.Resx;
 using IxbeLio.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -90,26 +89,26 @@ namespace IxbeLio.UI.Templates
             try
             {
                 //Get Extensions and Managers - We need the list as we are polymorphing Templates in an Add
-                Cabinet.Portable.clsManagers Mgrs = new Cabinet.Portable.clsManagers();
+                global::Cabinet.Portable.clsManagers Mgrs = new global::Cabinet.Portable.clsManagers();
                 // Extensions and managers are only read in the existing-document branch, but both
                 // are fetched in either case.
-                List<Cabinet.Portable.Models.ExtensionModel> Extensions = await Mgrs.GetExtensionsAsync(App.ServerURL, App.Token);
-                List<Cabinet.Portable.Models.ManagerModel> Managers = await Mgrs.GetManagersAsync(App.ServerURL, App.Token);
+                List<global::Cabinet.Portable.Models.ExtensionModel> Extensions = await Mgrs.GetExtensionsAsync(App.ServerURL, App.Token);
+                List<global::Cabinet.Portable.Models.ManagerModel> Managers = await Mgrs.GetManagersAsync(App.ServerURL, App.Token);
 
                 //Here we cast to view models as the view is bound to those
-                Cabinet.Portable.clsTemplate gt = new Cabinet.Portable.clsTemplate();
+                global::Cabinet.Portable.clsTemplate gt = new global::Cabinet.Portable.clsTemplate();
                 List<DocumentTemplateViewModel> DisplayTemplates = new List<DocumentTemplateViewModel>();
 
                 if (IsNew)
                 {
                     //Get Templates for All Extensions
-                    Cabinet.Portable.Models.TemplateModel.Document GetTemplateResponse = await gt.GetTemplatesAsync(App.ServerURL, App.Token, CancellationToken.None, CabinetID, false);
-                    foreach (Cabinet.Portable.Models.TemplateModel.Document.Template item in GetTemplateResponse.Templates)
+                    global::Cabinet.Portable.Models.TemplateModel.Document GetTemplateResponse = await gt.GetTemplatesAsync(App.ServerURL, App.Token, CancellationToken.None, CabinetID, false);
+                    foreach (global::Cabinet.Portable.Models.TemplateModel.Document.Template item in GetTemplateResponse.Templates)
                     {
                         // Each template is paired with the first extension entry carrying its
                         // TemplateID. If none matches, e is null, the exception ends the whole
                         // load in the catch below, and no templates are shown.
-                        Cabinet.Portable.Models.TemplateModel.Document.Extension e = GetTemplateResponse.Extensions.FirstOrDefault(i => (i.TemplateID == item.TemplateID));
+                        global::Cabinet.Portable.Models.TemplateModel.Document.Extension e = GetTemplateResponse.Extensions.FirstOrDefault(i => (i.TemplateID == item.TemplateID));
 
                         DisplayTemplates.Add((new DocumentTemplateViewModel()
                         {
@@ -128,8 +127,8 @@ namespace IxbeLio.UI.Templates
                 else
                 {
                     //Get Templates for the same extension as this document - if the user wants a different extension then they will need to delete the document.
-                    List<Cabinet.Portable.Models.TemplateModel.Document.Template> Templates = await gt.GetTemplatesAsync(App.ServerURL, App.Token, CancellationToken.None, CabinetID, DocumentFileExtension);
-                    foreach (Cabinet.Portable.Models.TemplateModel.Document.Template item in Templates)
+                    List<global::Cabinet.Portable.Models.TemplateModel.Document.Template> Templates = await gt.GetTemplatesAsync(App.ServerURL, App.Token, CancellationToken.None, CabinetID, DocumentFileExtension);
+                    foreach (global::Cabinet.Portable.Models.TemplateModel.Document.Template item in Templates)
                     {
                         DisplayTemplates.Add((new DocumentTemplateViewModel()
                         {

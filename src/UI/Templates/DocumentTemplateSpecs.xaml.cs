@@ -16,7 +16,7 @@ namespace IxbeLio.UI.Templates
         int SetTabToID { get; set; }
         DocumentTemplateViewModel TemplateVM { get; set; }
         public DocumentTemplateViewModel GetTemplateVM => TemplateVM;
-        public Cabinet.Portable.Models.TemplateModel.DocumentSegments DocumentSegmentsMdl { get; set; }
+        public global::Cabinet.Portable.Models.TemplateModel.DocumentSegments DocumentSegmentsMdl { get; set; }
         public DocumentTemplateSpecs(int CabinetID, int FolderID, int SetTabToID, DocumentTemplateViewModel TemplateVM)
         {
             InitializeComponent();
@@ -59,8 +59,8 @@ namespace IxbeLio.UI.Templates
         {
             try
             { 
-                var tabs = new List<Cabinet.Portable.Models.TabModel>(
-                    await new Cabinet.Portable.clsTab().GetTabsAsync(App.ServerURL, App.Token, default, CabinetID));
+                var tabs = new List<global::Cabinet.Portable.Models.TabModel>(
+                    await new global::Cabinet.Portable.clsTab().GetTabsAsync(App.ServerURL, App.Token, default, CabinetID));
 
                 // Only the first tab whose trimmed, case-insensitive name is "all" is removed. The
                 // loop breaks at once because removing an item while enumerating a List throws on
@@ -91,7 +91,7 @@ namespace IxbeLio.UI.Templates
         {
             try
             {
-                var list = await new Cabinet.Portable.clsDocument().GetDocumentsClassesAsync(App.ServerURL, App.Token, default, CabinetID, Cabinet.Portable.Enumerations.enumRights.DocumentSecurity);
+                var list = await new global::Cabinet.Portable.clsDocument().GetDocumentsClassesAsync(App.ServerURL, App.Token, default, CabinetID, global::Cabinet.Portable.Enumerations.enumRights.DocumentSecurity);
                 // An empty result leaves ItemsSource null, so the next LoadAllItems call will
                 // request it again.
                 if (list.Count != 0)
@@ -135,7 +135,7 @@ namespace IxbeLio.UI.Templates
         {
             try
             {
-                var result = await new Cabinet.Portable.clsTemplate().GetTemplateDataSetAsync(App.ServerURL, App.Token, default, TemplateVM.TemplateID, CabinetID, FolderID, 0, TemplateVM.ManagerType, TemplateVM.TemplateExtensionName.Replace(".", ""), AcceptRemarks: false);
+                var result = await new global::Cabinet.Portable.clsTemplate().GetTemplateDataSetAsync(App.ServerURL, App.Token, default, TemplateVM.TemplateID, CabinetID, FolderID, 0, TemplateVM.ManagerType, TemplateVM.TemplateExtensionName.Replace(".", ""), AcceptRemarks: false);
                 DocumentSegmentsMdl = result;
                 if (cmbTabs.ItemsSource != null && DocumentSegmentsMdl.Tabs != null && DocumentSegmentsMdl.Tabs.Count > 0)
                 {
@@ -174,7 +174,7 @@ namespace IxbeLio.UI.Templates
         {
             try
             {
-                var result = await new Cabinet.Portable.clsDocument().GetDocumentsRetentionAsync(App.ServerURL, App.Token, default);
+                var result = await new global::Cabinet.Portable.clsDocument().GetDocumentsRetentionAsync(App.ServerURL, App.Token, default);
                 cmbRetention.ItemsSource = result;
                 if ((result?.Count() ?? 0) > 0)
                 {
@@ -258,13 +258,13 @@ namespace IxbeLio.UI.Templates
             {
                 // Unlike TabID, this and the other retention and security getters have no guard,
                 // so they throw when the list is not loaded or nothing is selected.
-                return (cmbRetention.ItemsSource as List<Cabinet.Portable.Models.RetentionModel>)[cmbRetention.SelectedIndex].RetentionID;
+                return (cmbRetention.ItemsSource as List<global::Cabinet.Portable.Models.RetentionModel>)[cmbRetention.SelectedIndex].RetentionID;
             }
             set
             {
                 try
                 {
-                    var getSelect = (cmbRetention.ItemsSource as List<Cabinet.Portable.Models.RetentionModel>).FirstOrDefault(i => i.RetentionID == value);
+                    var getSelect = (cmbRetention.ItemsSource as List<global::Cabinet.Portable.Models.RetentionModel>).FirstOrDefault(i => i.RetentionID == value);
                     if (getSelect != null)
                     {
                         cmbRetention.SelectedItem = getSelect;
@@ -278,20 +278,20 @@ namespace IxbeLio.UI.Templates
         {
             get
             {
-                return (cmbRetention.ItemsSource as List<Cabinet.Portable.Models.RetentionModel>)[cmbRetention.SelectedIndex].Description;
+                return (cmbRetention.ItemsSource as List<global::Cabinet.Portable.Models.RetentionModel>)[cmbRetention.SelectedIndex].Description;
             }
         }
         public int SecurityID
         {
             get
             {
-                return (cmbSensitivity.ItemsSource as List<Cabinet.Portable.Models.RightsModel>)[cmbSensitivity.SelectedIndex].ClassID;
+                return (cmbSensitivity.ItemsSource as List<global::Cabinet.Portable.Models.RightsModel>)[cmbSensitivity.SelectedIndex].ClassID;
             }
             // Has no try/catch: setting this before the sensitivity list loads throws a
             // NullReferenceException.
             set
             {
-                var getSelect = (cmbSensitivity.ItemsSource as List<Cabinet.Portable.Models.RightsModel>).FirstOrDefault(i => i.ClassID == value);
+                var getSelect = (cmbSensitivity.ItemsSource as List<global::Cabinet.Portable.Models.RightsModel>).FirstOrDefault(i => i.ClassID == value);
                 if (getSelect != null)
                 {
                     cmbSensitivity.SelectedItem = getSelect;
@@ -302,7 +302,7 @@ namespace IxbeLio.UI.Templates
         {
             get
             {
-                return (cmbSensitivity.ItemsSource as List<Cabinet.Portable.Models.RightsModel>)[cmbSensitivity.SelectedIndex].Description;
+                return (cmbSensitivity.ItemsSource as List<global::Cabinet.Portable.Models.RightsModel>)[cmbSensitivity.SelectedIndex].Description;
             }
         }
     }

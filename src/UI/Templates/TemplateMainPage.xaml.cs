@@ -24,8 +24,8 @@ namespace IxbeLio.UI.Templates
         public DocumentSegments DocumentSegmentsRef = null;
         public DocumentCreateConfirmView DocumentCreateConfirmViewRef = null;
 
-        private Cabinet.Portable.Models.CabinetModel CabinetMdl = null;
-        private Cabinet.Portable.Models.FolderModel FolderMdl = null;
+        private global::Cabinet.Portable.Models.CabinetModel CabinetMdl = null;
+        private global::Cabinet.Portable.Models.FolderModel FolderMdl = null;
 
         public ImportTypeEnum ImportType { get; set; }
         public int CabinetID { get; set; }
@@ -378,7 +378,7 @@ namespace IxbeLio.UI.Templates
                 int OnFileIndexNumber = 0;
 
                 // we need to collect the documents we filed, incase our listener is listening for them
-                List<Cabinet.Portable.Models.Document.DocumentModel> ListOfFiledDocuments = new List<Cabinet.Portable.Models.Document.DocumentModel>();
+                List<global::Cabinet.Portable.Models.Document.DocumentModel> ListOfFiledDocuments = new List<global::Cabinet.Portable.Models.Document.DocumentModel>();
 
                 // loop thru
                 foreach (string OnFile in this.MultiFileListAssets)
@@ -494,18 +494,18 @@ namespace IxbeLio.UI.Templates
                     // the keywords and the lookup, and the file counts as not filed without any
                     // message. Only the first DocumentID header value is used. A missing header
                     // throws, which ends the whole loop.
-                    if (!Cabinet.Portable.clsCabinetCommon.CheckResponseForError(response, JsonStr))
+                    if (!global::Cabinet.Portable.clsCabinetCommon.CheckResponseForError(response, JsonStr))
                         NewDocumentID = Convert.ToInt32(response.Headers.GetValues("DocumentID").ToArray()[0]);
 
                     // if we were filed OK, then file the keywords
                     if (NewDocumentID > 0)
                     {
-                        Cabinet.Portable.clsDocument pclD = new Cabinet.Portable.clsDocument();
+                        global::Cabinet.Portable.clsDocument pclD = new global::Cabinet.Portable.clsDocument();
 
                         // sometimes if NOT either HTML keywords, this routine returns the list null, so we cant set twice
                         if (this.DocumentCreateConfirmViewRef != null)
                         {
-                            List<Cabinet.Portable.Models.Document.DocumentKeywordModel> ListDocKeywords = this.DocumentCreateConfirmViewRef.GetDocumentKeywords;
+                            List<global::Cabinet.Portable.Models.Document.DocumentKeywordModel> ListDocKeywords = this.DocumentCreateConfirmViewRef.GetDocumentKeywords;
                             // The count check assumes GetDocumentKeywords never returns null. A
                             // null here would throw and stop the remaining files.
                             if (ListDocKeywords.Count > 0)
@@ -519,7 +519,7 @@ namespace IxbeLio.UI.Templates
                         }
 
                         // refresh our assest
-                        Cabinet.Portable.Models.Document.DocumentModel RecentlyFiledDocModel = await pclD.GetDocumentAsync(
+                        global::Cabinet.Portable.Models.Document.DocumentModel RecentlyFiledDocModel = await pclD.GetDocumentAsync(
                             App.ServerURL,
                             App.Token,
                             this.CancelTokenSrc.Token,
@@ -568,7 +568,7 @@ namespace IxbeLio.UI.Templates
 
                 Int32 DocumentVersions = 0;
 
-                Cabinet.Portable.clsDocument PCLDoc = new Cabinet.Portable.clsDocument();
+                global::Cabinet.Portable.clsDocument PCLDoc = new global::Cabinet.Portable.clsDocument();
 
                 // No cancellation token is given, so creating from a template cannot be stopped by
                 // a tap-out. The version count is always 0, and the second title argument is
@@ -591,7 +591,7 @@ namespace IxbeLio.UI.Templates
 
                 // The fetched model is not used. A failure in this lookup still skips the added
                 // event, even though the document already exists.
-                Cabinet.Portable.Models.Document.DocumentModel RecentlyFiledDocModel = await PCLDoc.GetDocumentAsync(
+                global::Cabinet.Portable.Models.Document.DocumentModel RecentlyFiledDocModel = await PCLDoc.GetDocumentAsync(
                     App.ServerURL,
                     App.Token,
                     default(CancellationToken),
@@ -722,7 +722,7 @@ namespace IxbeLio.UI.Templates
 
 
                 // check if its good
-                if (!Cabinet.Portable.clsCabinetCommon.CheckResponseForError(response, JsonStr))
+                if (!global::Cabinet.Portable.clsCabinetCommon.CheckResponseForError(response, JsonStr))
                 {
                     // lets get headers so we can construct the object here to save having to parse anymore with JSON than its worth right now
                     NewDocumentID = Convert.ToInt32(response.Headers.GetValues("DocumentID").ToArray()[0]);
@@ -734,11 +734,11 @@ namespace IxbeLio.UI.Templates
                     // to make sure we create its keywords if user decides to update keywords
                     // at this part as well
 
-                    List<Cabinet.Portable.Models.Document.DocumentKeywordModel> ListDocKeywords = this.DocumentCreateConfirmViewRef.GetDocumentKeywords;
+                    List<global::Cabinet.Portable.Models.Document.DocumentKeywordModel> ListDocKeywords = this.DocumentCreateConfirmViewRef.GetDocumentKeywords;
                     // Keywords are sent only after a successful upload. Their failure lands in the
                     // outer catch and reports "NOT Filed", even though the document was created.
                     if (ListDocKeywords.Count > 0)
-                        await new Cabinet.Portable.clsDocument().SetDocumentKeywordsAsync(
+                        await new global::Cabinet.Portable.clsDocument().SetDocumentKeywordsAsync(
                             App.ServerURL,
                             App.Token,
                             default(CancellationToken),
@@ -803,7 +803,7 @@ namespace IxbeLio.UI.Templates
                 if (String.IsNullOrWhiteSpace(this.DocumentCreateConfirmViewRef.Title))
                     throw new Exception("The document title cannot be blank.");
 
-                int NewDocumentID = await new Cabinet.Portable.clsDocument().AddDocumentAsync(
+                int NewDocumentID = await new global::Cabinet.Portable.clsDocument().AddDocumentAsync(
                     App.ServerURL,
                     App.Token,
                     default(CancellationToken),
@@ -823,9 +823,9 @@ namespace IxbeLio.UI.Templates
                 // if we were filed OK, then file the keywords
                 if (NewDocumentID > 0)
                 {
-                    List<Cabinet.Portable.Models.Document.DocumentKeywordModel> ListDocKeywords = this.DocumentCreateConfirmViewRef.GetDocumentKeywords;
+                    List<global::Cabinet.Portable.Models.Document.DocumentKeywordModel> ListDocKeywords = this.DocumentCreateConfirmViewRef.GetDocumentKeywords;
                     if (ListDocKeywords.Count > 0)
-                        await new Cabinet.Portable.clsDocument().SetDocumentKeywordsAsync(
+                        await new global::Cabinet.Portable.clsDocument().SetDocumentKeywordsAsync(
                             App.ServerURL,
                             App.Token,
                             default(CancellationToken),
@@ -869,7 +869,7 @@ namespace IxbeLio.UI.Templates
         {
             try
             {
-                Cabinet.Portable.Models.CabinetModel NewCabinetModel = await new Cabinet.Portable.clsCabinet().GetCabinetAsync(App.ServerURL, App.Token, default(CancellationToken), this.CabinetID);
+                global::Cabinet.Portable.Models.CabinetModel NewCabinetModel = await new global::Cabinet.Portable.clsCabinet().GetCabinetAsync(App.ServerURL, App.Token, default(CancellationToken), this.CabinetID);
 
                 this.CabinetMdl = NewCabinetModel;
             }
@@ -882,7 +882,7 @@ namespace IxbeLio.UI.Templates
         {
             try
             {
-                Cabinet.Portable.Models.FolderModel NewFolderModel = await new Cabinet.Portable.clsFolder().GetFolderAsync(App.ServerURL, App.Token, default(CancellationToken),   this.CabinetID, this.FolderID);
+                global::Cabinet.Portable.Models.FolderModel NewFolderModel = await new global::Cabinet.Portable.clsFolder().GetFolderAsync(App.ServerURL, App.Token, default(CancellationToken),   this.CabinetID, this.FolderID);
 
                 this.FolderMdl = NewFolderModel;
                 this.FolderMdl.CabinetInfo = this.CabinetMdl;

@@ -251,7 +251,7 @@ namespace IxbeLio.UI.Workflow
                     var item = (lstWorkflowItems.ItemsSource as ObservableCollection<WorkflowViewModel>).FirstOrDefault(i => i.Type == WorkFlowType.Folder && i.CabinetID == CabinetID && i.FolderID == FolderID);
                     if (item != null)
                     {
-                        var FolderDataModel = await new Cabinet.Portable.clsFolder().GetFolderAsync(App.ServerURL, App.Token, default(CancellationToken), CabinetID, FolderID);
+                        var FolderDataModel = await new global::Cabinet.Portable.clsFolder().GetFolderAsync(App.ServerURL, App.Token, default(CancellationToken), CabinetID, FolderID);
                         await FolderDataModel.PopulateCabinetInfo(App.ServerURL, App.Token, default(CancellationToken), null);
                         item.Title = FolderDataModel.DefaultIndex;
                     }
@@ -346,7 +346,7 @@ namespace IxbeLio.UI.Workflow
                 if (CancelSource == null) { CancelSource = new CancellationTokenSource(); }
 
                 //Get Data here
-                var resJsStr = JsonConvert.SerializeObject(await new Cabinet.Portable.clsWorkflow().GetWorkFlowItemsAsync(App.ServerURL, App.Token, CancelSource.Token));
+                var resJsStr = JsonConvert.SerializeObject(await new global::Cabinet.Portable.clsWorkflow().GetWorkFlowItemsAsync(App.ServerURL, App.Token, CancelSource.Token));
                 UnfilteredWorkflows = (ObservableCollection<WorkflowViewModel>)JsonConvert.DeserializeObject(resJsStr, typeof(ObservableCollection<WorkflowViewModel>));
                 lstWorkflowItems.ItemsSource = UnfilteredWorkflows;
             }
@@ -373,7 +373,7 @@ namespace IxbeLio.UI.Workflow
         async private Task<bool> CheckFirstTouch(WorkflowViewModel SelectedWFVMItem)
         {
             if (CancelSource == null) { CancelSource = new CancellationTokenSource(); }
-            var CabinetPCL = new Cabinet.Portable.clsWorkflow();
+            var CabinetPCL = new global::Cabinet.Portable.clsWorkflow();
             if (SelectedWFVMItem.IsGroup)
             {
                 //Get the status of the item and check if its still in a group (another user beat me to access this item)
@@ -409,10 +409,10 @@ namespace IxbeLio.UI.Workflow
                     else { return false; }
                 }
             }
-            else if (SelectedWFVMItem.Status == Cabinet.Portable.Enumerations.Status.Available)
+            else if (SelectedWFVMItem.Status == global::Cabinet.Portable.Enumerations.Status.Available)
             {
                 await CabinetPCL.SetFirstTouchAsync(App.ServerURL, App.Token, CancelSource.Token, SelectedWFVMItem.WorkFlowID);
-                SelectedWFVMItem.SetStatus = Cabinet.Portable.Enumerations.Status.InProcess;
+                SelectedWFVMItem.SetStatus = global::Cabinet.Portable.Enumerations.Status.InProcess;
             }
             return true;
         }
@@ -478,7 +478,7 @@ namespace IxbeLio.UI.Workflow
                     string Action = "";
                     // An item on hold is offered only Release, and none of the routing or document
                     // actions.
-                    if (SelectedWFVMItem.Status == Cabinet.Portable.Enumerations.Status.Hold) //Hold Actions
+                    if (SelectedWFVMItem.Status == global::Cabinet.Portable.Enumerations.Status.Hold) //Hold Actions
                     {
                         Action = await DisplayActionSheet("Workflow", "Close", null, "Release");
                     }
@@ -504,7 +504,7 @@ namespace IxbeLio.UI.Workflow
                             // This replaces the shared source. Later calls that reuse CancelSource
                             // then get this token.
                             CancelSource = new CancellationTokenSource();
-                            var doc = await new Cabinet.Portable.clsDocument().GetDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, SelectedWFVMItem.CabinetID, SelectedWFVMItem.DocumentID);
+                            var doc = await new global::Cabinet.Portable.clsDocument().GetDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, SelectedWFVMItem.CabinetID, SelectedWFVMItem.DocumentID);
                             // "Checked out by me" needs both the local flag and the server's
                             // StatusUserID. Any other user's checkout gets Open In only.
                             if (SelectedWFVMItem.IsCheckedOut && doc.StatusUserID == App.CabinetUserID)
@@ -528,8 +528,8 @@ namespace IxbeLio.UI.Workflow
                     }
 
                     var IsRouteAction = true; //We only want to update the status if the user selected an updage
-                    var actType = Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.Approve;
-                    var actTraceType = Cabinet.Portable.Enumerations.TraceAction.Approved;
+                    var actType = global::Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.Approve;
+                    var actTraceType = global::Cabinet.Portable.Enumerations.TraceAction.Approved;
                     switch (Action)
                     {
                         case "Open In":
@@ -549,27 +549,27 @@ namespace IxbeLio.UI.Workflow
                             SharedDocLoader.UndoCheckout(SelectedWFVMItem.CabinetID, SelectedWFVMItem.DocumentID);
                             break;
                         case "Approve":
-                            actType = Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.Approve;
-                            actTraceType = Cabinet.Portable.Enumerations.TraceAction.Approved;
+                            actType = global::Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.Approve;
+                            actTraceType = global::Cabinet.Portable.Enumerations.TraceAction.Approved;
                             break;
                         // Forward sends the same action type as Approve and differs only in the
                         // trace action.
                         case "Forward":
-                            actType = Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.Approve;
-                            actTraceType = Cabinet.Portable.Enumerations.TraceAction.ForceRouteForward;
+                            actType = global::Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.Approve;
+                            actTraceType = global::Cabinet.Portable.Enumerations.TraceAction.ForceRouteForward;
                             break;
                         case "Approve And File":
-                            actType = Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.ApproveAndFile;
+                            actType = global::Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.ApproveAndFile;
                             // Approve And File and Reject And File record the same trace action.
-                            actTraceType = Cabinet.Portable.Enumerations.TraceAction.FileAndForward;
+                            actTraceType = global::Cabinet.Portable.Enumerations.TraceAction.FileAndForward;
                             break;
                         case "Reject":
-                            actType = Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.Reject;
-                            actTraceType = Cabinet.Portable.Enumerations.TraceAction.Rejected;
+                            actType = global::Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.Reject;
+                            actTraceType = global::Cabinet.Portable.Enumerations.TraceAction.Rejected;
                             break;
                         case "Reject And File":
-                            actType = Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.RejectAndFile;
-                            actTraceType = Cabinet.Portable.Enumerations.TraceAction.FileAndForward;
+                            actType = global::Cabinet.Portable.Models.Workflow.Enumerations.WorkflowActionType.RejectAndFile;
+                            actTraceType = global::Cabinet.Portable.Enumerations.TraceAction.FileAndForward;
                             break;
                         case "Hold":
                             IsRouteAction = false;
@@ -727,7 +727,7 @@ namespace IxbeLio.UI.Workflow
         {
             try
             {
-                var CabinetPCL = new Cabinet.Portable.clsWorkflow();
+                var CabinetPCL = new global::Cabinet.Portable.clsWorkflow();
                 CancelSource = new CancellationTokenSource();
                 var IsProccessed = await CabinetPCL.SetHoldStatusAsync(App.ServerURL, App.Token, CancelSource.Token, WFItem.WorkFlowID, PutOnHold);
                 // The local status changes only when the server reports success. A false result
@@ -735,9 +735,9 @@ namespace IxbeLio.UI.Workflow
                 if (IsProccessed)
                 {
                     if (PutOnHold)
-                        WFItem.SetStatus = Cabinet.Portable.Enumerations.Status.Hold;
+                        WFItem.SetStatus = global::Cabinet.Portable.Enumerations.Status.Hold;
                     else
-                        WFItem.SetStatus = Cabinet.Portable.Enumerations.Status.InProcess;
+                        WFItem.SetStatus = global::Cabinet.Portable.Enumerations.Status.InProcess;
                 }
             }
             catch (Exception er)

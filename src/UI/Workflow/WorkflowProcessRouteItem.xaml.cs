@@ -1,7 +1,7 @@
 using Cabinet.Portable;
 using Cabinet.Portable.Enumerations;
 using Cabinet.Portable.Models.Workflow;
-using Cabinet.Portable.Models.Workflow.Enumerations;
+using static Cabinet.Portable.Models.Workflow.Enumerations;
 using IxbeLio.ViewModels;
 using Newtonsoft.Json;
 using System;
@@ -16,7 +16,7 @@ namespace IxbeLio.UI.Workflow
 		#region Private Variables
 		WorkflowViewModel WorkFlowViewMdl;
 		WorkflowActionType ActionTypeRequestedOnLoad;
-		Cabinet.Portable.Enumerations.TraceAction TraceActionRequestedOnLoad;
+		global::Cabinet.Portable.Enumerations.TraceAction TraceActionRequestedOnLoad;
 		PreProcessRouteRuleModel PreProcRuleInfo;
 		CancellationTokenSource CancelTokenSource;
 		WorkflowSendToViewModel SelectedSendToMdl;
@@ -25,7 +25,7 @@ namespace IxbeLio.UI.Workflow
 		#endregion
 
 		#region Constructor(s)
-		public WorkflowProcessRouteItem(WorkflowViewModel WorkFlowViewMdl, WorkflowActionType ActionTypeRequestedOnLoad, Cabinet.Portable.Enumerations.TraceAction TraceActionRequestedOnLoad)
+		public WorkflowProcessRouteItem(WorkflowViewModel WorkFlowViewMdl, WorkflowActionType ActionTypeRequestedOnLoad, global::Cabinet.Portable.Enumerations.TraceAction TraceActionRequestedOnLoad)
 		{
 			InitializeComponent();
 			this.WorkFlowViewMdl = WorkFlowViewMdl;
@@ -52,10 +52,10 @@ namespace IxbeLio.UI.Workflow
 				case WorkflowActionType.ApproveStep:
 					// For ApproveStep with any other trace action, the button keeps its "Done"
 					// text.
-					if (this.TraceActionRequestedOnLoad == Cabinet.Portable.Enumerations.TraceAction.Routed)
+					if (this.TraceActionRequestedOnLoad == global::Cabinet.Portable.Enumerations.TraceAction.Routed)
 						btnRoute.Text = "Approve";
 					else
-						if (this.TraceActionRequestedOnLoad == Cabinet.Portable.Enumerations.TraceAction.Forwarded)
+						if (this.TraceActionRequestedOnLoad == global::Cabinet.Portable.Enumerations.TraceAction.Forwarded)
 							btnRoute.Text = "Forward";
 					break;
 				case WorkflowActionType.ApproveAndFile:
@@ -360,7 +360,7 @@ namespace IxbeLio.UI.Workflow
 				ToItemSearchView viewPickToItem;
 				// The picker result is kept only once an item is selected. It is cast with "as",
 				// so an item of another type would reach SetupPickedManualRoute as null.
-				viewPickToItem = new ToItemSearchView(IsWorkflow: false);
+				viewPickToItem = new ToItemSearchView(IsRule: false);
 				viewPickToItem.ToItemSelected += () =>
 				{
 					object ToItemSelectedObj = viewPickToItem.GetSelectedItem();
