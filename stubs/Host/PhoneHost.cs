@@ -54,7 +54,11 @@ namespace PhoneStandIn
 				Notice("exception: " + e.GetType().Name + ": " + e.Message);
 				Console.Error.WriteLine(e);
 			};
-			loop.AfterEach = AfterWork;
+			loop.AfterEach = () =>
+			{
+				AfterWork();
+				indicatorRunning = VisiblePageOnMain() is Page page && ((IElementController)page).Descendants().OfType<ActivityIndicator>().Any(a => a.IsRunning && Shown(a));
+			};
 			loop.Start();
 			loop.Invoke(() =>
 			{
@@ -80,7 +84,18 @@ namespace PhoneStandIn
 		}
 
 		/// <summary>Waits until the app is quiet (see Settle); false if MaxWait passed first.</summary>
-		public bool WaitIdle() => loop.WaitIdle(Settle, MaxWait, () => HttpWatch.Open);
+		public bool WaitIdle() => loop.WaitIdle(Settle, MaxWait, () => HttpWatch.Open + (indicatorRunning ? 1 : 0));
+
+		/// <summary>True while the visible page shows a running activity indicator: the app is still at work.</summary>
+		volatile bool indicatorRunning;
+
+		static bool Shown(Element element)
+		{
+			for (; element != null; element = element.Parent)
+				if (element is VisualElement v && !v.IsVisible)
+					return false;
+			return true;
+		}
 
 		/// <summary>The printed screen.</summary>
 		public string Screen() => loop.Invoke(BuildScreen);
