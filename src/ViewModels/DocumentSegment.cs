@@ -20,6 +20,16 @@ namespace IxbeLio.ViewModels
         public int SegmentType { get; set; }
         public List<SegmentListItem> SegmentList { get; set; }
 
+        /// <summary>
+        /// The pick-only picker's choice: the list item whose text is SegmentValue. Picking an item
+        /// stores its text, as SegmentValue is a string.
+        /// </summary>
+        public SegmentListItem SelectedListItem
+        {
+            get { return SegmentList?.Find(i => i.SegmentText == SegmentValue); }
+            set { SegmentValue = value?.SegmentText; }
+        }
+
         private string _SegmentValue;
         public string SegmentValue
         {

@@ -366,6 +366,8 @@ namespace PhoneStandIn
 		{
 			if (!(target.Element is Picker picker))
 				return "that is not a picker";
+			if (!picker.IsEnabled)
+				return "that picker is disabled";
 			int index = picker.Items.ToList().FindIndex(i => string.Equals(i, choice, StringComparison.OrdinalIgnoreCase));
 			if (index < 0 && int.TryParse(choice, out int number) && number >= 1 && number <= picker.Items.Count)
 				index = number - 1;

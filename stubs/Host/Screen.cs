@@ -237,7 +237,7 @@ namespace PhoneStandIn
 					{
 						target.Name = picker.Title;
 						string selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "(none)";
-						printer.Item(indent, "picker", (string.IsNullOrEmpty(picker.Title) ? "" : "\"" + picker.Title + "\" ") + selected + " (" + picker.Items.Count + " items)", target);
+						printer.Item(indent, "picker", (string.IsNullOrEmpty(picker.Title) ? "" : "\"" + picker.Title + "\" ") + selected + " (" + picker.Items.Count + " items)" + (picker.IsEnabled ? "" : " (disabled)"), target);
 						return;
 					}
 				case DatePicker date:

@@ -37,8 +37,9 @@ namespace IxbeLio.UI.Templates
                 // calling this again reloads only the pickers that are still empty.
                 if(cmbTabs.ItemsSource == null)
                 {
-                    processList.Add(LoadTabs());
-                    processList.Add(LoadTemplateInformation());
+                    var TabsLoaded = LoadTabs();
+                    processList.Add(TabsLoaded);
+                    processList.Add(LoadTemplateInformation(TabsLoaded));
                 }
                 if(cmbSensitivity.ItemsSource == null)
                 {
@@ -127,16 +128,16 @@ namespace IxbeLio.UI.Templates
             catch (Exception ex) { }
         }
         /// <summary>
-        /// Runs alongside LoadTabs. The template's tab preselect is applied only if the tab list
-        /// has already been assigned when this method resumes; otherwise the tab picker keeps index
-        /// 0 from LoadTabs.
+        /// Runs alongside LoadTabs and waits for it before the template's tab preselect, so the
+        /// preselect is not overwritten by index 0 from LoadTabs.
         /// </summary>
-        async Task LoadTemplateInformation()
+        async Task LoadTemplateInformation(Task TabsLoaded)
         {
             try
             {
                 var result = await new global::Cabinet.Portable.clsTemplate().GetTemplateDataSetAsync(App.ServerURL, App.Token, default, TemplateVM.TemplateID, CabinetID, FolderID, 0, TemplateVM.ManagerType, TemplateVM.TemplateExtensionName.Replace(".", ""), AcceptRemarks: false);
                 DocumentSegmentsMdl = result;
+                await TabsLoaded;
                 if (cmbTabs.ItemsSource != null && DocumentSegmentsMdl.Tabs != null && DocumentSegmentsMdl.Tabs.Count > 0)
                 {
                     // A template that names exactly one tab always wins, even over SetTabToID.

@@ -589,6 +589,11 @@ namespace IxbeLio.UI.Templates
                     this.DocumentTemplateSpecsRef.GetTemplateVM.TemplateID,
                     this.DocumentTemplateSpecsRef.RetentionID);
 
+                // The keywords typed on the confirm step are stored as the upload paths store them.
+                List<global::Cabinet.Portable.Models.Document.DocumentKeywordModel> ListDocKeywords = this.DocumentCreateConfirmViewRef.GetDocumentKeywords;
+                if (ListDocKeywords.Count > 0)
+                    await PCLDoc.SetDocumentKeywordsAsync(App.ServerURL, App.Token, default(CancellationToken), this.CabinetID, NewDocumentID, ListDocKeywords);
+
                 // The fetched model is not used. A failure in this lookup still skips the added
                 // event, even though the document already exists.
                 global::Cabinet.Portable.Models.Document.DocumentModel RecentlyFiledDocModel = await PCLDoc.GetDocumentAsync(
