@@ -10,10 +10,14 @@ namespace MobileApp.Tests;
 public class TemplateImportJobTests : IAsyncLifetime
 {
 	readonly AppDriver app = new();
-	readonly string pictures = Directory.CreateTempSubdirectory("issue12").FullName;
+	readonly string pictures = Directory.CreateTempSubdirectory("pictures").FullName;
 
 	public Task InitializeAsync() => app.InitializeAsync();
-	public Task DisposeAsync() => app.DisposeAsync();
+	public async Task DisposeAsync()
+	{
+		await app.DisposeAsync();
+		Directory.Delete(pictures, true);
+	}
 
 	string Picture(string name, int size = 900)
 	{
@@ -27,7 +31,10 @@ public class TemplateImportJobTests : IAsyncLifetime
 	{
 		app.Start();
 		app.SignIn();
-		app.Run("tap Clients");
+		// The folder list may still be loading when the tap returns.
+		string folders = app.Run("tap Clients");
+		for (int i = 0; i < 20 && !folders.Contains("row: Acme Corporation"); i++)
+			folders = app.Run("wait 250");
 		app.Run("tap \"Acme Corporation\"");
 	}
 
@@ -37,8 +44,7 @@ public class TemplateImportJobTests : IAsyncLifetime
 		return app.Run("answer " + choice);
 	}
 
-	string Next(string button = "Next") => Log(app.Run("tap " + button));
-	static string Log(string s) { File.AppendAllText("/tmp/issue12/testlog", s + "\n-----\n"); return s; }
+	string Next(string button = "Next") => app.Run("tap " + button);
 
 	/// <summary>Every message the wizard's overlay shows from now on; onMessage may tap the overlay.</summary>
 	List<string> WatchOverlay(Action<string, TapOutView> onMessage = null)
@@ -126,5 +132,59 @@ public class TemplateImportJobTests : IAsyncLifetime
 		Assert.All(held, h => Assert.Equal(200_004, h.Size));
 		Assert.Equal(["signed", "receipt.jpg"], held[0].Keywords);
 		Assert.Equal(["signed", "site.jpg"], held[1].Keywords);
+	}
+
+	[Fact]
+	public async Task ImportFromTrayDeletesTheTrayFileOnlyWhenAsked()
+	{
+		OpenFolder();
+		string tray = Path.Combine(app.Phone.DeviceFolder, "DocumentTray");
+		Directory.CreateDirectory(tray);
+		foreach (var name in new[] { "call-a", "call-b" })
+			File.WriteAllText(Path.Combine(tray, name + ".txt"), "notes of " + name);
+		foreach (var (name, keep) in new[] { ("call-a", false), ("call-b", true) })
+		{
+			New("Import From Tray");
+			app.Run("row " + name);
+			app.Run("row \"Customer Letter\"");
+			Next();
+			app.Run("type 7 " + name);
+			Assert.Contains("[5] switch: on", Next());
+			if (keep)
+				app.Run("toggle 5");
+			Assert.Contains("Document Filed", Next("File"));
+			Assert.Contains("Subject " + name, app.Run("answer Ok"));
+			Assert.Equal(keep, File.Exists(Path.Combine(tray, name + ".txt")));
+		}
+		Assert.Equal(2, (await Held(t => t.Contains("Subject call-"))).Count(h => h.Size == 15));
+	}
+
+	[Fact]
+	public async Task ImportMultipleFilesEachPhotoAndCancellingStopsTheFilesNotYetSent()
+	{
+		OpenFolder();
+		New("Import Multiple");
+		app.Run("photos " + Picture("p1.jpg") + " " + Picture("p2.jpg"));
+		app.Run("row \"Scanned Page\"");
+		Assert.Contains("Document(s) Filed", Next());
+		string list = app.Run("answer Ok");
+		Assert.Contains("row: p1.jpg Description Scan", list);
+		Assert.Contains("row: p2.jpg Description Scan", list);
+
+		New("Import Multiple");
+		app.Run("photos " + Picture("q1.jpg") + " " + Picture("q2.jpg") + " " + Picture("q3.jpg"));
+		app.Run("row \"Scanned Page\"");
+		bool tapped = false;
+		var overlay = WatchOverlay((message, view) =>
+		{
+			if (!tapped && message.StartsWith("On file 2 of 3"))
+			{
+				tapped = true;
+				TapOut(view);
+			}
+		});
+		Assert.Contains("Document(s) NOT Filed", Next());
+		Assert.Contains(overlay, m => m.StartsWith("On file 1 of 3") && m.EndsWith("Uploading 100%"));
+		Assert.Equal(["q1.jpg Description Scan"], (await Held(t => t.StartsWith("q"))).Select(h => h.Title));
 	}
 }
