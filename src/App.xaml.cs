@@ -667,7 +667,7 @@ namespace IxbeLio
 			try{
 				// When the in-place update succeeds, the detail is not touched and no cleanup
 				// runs.
-				if (!UpdatePageInPlaceIfPossible(ref PageRef))	//Some times the controls just can not be disposed during an on navigation batch of events -- we will try to update the controls instead
+				if (PageRef == null || !UpdatePageInPlaceIfPossible(ref PageRef))	//Some times the controls just can not be disposed during an on navigation batch of events -- we will try to update the controls instead
 				{
                     // Disposes the outgoing detail before it is replaced. Only the detail itself,
                     // or the top page of its navigation page, is disposed.
