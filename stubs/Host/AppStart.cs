@@ -5,6 +5,11 @@ namespace PhoneStandIn
 {
 	static class AppStart
 	{
-		public static Application Create() => new IxbeLio.App();
+		public static Application Create()
+		{
+			// A fresh phone: the split view an earlier app in this process set is not this one's.
+			IxbeLio.App.IsSplitView = false;
+			return new IxbeLio.App();
+		}
 	}
 }
