@@ -45,7 +45,10 @@ namespace Cabinet.Portable.Enumerations
 		LastAccessedDate = 6,
 		TemplateName = 7,
 		DocumentPages = 8,
-		DocumentIDandPageID = 9
+		DocumentIDandPageID = 9,
+		// The document settings page also offers these.
+		TabName = 10,
+		OriginalDate = 11
 	}
 
 	public enum NoteType

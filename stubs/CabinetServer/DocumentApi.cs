@@ -28,6 +28,9 @@ public static partial class ServerHost
 			var docs = state.Documents.Where(d => d.CabinetID == cabinetID && d.FolderID == folderID && d.ParentID == 0
 				&& (tabID == 0 || d.TabID == tabID) && match(d.Title));
 			var sorted = SortDocuments(state, docs, (DocumentSortOn)call.Arg<int>("SortOn")).ToList();
+			// The app sends the direction as the first reserved argument: 1 = descending.
+			if (call.Arg<int>("Reserved1") == 1)
+				sorted.Reverse();
 			var rows = pageSize > 0 ? sorted.Skip((page - 1) * pageSize).Take(pageSize) : sorted;
 			return rows.Select(d => ToModel(state, call.User, d, sorted.Count)).ToList();
 		});
@@ -484,6 +487,8 @@ public static partial class ServerHost
 		DocumentSortOn.TemplateName => docs.OrderBy(d => state.Templates.FirstOrDefault(t => t.TemplateID == d.TemplateID)?.Description ?? "", StringComparer.OrdinalIgnoreCase).ThenBy(d => d.Title, StringComparer.OrdinalIgnoreCase),
 		DocumentSortOn.DocumentPages => docs.OrderBy(d => d.PageCount).ThenBy(d => d.Title, StringComparer.OrdinalIgnoreCase),
 		DocumentSortOn.DocumentIDandPageID => docs.OrderBy(d => d.DocumentID),
+		DocumentSortOn.TabName => docs.OrderBy(d => state.Tabs.FirstOrDefault(t => t.TabID == d.TabID)?.Name ?? "", StringComparer.OrdinalIgnoreCase).ThenBy(d => d.Title, StringComparer.OrdinalIgnoreCase),
+		DocumentSortOn.OriginalDate => docs.OrderBy(d => d.OriginalDateTime).ThenBy(d => d.Title, StringComparer.OrdinalIgnoreCase),
 		_ => docs.OrderBy(d => d.Title, StringComparer.OrdinalIgnoreCase).ThenBy(d => d.DocumentID)
 	};
 

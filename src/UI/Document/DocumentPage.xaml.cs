@@ -393,6 +393,7 @@ namespace IxbeLio.UI.Document
                         MessagingCenter.Subscribe<IDirectoryIO, List<string>>(this, "ImportMultiplePhotos", async (x, arguments) =>
                         {
                             MessagingCenter.Unsubscribe<IDirectoryIO, List<string>>(this, "ImportMultiplePhotos");
+                MessagingCenter.Unsubscribe<DocumentSettingsPage>(this, "DocumentSettingsPageClosed");
                             if (arguments.Count > 0)
                             {
                                 TemplateMainPage tmpPage = new TemplateMainPage() { ImportType = TemplateMainPage.ImportTypeEnum.Camera, CabinetID = CurrentFolder.CabinetID, FolderID = CurrentFolder.FolderID };
@@ -658,6 +659,9 @@ namespace IxbeLio.UI.Document
 
                     // Closing the settings page may have changed what the breadcrumb and the
                     // search read, so the breadcrumb is rebuilt and the list reloaded from page 1.
+                    // The modal settings page hides this page, so this subscription is kept while
+                    // it is open (its close message comes before this page appears again).
+                    MessagingCenter.Unsubscribe<DocumentSettingsPage>(this, "DocumentSettingsPageClosed");
                     MessagingCenter.Subscribe<DocumentSettingsPage>(this, "DocumentSettingsPageClosed", (sender) =>
                     {
                         SetBreadCrumbs();
@@ -731,7 +735,6 @@ namespace IxbeLio.UI.Document
                         lstDocuments.ItemTapped -= lstDocuments_OnItemTapped;
                         lstDocuments.ItemAppearing -= lstDocuments_ItemAppearing;
                     }
-                    MessagingCenter.Unsubscribe<DocumentSettingsPage>(this, "DocumentSettingsPageClosed");
                     MessagingCenter.Unsubscribe<DocumentViewModel>(this, "ShowDocumentInformation");
                     MessagingCenter.Unsubscribe<string>(this, "PullToRefreshRequested");
                     MessagingCenter.Unsubscribe<string>(this, "LoadMoreRowsRequested");
@@ -874,45 +877,32 @@ namespace IxbeLio.UI.Document
         }
 
         /// <summary>
-        /// The setting is read as a column index from 0 to 9. Any other value sorts by document
-        /// type.
+        /// The setting is the position chosen in DocumentSettingsPage's sort picker: pairs of
+        /// ascending (even) and descending (odd) for title, tab name, original, create and modify
+        /// date time. The direction goes to the server as the first reserved argument (1 =
+        /// descending). Any other value sorts by title.
         /// </summary>
         private DocumentSortOn GetSortOnColumn()
         {
             try
             {
-                // 0 = Document TypeName; 1 = Title; 2 = Author; 3 = File Size;
-                // 4 = Date Created; 5 = Date Updated; 6 = Date Accessed; 7 = Template Name
-                // 8 = Name of pages (under Features in SellaLix); 9 = IDs (also under Features in SellaLix)
-                switch (Settings.SortDirectionForDocumentList)
+                switch (Settings.SortDirectionForDocumentList / 2)
                 {
-                    case 0: // Document TypeName
-                        return DocumentSortOn.DocumentType;
-                    case 1: // Title
-                        return DocumentSortOn.Title;
-                    case 2: // Author
-                        return DocumentSortOn.Author;
-                    case 3: // File Size
-                        return DocumentSortOn.FileSize;
-                    case 4: // Date Created
+                    case 1: // Tabname
+                        return DocumentSortOn.TabName;
+                    case 2: // Original Datetime
+                        return DocumentSortOn.OriginalDate;
+                    case 3: // Create Datetime
                         return DocumentSortOn.DateCreated;
-                    case 5: // Date Updated
+                    case 4: // Modify Datetime
                         return DocumentSortOn.DateUpdated;
-                    case 6: // Date Accessed
-                        return DocumentSortOn.LastAccessedDate;
-                    case 7: // Template Name
-                        return DocumentSortOn.TemplateName;
-                    case 8: // Name of Pages
-                        return DocumentSortOn.DocumentPages;
-                    case 9: // IDs
-                        return DocumentSortOn.DocumentIDandPageID;
-                    default:
-                        return DocumentSortOn.DocumentType;
+                    default: // Document Title
+                        return DocumentSortOn.Title;
                 }
             }
             catch (Exception)
             {
-                return DocumentSortOn.DocumentType;
+                return DocumentSortOn.Title;
             }
         }
 
@@ -990,7 +980,7 @@ namespace IxbeLio.UI.Document
 
                     this.CancelSource = new System.Threading.CancellationTokenSource();
                     var doc = new global::Cabinet.Portable.clsDocument();
-                    var Docs = await doc.GetDocumentsAsync(App.ServerURL, App.Token, this.CancelSource.Token, CurrentFolder.CabinetID, CurrentFolder.FolderID, string.Format("cmd:like:contains:{0}", paramText), LastUsedTabID, LastLoadedPage, PageSize, GetSortOnColumn(), 0, 0, "", "");
+                    var Docs = await doc.GetDocumentsAsync(App.ServerURL, App.Token, this.CancelSource.Token, CurrentFolder.CabinetID, CurrentFolder.FolderID, string.Format("cmd:like:contains:{0}", paramText), LastUsedTabID, LastLoadedPage, PageSize, GetSortOnColumn(), Settings.SortDirectionForDocumentList % 2, 0, "", "");
                     // This is cleared only once the server has answered, so a first request that
                     // is cancelled or throws leaves it set.
                     isFirstSearch = false;

@@ -34,7 +34,7 @@ namespace IxbeLio.UI.Document{
                 global::Cabinet.Portable.Models.TabModel[] TMs = await CT.GetTabsAsync(App.ServerURL, App.Token, default(System.Threading.CancellationToken), CabinetID);
                 var tabs = new System.Collections.Generic.List<ViewModels.TabViewModel>();
 
-                for (int x = 0; x < TMs.Length - 1; x++){
+                for (int x = 0; x < TMs.Length; x++){
                     tabs.Add(new ViewModels.TabViewModel(){CabinetID = TMs[x].CabinetID, 
                                                            Description = TMs[x].Description, 
                                                            Name = TMs[x].Name, 
