@@ -290,8 +290,9 @@ public static partial class ServerHost
 			case "checkindocument":
 			{
 				var doc = Require();
+				// A check-in refused (the document is checked out by another user) answers false, as the app's bool expects.
 				if (doc.StatusID == CheckedOut && doc.StatusUserID != user.UserID)
-					throw new ApiException(403, $"'{doc.Title}' is checked out by {UserName(state, doc.StatusUserID)}.");
+					return Results.Content("false", "application/json");
 				if (body.Length == 0)
 					throw new ApiException(400, "The checked-in file is empty.");
 				string extension = ServerState.TrimExtension(q["FileExtension"].ToString());

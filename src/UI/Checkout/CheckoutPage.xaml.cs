@@ -549,6 +549,7 @@ namespace IxbeLio.UI.Checkout
 
                         if (rtnResult)
                         {
+                            GlobalEvents.FireDocumentCheckOutActionEvent(GlobalEvents.CheckoutActionEnum.UndoCheckout, CheckoutModel.CabinetID, CheckoutModel.FolderID, CheckoutModel.DocumentID);
                             await DisplayAlert(App.NameOfApp, "Document checkout was undone.", "Ok");
                         }
                         else

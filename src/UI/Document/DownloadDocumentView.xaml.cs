@@ -90,7 +90,7 @@ namespace IxbeLio.UI.Document
                         {
                             // Other screens learn of the checkout only through this event. It is
                             // raised only when the server call reports success.
-                            GlobalEvents.FireDocumentCheckOutActionEvent(GlobalEvents.CheckoutActionEnum.Checkout, dInfo.CabinetID, dInfo.FolderID, dInfo.DocumentID);
+                            GlobalEvents.FireDocumentCheckOutActionEvent(GlobalEvents.CheckoutActionEnum.Checkout, dInfo.CabinetID, dInfo.FolderID, dInfo.DocumentID, 13, App.CabinetUserID, App.CabinetUserName);
                         }
                     }
 

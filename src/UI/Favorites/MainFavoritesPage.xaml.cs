@@ -661,6 +661,10 @@ namespace IxbeLio.UI.Favorites
 
                         // Remove From Favorite List
                         this.UnfilteredFavorites.Remove(SelectedFavoriteItem);
+
+                        // Send message to our list we toggled it (as the folder version does)
+                        SelectedFavoriteItem.ID = 0;
+                        MessagingCenter.Send<FavoriteViewModel>(JsonConvert.DeserializeObject(JsonConvert.SerializeObject(SelectedFavoriteItem), typeof(FavoriteViewModel)) as FavoriteViewModel, "FavoriteToggled");
                         break;
                 }
             }
