@@ -1,0 +1,170 @@
+using System.Text.RegularExpressions;
+using Cabinet.Portable;
+using Cabinet.Portable.Models.Document;
+
+namespace MobileApp.Tests;
+
+[Collection("App")]
+public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
+{
+	readonly AppDriver app = new();
+
+	public Task InitializeAsync() => app.InitializeAsync();
+	public Task DisposeAsync() => app.DisposeAsync();
+
+	/// <summary>The lines of a list row and its icons, from the row's text to the next row.</summary>
+	static string Row(string screen, string text)
+	{
+		var m = Regex.Match(screen, @"\[\d+\] row: " + Regex.Escape(text) + @"[^\n]*\n(    [^\n]*\n)*");
+		Assert.True(m.Success, "no row " + text + " in:\n" + screen);
+		return m.Value;
+	}
+
+	/// <summary>The number of a row's icon showing the picture.</summary>
+	static string Icon(string screen, string text, string picture) => Regex.Match(Row(screen, text), @"\[(\d+)\][^\n]*" + Regex.Escape(picture)).Groups[1].Value;
+
+	/// <summary>The document as the server holds it (read in a session of bob's).</summary>
+	async Task<(DocumentModel Doc, string Content)> OnServer(int cabinet, int document)
+	{
+		var session = await new clsSession().LoginAsync(app.Server.Url, default, "bob", "bob123", "RECORDS", "");
+		var doc = await new clsDocument().GetDocumentAsync(app.Server.Url, session.Token, default, cabinet, document);
+		using var reader = new StreamReader(await new clsDocument().DownloadDocumentAsync(app.Server.Url, session.Token, default, doc, null));
+		return (doc, reader.ReadToEnd());
+	}
+
+	string Section(string name)
+	{
+		app.Run("toolbar Menu");
+		return app.Run("tap " + name);
+	}
+
+	string BaxterDocuments()
+	{
+		app.Start();
+		app.SignIn();
+		app.Run("tap Clients");
+		return app.Run("row Baxter");
+	}
+
+	[Fact]
+	public void FavoritesAddedFromFolderAndDocumentMenusAreListedAndOpened()
+	{
+		app.Start();
+		app.SignIn();
+		string s = app.Run("tap Clients");
+		app.Run("tap " + Icon(s, "Baxter", "folder"));
+		Assert.Contains("favorite.png", Row(app.Run("answer Favorite"), "Baxter"));
+		s = app.Run("row Baxter");
+		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		Assert.Contains("favorite.png", Row(app.Run("answer Favorite"), "Framework agreement"));
+
+		s = Section("Favorites");
+		Assert.Contains("Baxter & Sons | Folder", s);
+		Assert.Contains("Framework agreement | Document", s);
+		Assert.Contains("[DocPreviewPage]", app.Run("row \"Framework agreement\""));
+		app.Run("back");
+		s = app.Run("row \"Baxter & Sons\"");
+		Assert.Contains("[DocumentPage]", s);
+		Assert.Contains("Invoice 1002", s);
+	}
+
+	[Fact]
+	public void RemovingADocumentFavoriteInFavoritesClearsItsMarkerOnAnOpenList()
+	{
+		app.Start();
+		app.SignIn();
+		app.Run("tap Clients");
+		Assert.Contains("favorite.png", Row(app.Run("row Acme"), "Service contract"));
+		string s = Section("Favorites");
+		app.Run("tap " + Icon(s, "Service contract", "pdf.png"));
+		Assert.DoesNotContain("Service contract", app.Run("answer Remove Favorite"));
+		Assert.DoesNotContain("favorite.png", Row(Section("Cabinets"), "Service contract"));
+	}
+
+	[Fact]
+	public async Task CheckoutIsListedAndTheFileOpenedWithTheAppIsCheckedIn()
+	{
+		string s = BaxterDocuments();
+		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		s = app.Run("answer Checkout");
+		string file = Path.Combine(app.Phone.DeviceFolder, "Documents", "Framework agreementCID1DID8.pdf");
+		Assert.Contains("opened in another app: " + file, s);
+		var (doc, _) = await OnServer(1, 8);
+		Assert.Equal((13, 1), (doc.StatusID, doc.StatusUserID));
+		Assert.Contains("Undo Checkout", app.Run("tap " + Icon(s, "Framework agreement", "pdf.png")));
+		app.Run("cancel");
+		Assert.Contains("Framework agreement | Checked Out | alice", Section("Checkout"));
+
+		File.WriteAllText(file, "%PDF-1.4 version two");
+		Assert.Contains("Document checked in.", app.Run("open \"" + file + "\""));
+		Assert.Contains("(no rows)", app.Run("answer Ok"));
+		var (after, content) = await OnServer(1, 8);
+		Assert.Equal((0, "%PDF-1.4 version two"), (after.StatusID, content));
+	}
+
+	[Fact]
+	public async Task UndoInTheCheckoutSectionDropsTheRowAndTheServerCheckout()
+	{
+		string s = BaxterDocuments();
+		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		app.Run("answer Checkout");
+		s = Section("Checkout");
+		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		app.Run("answer Undo Checkout");
+		app.Run("answer No");
+		Assert.Contains("Framework agreement | Checked Out", app.Run("screen"));
+		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		app.Run("answer Undo Checkout");
+		Assert.Contains("Document checkout was undone.", app.Run("answer Yes"));
+		Assert.Contains("(no rows)", app.Run("answer Ok"));
+		Assert.Equal(0, (await OnServer(1, 8)).Doc.StatusID);
+	}
+
+	[Fact]
+	public async Task ARefusedCheckInOffersTheFileToTheTrayIntact()
+	{
+		app.Start();
+		app.SignIn();
+		// Invoice 1002 is checked out by bob.
+		string file = Path.Combine(app.Phone.DeviceFolder, "Invoice 1002CID1DID7.pdf");
+		File.WriteAllText(file, "alice's edits");
+		Assert.Contains("Do you want to copy the file to the Tray", app.Run("open \"" + file + "\""));
+		app.Run("answer Yes");
+		Assert.Equal("alice's edits", File.ReadAllText(Path.Combine(app.Phone.DeviceFolder, "DocumentTray", "Invoice 1002CID1DID7.pdf")));
+		Assert.NotEqual("alice's edits", (await OnServer(1, 7)).Content);
+		Assert.Contains("Invoice 1002CID1DID7", Section("Tray"));
+	}
+
+	[Fact]
+	public void TrayListsDeletesAndImportsItsFiles()
+	{
+		app.Start();
+		string tray = Path.Combine(app.Phone.DeviceFolder, "DocumentTray");
+		Directory.CreateDirectory(tray);
+		File.WriteAllText(Path.Combine(tray, "notes.txt"), "some notes");
+		File.WriteAllText(Path.Combine(tray, "scan.pdf"), "%PDF-1.4 scan");
+		app.SignIn();
+		string s = Section("Tray");
+		Assert.Contains("txt.png", Row(s, "notes"));
+		Assert.Contains("pdf.png", Row(s, "scan"));
+		app.Run("tap " + Icon(s, "notes", "txt.png"));
+		app.Run("answer Delete");
+		Assert.DoesNotContain("notes", app.Run("answer Ok"));
+		Assert.False(File.Exists(Path.Combine(tray, "notes.txt")));
+
+		app.Run("toolbar Menu");
+		app.Run("tap Cabinets");
+		app.Run("tap Clients");
+		app.Run("row Acme");
+		app.Run("tap New");
+		Assert.Contains("[DocumentTrayPage]", app.Run("answer Import From Tray"));
+		s = app.Run("row scan");
+		Assert.True(s.Contains("[TemplateMainPage]"), s);
+		app.Run("row Scanned");
+		app.Run("tap Next");
+		app.Run("type 5 scanned");
+		app.Run("tap Next");
+		Assert.Contains("Document Filed", app.Run("tap File"));
+		Assert.Contains("scanned", app.Run("answer Ok"));
+	}
+}
