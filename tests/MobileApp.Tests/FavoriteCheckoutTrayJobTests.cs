@@ -26,11 +26,13 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 	/// <summary>The document as the server holds it (read in a session of bob's).</summary>
 	async Task<(DocumentModel Doc, string Content)> OnServer(int cabinet, int document)
 	{
-		var session = await new clsSession().LoginAsync(app.Server.Url, default, "bob", "bob123", "RECORDS", "");
-		var doc = await new clsDocument().GetDocumentAsync(app.Server.Url, session.Token, default, cabinet, document);
-		using var reader = new StreamReader(await new clsDocument().DownloadDocumentAsync(app.Server.Url, session.Token, default, doc, null));
+		string token = await Bob();
+		var doc = await new clsDocument().GetDocumentAsync(app.Server.Url, token, default, cabinet, document);
+		using var reader = new StreamReader(await new clsDocument().DownloadDocumentAsync(app.Server.Url, token, default, doc, null));
 		return (doc, reader.ReadToEnd());
 	}
+
+	async Task<string> Bob() => (await new clsSession().LoginAsync(app.Server.Url, default, "bob", "bob123", "RECORDS", "")).Token;
 
 	string Section(string name)
 	{
@@ -118,6 +120,17 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 		Assert.Contains("Document checkout was undone.", app.Run("answer Yes"));
 		Assert.Contains("(no rows)", app.Run("answer Ok"));
 		Assert.Equal(0, (await OnServer(1, 8)).Doc.StatusID);
+	}
+
+	[Fact]
+	public async Task CheckingOutADocumentTakenMeanwhileIsRefusedAndLeavesThePageFree()
+	{
+		string s = BaxterDocuments();
+		Assert.True(await new clsCheckout().CheckoutDocumentAsync(app.Server.Url, await Bob(), default, 1, 8, "bob's"));
+		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		Assert.Contains("Document not checked out for edit.", app.Run("answer Checkout"));
+		Assert.DoesNotContain("Please Wait", app.Run("answer Ok"));
+		Assert.Equal(2, (await OnServer(1, 8)).Doc.StatusUserID);
 	}
 
 	[Fact]

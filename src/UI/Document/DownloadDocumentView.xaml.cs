@@ -96,6 +96,7 @@ namespace IxbeLio.UI.Document
 
                     if (blnCO == false)
                     {
+                        PBackDL(100, 100);
                         await Application.Current.MainPage.DisplayAlert(App.NameOfApp, "Document not checked out for edit.", "Ok");
                         return;
                     }
