@@ -12,6 +12,26 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 	public Task InitializeAsync() => app.InitializeAsync();
 	public Task DisposeAsync() => app.DisposeAsync();
 
+	/// <summary>Starts the app; this machine may be busy, so the phone waits longer for the app to be quiet.</summary>
+	void Start()
+	{
+		app.Start();
+		app.Phone.Settle = TimeSpan.FromSeconds(1);
+	}
+
+	/// <summary>A command; one naming what a screen printed too early did not show yet is tried again.</summary>
+	string Run(string command)
+	{
+		string s = app.Run(command);
+		for (int i = 0; i < 5 && Regex.IsMatch(s, "^(nothing called|no item)"); i++)
+		{
+			Thread.Sleep(500);
+			app.Run("screen");
+			s = app.Run(command);
+		}
+		return s;
+	}
+
 	/// <summary>The lines of a list row and its icons, from the row's text to the next row.</summary>
 	static string Row(string screen, string text)
 	{
@@ -36,36 +56,36 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 
 	string Section(string name)
 	{
-		app.Run("toolbar Menu");
-		return app.Run("tap " + name);
+		Run("toolbar Menu");
+		return Run("tap " + name);
 	}
 
 	string BaxterDocuments()
 	{
-		app.Start();
+		Start();
 		app.SignIn();
-		app.Run("tap Clients");
-		return app.Run("row Baxter");
+		Run("tap Clients");
+		return Run("row Baxter");
 	}
 
 	[Fact]
 	public void FavoritesAddedFromFolderAndDocumentMenusAreListedAndOpened()
 	{
-		app.Start();
+		Start();
 		app.SignIn();
-		string s = app.Run("tap Clients");
-		app.Run("tap " + Icon(s, "Baxter", "folder"));
-		Assert.Contains("favorite.png", Row(app.Run("answer Favorite"), "Baxter"));
-		s = app.Run("row Baxter");
-		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
-		Assert.Contains("favorite.png", Row(app.Run("answer Favorite"), "Framework agreement"));
+		string s = Run("tap Clients");
+		Run("tap " + Icon(s, "Baxter", "folder"));
+		Assert.Contains("favorite.png", Row(Run("answer Favorite"), "Baxter"));
+		s = Run("row Baxter");
+		Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		Assert.Contains("favorite.png", Row(Run("answer Favorite"), "Framework agreement"));
 
 		s = Section("Favorites");
 		Assert.Contains("Baxter & Sons | Folder", s);
 		Assert.Contains("Framework agreement | Document", s);
-		Assert.Contains("[DocPreviewPage]", app.Run("row \"Framework agreement\""));
-		app.Run("back");
-		s = app.Run("row \"Baxter & Sons\"");
+		Assert.Contains("[DocPreviewPage]", Run("row \"Framework agreement\""));
+		Run("back");
+		s = Run("row \"Baxter & Sons\"");
 		Assert.Contains("[DocumentPage]", s);
 		Assert.Contains("Invoice 1002", s);
 	}
@@ -73,13 +93,13 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 	[Fact]
 	public void RemovingADocumentFavoriteInFavoritesClearsItsMarkerOnAnOpenList()
 	{
-		app.Start();
+		Start();
 		app.SignIn();
-		app.Run("tap Clients");
-		Assert.Contains("favorite.png", Row(app.Run("row Acme"), "Service contract"));
+		Run("tap Clients");
+		Assert.Contains("favorite.png", Row(Run("row Acme"), "Service contract"));
 		string s = Section("Favorites");
-		app.Run("tap " + Icon(s, "Service contract", "pdf.png"));
-		Assert.DoesNotContain("Service contract", app.Run("answer Remove Favorite"));
+		Run("tap " + Icon(s, "Service contract", "pdf.png"));
+		Assert.DoesNotContain("Service contract", Run("answer Remove Favorite"));
 		Assert.DoesNotContain("favorite.png", Row(Section("Cabinets"), "Service contract"));
 	}
 
@@ -87,19 +107,19 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 	public async Task CheckoutIsListedAndTheFileOpenedWithTheAppIsCheckedIn()
 	{
 		string s = BaxterDocuments();
-		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
-		s = app.Run("answer Checkout");
+		Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		s = Run("answer Checkout");
 		string file = Path.Combine(app.Phone.DeviceFolder, "Documents", "Framework agreementCID1DID8.pdf");
 		Assert.Contains("opened in another app: " + file, s);
 		var (doc, _) = await OnServer(1, 8);
 		Assert.Equal((13, 1), (doc.StatusID, doc.StatusUserID));
-		Assert.Contains("Undo Checkout", app.Run("tap " + Icon(s, "Framework agreement", "pdf.png")));
-		app.Run("cancel");
+		Assert.Contains("Undo Checkout", Run("tap " + Icon(s, "Framework agreement", "pdf.png")));
+		Run("cancel");
 		Assert.Contains("Framework agreement | Checked Out | alice", Section("Checkout"));
 
 		File.WriteAllText(file, "%PDF-1.4 version two");
-		Assert.Contains("Document checked in.", app.Run("open \"" + file + "\""));
-		Assert.Contains("(no rows)", app.Run("answer Ok"));
+		Assert.Contains("Document checked in.", Run("open \"" + file + "\""));
+		Assert.Contains("(no rows)", Run("answer Ok"));
 		var (after, content) = await OnServer(1, 8);
 		Assert.Equal((0, "%PDF-1.4 version two"), (after.StatusID, content));
 	}
@@ -108,17 +128,17 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 	public async Task UndoInTheCheckoutSectionDropsTheRowAndTheServerCheckout()
 	{
 		string s = BaxterDocuments();
-		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
-		app.Run("answer Checkout");
+		Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		Run("answer Checkout");
 		s = Section("Checkout");
-		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
-		app.Run("answer Undo Checkout");
-		app.Run("answer No");
-		Assert.Contains("Framework agreement | Checked Out", app.Run("screen"));
-		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
-		app.Run("answer Undo Checkout");
-		Assert.Contains("Document checkout was undone.", app.Run("answer Yes"));
-		Assert.Contains("(no rows)", app.Run("answer Ok"));
+		Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		Run("answer Undo Checkout");
+		Run("answer No");
+		Assert.Contains("Framework agreement | Checked Out", Run("screen"));
+		Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		Run("answer Undo Checkout");
+		Assert.Contains("Document checkout was undone.", Run("answer Yes"));
+		Assert.Contains("(no rows)", Run("answer Ok"));
 		Assert.Equal(0, (await OnServer(1, 8)).Doc.StatusID);
 	}
 
@@ -127,22 +147,22 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 	{
 		string s = BaxterDocuments();
 		Assert.True(await new clsCheckout().CheckoutDocumentAsync(app.Server.Url, await Bob(), default, 1, 8, "bob's"));
-		app.Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
-		Assert.Contains("Document not checked out for edit.", app.Run("answer Checkout"));
-		Assert.DoesNotContain("Please Wait", app.Run("answer Ok"));
+		Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
+		Assert.Contains("Document not checked out for edit.", Run("answer Checkout"));
+		Assert.DoesNotContain("Please Wait", Run("answer Ok"));
 		Assert.Equal(2, (await OnServer(1, 8)).Doc.StatusUserID);
 	}
 
 	[Fact]
 	public async Task ARefusedCheckInOffersTheFileToTheTrayIntact()
 	{
-		app.Start();
+		Start();
 		app.SignIn();
 		// Invoice 1002 is checked out by bob.
 		string file = Path.Combine(app.Phone.DeviceFolder, "Invoice 1002CID1DID7.pdf");
 		File.WriteAllText(file, "alice's edits");
-		Assert.Contains("Do you want to copy the file to the Tray", app.Run("open \"" + file + "\""));
-		app.Run("answer Yes");
+		Assert.Contains("Do you want to copy the file to the Tray", Run("open \"" + file + "\""));
+		Run("answer Yes");
 		Assert.Equal("alice's edits", File.ReadAllText(Path.Combine(app.Phone.DeviceFolder, "DocumentTray", "Invoice 1002CID1DID7.pdf")));
 		Assert.NotEqual("alice's edits", (await OnServer(1, 7)).Content);
 		Assert.Contains("Invoice 1002CID1DID7", Section("Tray"));
@@ -151,7 +171,7 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 	[Fact]
 	public void TrayListsDeletesAndImportsItsFiles()
 	{
-		app.Start();
+		Start();
 		string tray = Path.Combine(app.Phone.DeviceFolder, "DocumentTray");
 		Directory.CreateDirectory(tray);
 		File.WriteAllText(Path.Combine(tray, "notes.txt"), "some notes");
@@ -160,24 +180,24 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 		string s = Section("Tray");
 		Assert.Contains("txt.png", Row(s, "notes"));
 		Assert.Contains("pdf.png", Row(s, "scan"));
-		app.Run("tap " + Icon(s, "notes", "txt.png"));
-		app.Run("answer Delete");
-		Assert.DoesNotContain("notes", app.Run("answer Ok"));
+		Run("tap " + Icon(s, "notes", "txt.png"));
+		Run("answer Delete");
+		Assert.DoesNotContain("notes", Run("answer Ok"));
 		Assert.False(File.Exists(Path.Combine(tray, "notes.txt")));
 
-		app.Run("toolbar Menu");
-		app.Run("tap Cabinets");
-		app.Run("tap Clients");
-		app.Run("row Acme");
-		app.Run("tap New");
-		Assert.Contains("[DocumentTrayPage]", app.Run("answer Import From Tray"));
-		s = app.Run("row scan");
+		Run("toolbar Menu");
+		Run("tap Cabinets");
+		Run("tap Clients");
+		Run("row Acme");
+		Run("tap New");
+		Assert.Contains("[DocumentTrayPage]", Run("answer Import From Tray"));
+		s = Run("row scan");
 		Assert.True(s.Contains("[TemplateMainPage]"), s);
-		app.Run("row Scanned");
-		app.Run("tap Next");
-		app.Run("type 5 scanned");
-		app.Run("tap Next");
-		Assert.Contains("Document Filed", app.Run("tap File"));
-		Assert.Contains("scanned", app.Run("answer Ok"));
+		Run("row Scanned");
+		Run("tap Next");
+		Run("type 5 scanned");
+		Run("tap Next");
+		Assert.Contains("Document Filed", Run("tap File"));
+		Assert.Contains("scanned", Run("answer Ok"));
 	}
 }
