@@ -90,12 +90,13 @@ namespace IxbeLio.UI.Document
                         {
                             // Other screens learn of the checkout only through this event. It is
                             // raised only when the server call reports success.
-                            GlobalEvents.FireDocumentCheckOutActionEvent(GlobalEvents.CheckoutActionEnum.Checkout, dInfo.CabinetID, dInfo.FolderID, dInfo.DocumentID);
+                            GlobalEvents.FireDocumentCheckOutActionEvent(GlobalEvents.CheckoutActionEnum.Checkout, dInfo.CabinetID, dInfo.FolderID, dInfo.DocumentID, 13, App.CabinetUserID, App.CabinetUserName);
                         }
                     }
 
                     if (blnCO == false)
                     {
+                        PBackDL(100, 100);
                         await Application.Current.MainPage.DisplayAlert(App.NameOfApp, "Document not checked out for edit.", "Ok");
                         return;
                     }
