@@ -430,7 +430,7 @@ namespace IxbeLio.UI.Workflow
                 // The tapped row is highlighted before the awaited claim check and again after
                 // navigation.
                 SetSelectedWorkflowItem(ref SelectedWFVMItem);
-                await CheckFirstTouch(SelectedWFVMItem);
+                if (await CheckFirstTouch(SelectedWFVMItem) == false) return;
 
                 switch (SelectedWFVMItem.Type)
                 {

@@ -91,10 +91,8 @@ namespace IxbeLio.UI.Workflow
 				// GetCancellationToken makes a new source on every read, so only the most recent
 				// request can be cancelled from the tap-out view.
 				string WFTraceJSONStr = await ctl.GetTraceAsync(App.ServerURL, App.Token, GetCancellationToken, WorkFlowViewMdl.WorkFlowID);
-				// The trace arrives as a JSON string; it is serialized again and then
-				// deserialized, so its content must be a JSON array of trace entries for the cast
-				// to succeed.
-				string SerializedResult = JsonConvert.SerializeObject(WFTraceJSONStr);
+				// The trace arrives as a JSON string: a JSON array of trace entries.
+				string SerializedResult = WFTraceJSONStr;
 				List<TraceViewModel> TraceList = (List<TraceViewModel>)JsonConvert.DeserializeObject(SerializedResult, typeof(List<TraceViewModel>));
 				if (TraceList != null)
 				{
@@ -474,9 +472,9 @@ namespace IxbeLio.UI.Workflow
 		{
 			try
 			{
-				// ApproveAndFile never asks for a destination; it always sends to folder ID 0. A
-				// destination picked earlier is overwritten.
-				if (ActionTypeRequestedOnLoad == WorkflowActionType.ApproveAndFile)
+				// ApproveAndFile and RejectAndFile never ask for a destination; they always send to
+				// folder ID 0. A destination picked earlier is overwritten.
+				if (ActionTypeRequestedOnLoad == WorkflowActionType.ApproveAndFile || ActionTypeRequestedOnLoad == WorkflowActionType.RejectAndFile)
 				{
 					SelectedSendToMdl = new WorkflowSendToViewModel() { ID = 0, Type = WorkflowDestinationType.Folder };
 				}
