@@ -688,7 +688,7 @@ namespace IxbeLio.UI.Workflow
             try
             {
                 SetSelectedWorkflowItem(ref SelectedWFVMItem);
-                await CheckFirstTouch(SelectedWFVMItem);
+                if (await CheckFirstTouch(SelectedWFVMItem) == false) return;
 
                 if (SelectedWFVMItem.Type == WorkFlowType.Folder)
                 {
