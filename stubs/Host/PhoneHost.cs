@@ -57,7 +57,7 @@ namespace PhoneStandIn
 			loop.AfterEach = () =>
 			{
 				AfterWork();
-				indicatorRunning = VisiblePageOnMain() is Page page && ((IElementController)page).Descendants().OfType<ActivityIndicator>().Any(a => a.IsRunning && Shown(a));
+				indicatorRunning = dialogs.Count == 0 && VisiblePageOnMain() is Page page && ((IElementController)page).Descendants().OfType<ActivityIndicator>().Any(a => a.IsRunning && Shown(a));
 			};
 			loop.Start();
 			loop.Invoke(() =>
@@ -86,7 +86,7 @@ namespace PhoneStandIn
 		/// <summary>Waits until the app is quiet (see Settle); false if MaxWait passed first.</summary>
 		public bool WaitIdle() => loop.WaitIdle(Settle, MaxWait, () => HttpWatch.Open + (indicatorRunning ? 1 : 0));
 
-		/// <summary>True while the visible page shows a running activity indicator: the app is still at work.</summary>
+		/// <summary>True while the visible page shows a running activity indicator and no dialog waits for the person: the app is still at work.</summary>
 		volatile bool indicatorRunning;
 
 		static bool Shown(Element element)

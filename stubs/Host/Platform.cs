@@ -142,6 +142,11 @@ namespace PhoneStandIn
 			{
 				args.Result = true;
 				((IElementController)visual).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, args.Focus);
+				// A focused date picker opens the platform's date dialog, even when the picker itself is hidden.
+				if (args.Focus && visual is DatePicker date)
+					dialogs.Add(new Dialog { Kind = "date picker", Title = "pick a date", TakesText = true, Hint = "answer with: answer yyyy-mm-dd | cancel",
+						Text = text => { date.Date = DateTime.ParseExact(text.Trim(), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture); SetFocus(date, false); },
+						Cancel = () => SetFocus(date, false) });
 			};
 			if (visual is ScrollView scroll)
 			{

@@ -398,11 +398,10 @@ namespace IxbeLio.UI.Folder
                     }
                     else
                     {
-                        // The edit path also checks folderCreate, not folderEdit. The picker list,
-                        // however, offers classes from both lists.
-                        if (!await DoWeHaveRightsToTheSelectedClass(global::Cabinet.Portable.Enumerations.enumRights.folderCreate))
+                        // The edit path checks folderEdit rights to the selected class.
+                        if (!await DoWeHaveRightsToTheSelectedClass(global::Cabinet.Portable.Enumerations.enumRights.folderEdit))
                         {
-                            await DisplayAlert(App.NameOfApp, "You do not have create rights for this class.", "Ok");
+                            await DisplayAlert(App.NameOfApp, "You do not have edit rights for this class.", "Ok");
                         }
                         else
                         {   

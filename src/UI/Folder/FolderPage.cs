@@ -310,6 +310,8 @@ namespace IxbeLio.UI.Folder
 																	  FolderID);
 
 					theModel.CabinetInfo = CurrentCabinetMdl;
+					theModel.DisplayIndexA = this.GetSortIndexID();
+					theModel.DisplayIndexB = this.GetReferenceIndexID();
 
 					FolderList.Insert(0, FolderViewModel.ConvertModelToViewModel(theModel));
 				}
