@@ -49,6 +49,10 @@ namespace PhoneStandIn
 			this.tablet = tablet;
 			Directory.CreateDirectory(DeviceFolder);
 			HttpWatch.Install();
+			// The caller blocks a pool thread while it waits for the app; the app's Task.Delay
+			// continuations must not wait for the pool to grow (500 ms a thread on a small machine).
+			ThreadPool.GetMinThreads(out int workers, out int ports);
+			ThreadPool.SetMinThreads(Math.Max(workers, 16), ports);
 			loop.Unhandled = e =>
 			{
 				Notice("exception: " + e.GetType().Name + ": " + e.Message);
