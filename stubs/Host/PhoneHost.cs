@@ -49,6 +49,10 @@ namespace PhoneStandIn
 			this.tablet = tablet;
 			Directory.CreateDirectory(DeviceFolder);
 			HttpWatch.Install();
+			// The caller blocks a pool thread while it waits for the app; the app's Task.Delay
+			// continuations must not wait for the pool to grow (500 ms a thread on a small machine).
+			ThreadPool.GetMinThreads(out int workers, out int ports);
+			ThreadPool.SetMinThreads(Math.Max(workers, 16), ports);
 			loop.Unhandled = e =>
 			{
 				Notice("exception: " + e.GetType().Name + ": " + e.Message);
@@ -87,7 +91,7 @@ namespace PhoneStandIn
 		/// <summary>Waits until the app is quiet (see Settle); false if MaxWait passed first.</summary>
 		public bool WaitIdle() => loop.WaitIdle(Settle, MaxWait, () => HttpWatch.Open + (indicatorRunning ? 1 : 0));
 
-		/// <summary>True while the visible page shows a running activity indicator: the app is still at work.</summary>
+		/// <summary>True while the visible page shows a running activity indicator and no dialog waits for the person: the app is still at work.</summary>
 		volatile bool indicatorRunning;
 
 		static bool Shown(Element element)
