@@ -47,8 +47,6 @@ public class CabinetFolderJobTests : IAsyncLifetime
 
 	string SignIn(bool tablet = false, string user = "alice", string password = "alice123")
 	{
-		// A new process starts with the phone layout; a tablet run before this one in the process set it.
-		IxbeLio.App.IsSplitView = false;
 		app.Start(tablet);
 		app.SignIn(user, password);
 		return Run("screen");
