@@ -57,7 +57,8 @@ namespace PhoneStandIn
 			loop.AfterEach = () =>
 			{
 				AfterWork();
-				indicatorRunning = VisiblePageOnMain() is Page page && ((IElementController)page).Descendants().OfType<ActivityIndicator>().Any(a => a.IsRunning && Shown(a));
+				// An open alert waits for the person, even while the page behind it shows a busy indicator.
+				indicatorRunning = dialogs.Count == 0 && VisiblePageOnMain() is Page page && ((IElementController)page).Descendants().OfType<ActivityIndicator>().Any(a => a.IsRunning && Shown(a));
 			};
 			loop.Start();
 			loop.Invoke(() =>
