@@ -121,7 +121,8 @@ namespace IxbeLio
                     {
                         Settings.UserName = UserName;
                         Settings.RememberPassword = this.swRememberPassword.IsToggled;
-                        Settings.Password = this.swRememberPassword.IsToggled ? Password : string.Empty;
+                        // Kept either way: fingerprint unlock copies it; the pages prefill it only when remembered.
+                        Settings.Password = Password;
                     }
                     Settings.LastLoginAttemptFailed = false;
 
