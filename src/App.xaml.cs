@@ -113,15 +113,15 @@ namespace IxbeLio
         #region "Handle Incomming File"
         /// <summary>
         /// Runs when the shared library raises its global invalid-token event. While the login page
-        /// is showing it does nothing, so a repeated expiry does not stack another re-sign-in
-        /// screen on top. Otherwise it saves the current page so SetPageBackToLastPage or ReLoginOk
+        /// or the re-sign-in page is showing it does nothing, so a repeated expiry does not stack
+        /// another re-sign-in screen on top. Otherwise it saves the current page so SetPageBackToLastPage or ReLoginOk
         /// can bring the user back after signing in again.
         /// </summary>
         void HandleGlobalInvalidTokenEvent(object sender, EventArgs e)
 		{
 			// This is an exact type comparison, so a page derived from LoginPage would not count
 			// as the login page and would be replaced.
-			if (MainPage.GetType() != typeof(LoginPage))
+			if (MainPage.GetType() != typeof(LoginPage) && !(MainPage is HandleInvalidTokenPage))
 			{
                 // Tablet layouts are MasterDetailPage instances and phone layouts are navigation
                 // pages. Exactly one of the two saved references is set and the other is cleared,

@@ -78,6 +78,13 @@ namespace PhoneStandIn
 				Hooks.Install(this);
 				app = createApp();
 				Application.Current = app;
+				// As on Android, each main page gets a fresh platform: modal pages shown over the old one are gone.
+				app.NavigationProxy.Inner = new PlatformModals();
+				app.PropertyChanged += (sender, e) =>
+				{
+					if (e.PropertyName == nameof(Application.MainPage))
+						app.NavigationProxy.Inner = new PlatformModals();
+				};
 				app.SendStart();
 				return 0;
 			});

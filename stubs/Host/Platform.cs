@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -220,5 +221,38 @@ namespace PhoneStandIn
 				dialogs.Add(dialog);
 			}));
 		}
+	}
+
+	/// <summary>The platform's modal stack for one main page (Android starts a fresh one when the main page changes).</summary>
+	sealed class PlatformModals : INavigation
+	{
+		readonly List<Page> modals = new List<Page>();
+
+		public IReadOnlyList<Page> ModalStack => modals;
+		public IReadOnlyList<Page> NavigationStack => new List<Page>();
+
+		public Task PushModalAsync(Page modal) => PushModalAsync(modal, true);
+		public Task PushModalAsync(Page modal, bool animated)
+		{
+			modals.Add(modal);
+			return Task.CompletedTask;
+		}
+
+		public Task<Page> PopModalAsync() => PopModalAsync(true);
+		public Task<Page> PopModalAsync(bool animated)
+		{
+			var modal = modals[modals.Count - 1];
+			modals.RemoveAt(modals.Count - 1);
+			return Task.FromResult(modal);
+		}
+
+		public void InsertPageBefore(Page page, Page before) => throw new InvalidOperationException("use a NavigationPage");
+		public Task<Page> PopAsync() => throw new InvalidOperationException("use a NavigationPage");
+		public Task<Page> PopAsync(bool animated) => throw new InvalidOperationException("use a NavigationPage");
+		public Task PopToRootAsync() => throw new InvalidOperationException("use a NavigationPage");
+		public Task PopToRootAsync(bool animated) => throw new InvalidOperationException("use a NavigationPage");
+		public Task PushAsync(Page page) => throw new InvalidOperationException("use a NavigationPage");
+		public Task PushAsync(Page page, bool animated) => throw new InvalidOperationException("use a NavigationPage");
+		public void RemovePage(Page page) => throw new InvalidOperationException("use a NavigationPage");
 	}
 }

@@ -114,6 +114,22 @@ public class ShellJobTests : IAsyncLifetime
 		Assert.Contains("Service contract", app.Run("refresh"));
 	}
 
+	[Fact]
+	public async Task SeveralCallsRefusedAtOnceAskOnceAndLeadBackToThePage()
+	{
+		app.Start();
+		app.SignIn();
+		app.Run("row Clients");
+		app.Run("row Acme");
+		app.Run("tap New");
+		app.Run("answer New");
+		await new Cabinet.Portable.clsSession().LogoutAsync(app.Server.Url, App.Token);
+		// The template's specifications page loads its pickers with calls made side by side.
+		Assert.Contains("[HandleInvalidTokenPage]", app.Run("row \"Customer Letter\""));
+		app.Run("type Password alice123");
+		Assert.Contains("[DocumentPage]", app.Run("tap Login"));
+	}
+
 	[Theory]
 	[InlineData(false)]
 	[InlineData(true)]
