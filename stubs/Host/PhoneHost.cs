@@ -58,7 +58,8 @@ namespace PhoneStandIn
 			{
 				AfterWork();
 				// An open alert waits for the person, even while the page behind it shows a busy indicator.
-				indicatorRunning = dialogs.Count == 0 && VisiblePageOnMain() is Page page && ((IElementController)page).Descendants().OfType<ActivityIndicator>().Any(a => a.IsRunning && Shown(a));
+				// In a split view the list page's indicator is on the screen as well as the detail page's.
+				indicatorRunning = dialogs.Count == 0 && OnScreenContentPages().Any(page => ((IElementController)page).Descendants().OfType<ActivityIndicator>().Any(a => a.IsRunning && Shown(a)));
 			};
 			loop.Start();
 			loop.Invoke(() =>
@@ -144,6 +145,15 @@ namespace PhoneStandIn
 
 		/// <summary>The content page the person sees (the detail one in a split view).</summary>
 		public Page VisiblePage => loop.Invoke(VisiblePageOnMain);
+
+		IEnumerable<Page> OnScreenContentPages()
+		{
+			var pages = new List<Page>();
+			var top = TopRoot;
+			if (top != null)
+				Rendered(top, pages);
+			return pages.OfType<ContentPage>();
+		}
 
 		internal Page VisiblePageOnMain()
 		{

@@ -11,6 +11,10 @@ public class ShellJobTests : IAsyncLifetime
 {
 	readonly AppDriver app = new();
 
+	// The app's Task.Delay continuations need a pool thread while test threads wait on the phone;
+	// with the library tests running beside these, a starved pool let a command end before them.
+	static ShellJobTests() => ThreadPool.SetMinThreads(Math.Max(16, Environment.ProcessorCount), 16);
+
 	public Task InitializeAsync()
 	{
 		ResetSettings();
