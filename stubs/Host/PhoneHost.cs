@@ -61,8 +61,9 @@ namespace PhoneStandIn
 			loop.AfterEach = () =>
 			{
 				AfterWork();
-				// An open dialog waits for the person, so an indicator behind it is not work going on.
-				indicatorRunning = dialogs.Count == 0 && VisiblePageOnMain() is Page page && ((IElementController)page).Descendants().OfType<ActivityIndicator>().Any(a => a.IsRunning && Shown(a));
+				// An open alert waits for the person, even while the page behind it shows a busy indicator.
+				// In a split view the list page's indicator is on the screen as well as the detail page's.
+				indicatorRunning = dialogs.Count == 0 && OnScreenContentPages().Any(page => ((IElementController)page).Descendants().OfType<ActivityIndicator>().Any(a => a.IsRunning && Shown(a)));
 			};
 			loop.Start();
 			loop.Invoke(() =>
@@ -82,6 +83,13 @@ namespace PhoneStandIn
 				Hooks.Install(this);
 				app = createApp();
 				Application.Current = app;
+				// As on Android, each main page gets a fresh platform: modal pages shown over the old one are gone.
+				app.NavigationProxy.Inner = new PlatformModals();
+				app.PropertyChanged += (sender, e) =>
+				{
+					if (e.PropertyName == nameof(Application.MainPage))
+						app.NavigationProxy.Inner = new PlatformModals();
+				};
 				app.SendStart();
 				return 0;
 			});
@@ -141,6 +149,15 @@ namespace PhoneStandIn
 
 		/// <summary>The content page the person sees (the detail one in a split view).</summary>
 		public Page VisiblePage => loop.Invoke(VisiblePageOnMain);
+
+		IEnumerable<Page> OnScreenContentPages()
+		{
+			var pages = new List<Page>();
+			var top = TopRoot;
+			if (top != null)
+				Rendered(top, pages);
+			return pages.OfType<ContentPage>();
+		}
 
 		internal Page VisiblePageOnMain()
 		{
