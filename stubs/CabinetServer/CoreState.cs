@@ -135,39 +135,9 @@ public partial class ServerState
 	public List<FolderTraceRecord> FolderTrace { get; set; } = [];
 	public List<FavoriteRecord> Favorites { get; set; } = [];
 
-	class CoreSeed
-	{
-		public string DatabaseName { get; set; }
-		public string ApiVersion { get; set; }
-		public string WebVersion { get; set; }
-		public List<UserRecord> Users { get; set; } = [];
-		public List<RepositoryRecord> Repositories { get; set; } = [];
-		public List<CabinetRecord> Cabinets { get; set; } = [];
-		public List<IndexRecord> Indexes { get; set; } = [];
-		public List<PickListRecord> PickLists { get; set; } = [];
-		public List<FolderClassRecord> FolderClasses { get; set; } = [];
-		public List<FolderRecord> Folders { get; set; } = [];
-		public List<NoteRecord> Notes { get; set; } = [];
-		public List<FolderTraceRecord> FolderTrace { get; set; } = [];
-		public List<FavoriteRecord> Favorites { get; set; } = [];
-	}
-
 	partial void LoadCore(string seedFolder)
 	{
-		var seed = ReadSeed<CoreSeed>(seedFolder, "core");
-		DatabaseName = seed.DatabaseName;
-		ApiVersion = seed.ApiVersion;
-		WebVersion = seed.WebVersion;
-		Users = seed.Users;
-		Repositories = seed.Repositories;
-		Cabinets = seed.Cabinets;
-		Indexes = seed.Indexes;
-		PickLists = seed.PickLists;
-		FolderClasses = seed.FolderClasses;
-		Folders = seed.Folders;
-		Notes = seed.Notes;
-		FolderTrace = seed.FolderTrace;
-		Favorites = seed.Favorites;
+		ReadSeed(seedFolder, "core");
 		foreach (var folder in Folders)
 		{
 			if (folder.ModifyDateTime == default)

@@ -145,28 +145,10 @@ public partial class ServerState
 	/// <summary>Where Seed/files is (template starting files are read from it).</summary>
 	public string SeedFilesFolder { get; private set; }
 
-	class DocumentSeed
-	{
-		public List<DocumentRecord> Documents { get; set; } = [];
-		public List<TabRecord> Tabs { get; set; } = [];
-		public List<DocumentClassRecord> DocumentClasses { get; set; } = [];
-		public List<RetentionRecord> Retention { get; set; } = [];
-		public List<ManagerRecord> Managers { get; set; } = [];
-		public List<ExtensionRecord> Extensions { get; set; } = [];
-		public List<TemplateRecord> Templates { get; set; } = [];
-	}
-
 	partial void LoadDocuments(string seedFolder)
 	{
-		var seed = ReadSeed<DocumentSeed>(seedFolder, "documents");
+		ReadSeed(seedFolder, "documents");
 		SeedFilesFolder = Path.Combine(seedFolder, "files");
-		Documents = seed.Documents;
-		Tabs = seed.Tabs;
-		DocumentClasses = seed.DocumentClasses;
-		Retention = seed.Retention;
-		Managers = seed.Managers;
-		Extensions = seed.Extensions;
-		Templates = seed.Templates;
 		foreach (var doc in Documents)
 		{
 			if (!string.IsNullOrEmpty(doc.File))

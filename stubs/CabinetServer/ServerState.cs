@@ -24,8 +24,8 @@ public partial class ServerState
 	public readonly object Gate = new();
 	public readonly Dictionary<string, Session> Sessions = new();
 
-	/// <summary>Reads Seed/{name}.json into <typeparamref name="T"/>.</summary>
-	public static T ReadSeed<T>(string folder, string name) => JsonConvert.DeserializeObject<T>(File.ReadAllText(Path.Combine(folder, name + ".json")));
+	/// <summary>Reads Seed/{name}.json into this state: each key fills the member of the same name.</summary>
+	public void ReadSeed(string folder, string name) => JsonConvert.PopulateObject(File.ReadAllText(Path.Combine(folder, name + ".json")), this);
 
 	public static ServerState Load(string seedFolder)
 	{

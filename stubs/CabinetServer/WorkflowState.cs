@@ -84,13 +84,6 @@ public class WorkflowItem
 	public List<TraceModel> Trace { get; set; } = new();
 }
 
-public class WorkflowSeed
-{
-	public List<WorkflowGroup> Groups { get; set; } = new();
-	public List<WorkflowRule> Rules { get; set; } = new();
-	public List<WorkflowItem> Items { get; set; } = new();
-}
-
 public partial class ServerState
 {
 	public List<WorkflowGroup> Groups { get; private set; } = new();
@@ -100,10 +93,7 @@ public partial class ServerState
 
 	partial void LoadWorkflow(string seedFolder)
 	{
-		var seed = ReadSeed<WorkflowSeed>(seedFolder, "workflow");
-		Groups = seed.Groups;
-		Rules = seed.Rules;
-		WorkflowItems = seed.Items;
+		ReadSeed(seedFolder, "workflow");
 		// A folder or document on a route shows it (3 private, 4 public), as when a route is started.
 		foreach (var item in WorkflowItems.Where(i => !i.Finished))
 		{
