@@ -66,8 +66,7 @@ public static partial class ServerHost
 		app.Api(state, "Index", "GetIndexPickFromList", call =>
 		{
 			int cabinetID = CabinetArg(call).CabinetID;
-			return state.PickLists.Where(p => p.CabinetID == cabinetID)
-				.Select(p => new IndexPickListItemModel { CabinetID = p.CabinetID, IndexID = p.IndexID, IndexText = p.IndexText }).ToList();
+			return state.PickLists.Where(p => p.CabinetID == cabinetID).ToList();
 		});
 		app.Api(state, "Index", "IsIndexDisplayOverridden", call => CabinetArg(call).IndexDisplayOverridden);
 

@@ -41,13 +41,6 @@ public class IndexRecord
 	public int ListType { get; set; }
 }
 
-public class PickListRecord
-{
-	public int CabinetID { get; set; }
-	public int IndexID { get; set; }
-	public string IndexText { get; set; }
-}
-
 /// <summary>A folder security class; it applies in every cabinet that is not read-only.</summary>
 public class FolderClassRecord
 {
@@ -128,7 +121,7 @@ public partial class ServerState
 	public List<RepositoryRecord> Repositories { get; set; } = [];
 	public List<CabinetRecord> Cabinets { get; set; } = [];
 	public List<IndexRecord> Indexes { get; set; } = [];
-	public List<PickListRecord> PickLists { get; set; } = [];
+	public List<Cabinet.Portable.Models.IndexPickListItemModel> PickLists { get; set; } = [];
 	public List<FolderClassRecord> FolderClasses { get; set; } = [];
 	public List<FolderRecord> Folders { get; set; } = [];
 	public List<NoteRecord> Notes { get; set; } = [];

@@ -134,7 +134,7 @@ public static partial class ServerHost
 		app.Api(state, "Managers", "GetExtensions", call =>
 			state.Extensions.Select(e => new ExtensionModel { ExtensionID = e.ExtensionID, Extension = e.Extension }).ToList());
 		app.Api(state, "Managers", "GetManagers", call =>
-			state.Managers.Select(m => new ManagerModel { ManagerID = m.ManagerID, Name = m.Name, Type = m.Type }).ToList());
+			state.Managers);
 
 		// Templates
 		app.Api(state, "Template", "GetTemplates", call =>

@@ -80,13 +80,6 @@ public class RetentionRecord
 	public int Years { get; set; }
 }
 
-public class ManagerRecord
-{
-	public int ManagerID { get; set; }
-	public string Name { get; set; }
-	public string Type { get; set; }
-}
-
 public class ExtensionRecord
 {
 	public int ExtensionID { get; set; }
@@ -139,7 +132,7 @@ public partial class ServerState
 	public List<TabRecord> Tabs { get; set; } = [];
 	public List<DocumentClassRecord> DocumentClasses { get; set; } = [];
 	public List<RetentionRecord> Retention { get; set; } = [];
-	public List<ManagerRecord> Managers { get; set; } = [];
+	public List<Cabinet.Portable.Models.ManagerModel> Managers { get; set; } = [];
 	public List<ExtensionRecord> Extensions { get; set; } = [];
 	public List<TemplateRecord> Templates { get; set; } = [];
 	/// <summary>Where Seed/files is (template starting files are read from it).</summary>
