@@ -222,5 +222,10 @@ public class CabinetFolderJobTests : IAsyncLifetime
 		Assert.Contains("Client Name: | Baxter & Sons", screen[screen.IndexOf("split view: detail")..]);
 		screen = Run("swipe left");
 		Assert.Contains("Document Count: | 2", screen[screen.IndexOf("split view: detail")..]);
+		Run("tap " + In(screen, "Acme Corporation", "folder"));
+		screen = Run("answer Open");
+		Run("tap " + In(screen, "Invoice 1001", "pdf.png"));
+		screen = Run("answer Document Information");
+		Assert.Contains("Title: | Invoice 1001", screen[screen.IndexOf("split view: detail")..]);
 	}
 }

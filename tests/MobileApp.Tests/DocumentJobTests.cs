@@ -94,10 +94,18 @@ public class DocumentJobTests : IAsyncLifetime
 	[Fact]
 	public void SortPickerChoicesReachTheServer()
 	{
-		Open("Clients", "Acme");
+		// A list closed before and an import of several photos cancelled leave the settings' close to this list.
+		Open("Clients", "Baxter");
+		Until("back", "Acme");
+		Until("tap Acme", "Total: 4");
+		app.Run("tap New");
+		app.Run("answer Import Multiple");
+		app.Run("cancel");
 		Until("toolbar Settings", "(10 items)");
 		app.Run("pick 7 Tabname Descending");
-		Assert.Equal(["Invoice 1001", "Welcome letter", "Account reminder", "Service contract"], Rows(Until("back", "Total: 4")));
+		string screen = Until("back", "Total: 4");
+		Assert.DoesNotContain("exception:", screen);
+		Assert.Equal(["Invoice 1001", "Welcome letter", "Account reminder", "Service contract"], Rows(screen));
 	}
 
 	[Fact]

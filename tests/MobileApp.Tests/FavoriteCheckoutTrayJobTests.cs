@@ -73,12 +73,15 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 	{
 		Start();
 		app.SignIn();
-		string s = Run("tap Clients");
-		Run("tap " + Icon(s, "Baxter", "folder"));
-		Assert.Contains("favorite.png", Row(Run("answer Favorite"), "Baxter"));
-		s = Run("row Baxter");
+		Run("tap Clients");
+		string s = Run("row Baxter");
 		Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
 		Assert.Contains("favorite.png", Row(Run("answer Favorite"), "Framework agreement"));
+		s = Run("back");
+		// A document's favorite does not mark its folder.
+		Assert.DoesNotContain("favorite.png", Row(s, "Baxter"));
+		Run("tap " + Icon(s, "Baxter", "folder"));
+		Assert.Contains("favorite.png", Row(Run("answer Favorite"), "Baxter"));
 
 		s = Section("Favorites");
 		Assert.Contains("Baxter & Sons | Folder", s);
@@ -101,6 +104,7 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
 		Run("tap " + Icon(s, "Service contract", "pdf.png"));
 		Assert.DoesNotContain("Service contract", Run("answer Remove Favorite"));
 		Assert.DoesNotContain("favorite.png", Row(Section("Cabinets"), "Service contract"));
+		Assert.Contains("favorite.png", Row(Run("back"), "Acme"));
 	}
 
 	[Fact]

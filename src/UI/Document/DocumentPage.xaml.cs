@@ -393,7 +393,6 @@ namespace IxbeLio.UI.Document
                         MessagingCenter.Subscribe<IDirectoryIO, List<string>>(this, "ImportMultiplePhotos", async (x, arguments) =>
                         {
                             MessagingCenter.Unsubscribe<IDirectoryIO, List<string>>(this, "ImportMultiplePhotos");
-                MessagingCenter.Unsubscribe<DocumentSettingsPage>(this, "DocumentSettingsPageClosed");
                             if (arguments.Count > 0)
                             {
                                 TemplateMainPage tmpPage = new TemplateMainPage() { ImportType = TemplateMainPage.ImportTypeEnum.Camera, CabinetID = CurrentFolder.CabinetID, FolderID = CurrentFolder.FolderID };
@@ -1202,6 +1201,7 @@ namespace IxbeLio.UI.Document
                     HamburgerMenu = null;
                 }
                 MessagingCenter.Unsubscribe<IDirectoryIO, List<string>>(this, "ImportMultiplePhotos");
+                MessagingCenter.Unsubscribe<DocumentSettingsPage>(this, "DocumentSettingsPageClosed");
                 txtSearch.Content = null;
                 txtSearch = null;
                 MyNavBar.Content = null;

@@ -84,9 +84,9 @@ namespace IxbeLio.UI.Folder
 			{
 				if (lstFolders.ItemsSource != null)
 				{
-					// A row matches only when both cabinet ID and folder ID agree, and rows not
-					// loaded are ignored.
-					FolderViewModel theItem = (lstFolders.ItemsSource as ObservableCollection<FolderViewModel>).FirstOrDefault(i => i.CabinetID == Favorite.CabinetID && i.FolderID == Favorite.FolderID);
+					// A row matches only a folder favorite (DocumentID 0) whose cabinet ID and folder ID
+					// agree, and rows not loaded are ignored.
+					FolderViewModel theItem = (lstFolders.ItemsSource as ObservableCollection<FolderViewModel>).FirstOrDefault(i => Favorite.DocumentID == 0 && i.CabinetID == Favorite.CabinetID && i.FolderID == Favorite.FolderID);
 					if (theItem != null)
 					{
 						theItem.BookMarkID = Favorite.ID;
@@ -809,6 +809,7 @@ namespace IxbeLio.UI.Folder
 				if (action == "Open")
 				{
 					IxbeLio.UI.Document.DocumentPage MyDocumentPage = new IxbeLio.UI.Document.DocumentPage(FolderViewMdl, 0, "");
+					MyDocumentPage.iml = this.iml;
 					await this.Navigation.PushAsync(MyDocumentPage);
 				}
 				else if (action == "Edit")
