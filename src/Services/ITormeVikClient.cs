@@ -1,9 +1,9 @@
 namespace IxbeLio.Services
 {
-	/// <summary>
-	/// The client App.YogaClient holds once a user is signed in; post-login parts need one.
-	/// </summary>
-	public interface ITormeVikClient
-	{
-	}
+    /// <summary>
+    /// The client App.YogaClient holds once a user is signed in; post-login parts need one.
+    /// </summary>
+    public interface ITormeVikClient
+    {
+    }
 }

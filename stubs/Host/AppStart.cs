@@ -3,13 +3,13 @@ using Xamarin.Forms;
 
 namespace PhoneStandIn
 {
-	static class AppStart
-	{
-		public static Application Create()
-		{
-			// A fresh phone: the split view an earlier app in this process set is not this one's.
-			IxbeLio.App.IsSplitView = false;
-			return new IxbeLio.App();
-		}
-	}
+    static class AppStart
+    {
+        public static Application Create()
+        {
+            // A fresh phone: the split view an earlier app in this process set is not this one's.
+            IxbeLio.App.IsSplitView = false;
+            return new IxbeLio.App();
+        }
+    }
 }

@@ -6,60 +6,60 @@ using Plugin.DeviceInfo.Abstractions;
 
 namespace Plugin.DeviceInfo.Abstractions
 {
-	public interface IDeviceInfo
-	{
-		string Version { get; }
-		string Model { get; }
-	}
+    public interface IDeviceInfo
+    {
+        string Version { get; }
+        string Model { get; }
+    }
 }
 
 namespace Plugin.DeviceInfo
 {
-	public static class CrossDeviceInfo
-	{
-		static readonly Lazy<IDeviceInfo> implementation = new Lazy<IDeviceInfo>(() => new MachineDeviceInfo());
+    public static class CrossDeviceInfo
+    {
+        static readonly Lazy<IDeviceInfo> implementation = new Lazy<IDeviceInfo>(() => new MachineDeviceInfo());
 
-		public static IDeviceInfo Current
-		{
-			get { return implementation.Value; }
-		}
-	}
+        public static IDeviceInfo Current
+        {
+            get { return implementation.Value; }
+        }
+    }
 
-	class MachineDeviceInfo : IDeviceInfo
-	{
-		public string Version
-		{
-			get { return Environment.OSVersion.Version.ToString(); }
-		}
+    class MachineDeviceInfo : IDeviceInfo
+    {
+        public string Version
+        {
+            get { return Environment.OSVersion.Version.ToString(); }
+        }
 
-		/// <summary>
-		/// The product name the firmware reports (Linux exposes it under /sys); the machine name
-		/// where it cannot be read.
-		/// </summary>
-		public string Model
-		{
-			get
-			{
-				const string productName = "/sys/class/dmi/id/product_name";
-				try
-				{
-					if (File.Exists(productName))
-					{
-						string model = File.ReadAllText(productName).Trim();
-						if (model.Length > 0)
-						{
-							return model;
-						}
-					}
-				}
-				catch (IOException)
-				{
-				}
-				catch (UnauthorizedAccessException)
-				{
-				}
-				return Environment.MachineName;
-			}
-		}
-	}
+        /// <summary>
+        /// The product name the firmware reports (Linux exposes it under /sys); the machine name
+        /// where it cannot be read.
+        /// </summary>
+        public string Model
+        {
+            get
+            {
+                const string productName = "/sys/class/dmi/id/product_name";
+                try
+                {
+                    if (File.Exists(productName))
+                    {
+                        string model = File.ReadAllText(productName).Trim();
+                        if (model.Length > 0)
+                        {
+                            return model;
+                        }
+                    }
+                }
+                catch (IOException)
+                {
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
+                return Environment.MachineName;
+            }
+        }
+    }
 }

@@ -6,40 +6,40 @@ using Plugin.Fingerprint.Abstractions;
 
 namespace Plugin.Fingerprint.Abstractions
 {
-	public interface IFingerprint
-	{
-		Task<bool> IsAvailableAsync();
-		Task<FingerprintAuthenticationResult> AuthenticateAsync(string reason);
-	}
+    public interface IFingerprint
+    {
+        Task<bool> IsAvailableAsync();
+        Task<FingerprintAuthenticationResult> AuthenticateAsync(string reason);
+    }
 
-	public class FingerprintAuthenticationResult
-	{
-		public bool Authenticated { get; set; }
-	}
+    public class FingerprintAuthenticationResult
+    {
+        public bool Authenticated { get; set; }
+    }
 }
 
 namespace Plugin.Fingerprint
 {
-	public static class CrossFingerprint
-	{
-		static readonly Lazy<IFingerprint> implementation = new Lazy<IFingerprint>(() => new AcceptingFingerprint());
+    public static class CrossFingerprint
+    {
+        static readonly Lazy<IFingerprint> implementation = new Lazy<IFingerprint>(() => new AcceptingFingerprint());
 
-		public static IFingerprint Current
-		{
-			get { return implementation.Value; }
-		}
-	}
+        public static IFingerprint Current
+        {
+            get { return implementation.Value; }
+        }
+    }
 
-	class AcceptingFingerprint : IFingerprint
-	{
-		public Task<bool> IsAvailableAsync()
-		{
-			return Task.FromResult(true);
-		}
+    class AcceptingFingerprint : IFingerprint
+    {
+        public Task<bool> IsAvailableAsync()
+        {
+            return Task.FromResult(true);
+        }
 
-		public Task<FingerprintAuthenticationResult> AuthenticateAsync(string reason)
-		{
-			return Task.FromResult(new FingerprintAuthenticationResult { Authenticated = true });
-		}
-	}
+        public Task<FingerprintAuthenticationResult> AuthenticateAsync(string reason)
+        {
+            return Task.FromResult(new FingerprintAuthenticationResult { Authenticated = true });
+        }
+    }
 }
