@@ -91,12 +91,12 @@ namespace IxbeLio.Common
         void btnToggleMaster_Clicked(object sender, EventArgs e)
         {
             Element element = ParentPage ?? (Element)this;
-            while (element != null && !(element is FlyoutPage))
+            while (element != null && !(element is MasterDetailPage))
             {
                 element = element.Parent;
             }
 
-            FlyoutPage splitView = element as FlyoutPage;
+            MasterDetailPage splitView = element as MasterDetailPage;
             if (splitView != null && splitView.CanChangeIsPresented)
             {
                 splitView.IsPresented = !splitView.IsPresented;
