@@ -402,14 +402,10 @@ namespace PhoneStandIn
                         return list;
                 throw new CommandError("that is not in a list");
             }
-            var first = targets.FirstOrDefault(t => t.List != null)?.List;
-            if (first != null)
-                return first;
-            var top = TopRoot;
-            var any = top == null ? null : ((IElementController)top).Descendants().OfType<ListView>().FirstOrDefault(l => l.IsVisible);
-            if (any == null)
+            var first = targets.FirstOrDefault(t => t.List != null)?.List ?? lists.FirstOrDefault();
+            if (first == null)
                 throw new CommandError("no list on the screen");
-            return any;
+            return first;
         }
 
         string Refresh(ListView list)

@@ -57,6 +57,8 @@ namespace PhoneStandIn
     public sealed partial class PhoneHost
     {
         List<Target> targets = new List<Target>();
+        /// <summary>The lists the last screen printed, rows or not.</summary>
+        List<ListView> lists = new List<ListView>();
         readonly List<string> notices = new List<string>();
         const int MaxRows = 100;
 
@@ -64,6 +66,7 @@ namespace PhoneStandIn
         {
             public readonly StringBuilder Text = new StringBuilder();
             public readonly List<Target> Targets = new List<Target>();
+            public readonly List<ListView> Lists = new List<ListView>();
 
             public void Line(int indent, string text) => Text.Append(' ', indent * 2).AppendLine(text);
 
@@ -110,6 +113,7 @@ namespace PhoneStandIn
                     printer.Line(1, notice);
             }
             targets = printer.Targets;
+            lists = printer.Lists;
             return printer.Text.ToString();
         }
 
@@ -349,6 +353,7 @@ namespace PhoneStandIn
             if (list.Header is string headerText)
                 head += ": " + headerText;
             printer.Line(indent, head);
+            printer.Lists.Add(list);
             if (list.Header is View headerView)
                 PrintView(printer, headerView, indent + 1, false);
             int shown = 0;
