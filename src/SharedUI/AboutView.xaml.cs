@@ -70,10 +70,12 @@ namespace IxbeLio.SharedUI
 
         /// <summary>
         /// Displays a message when an exception was encountered for the OpenAPI version or no connection was found.
+        /// Does nothing once Dispose has run, since the answer may come after the page closed.
         /// </summary>
         private void DisplayDefaults()
         {
-            lblOpenAPIVersion.Text = "Galtarix SellaLix OpenAPI Version: unknown";
+            if (lblOpenAPIVersion != null)
+                lblOpenAPIVersion.Text = "Galtarix SellaLix OpenAPI Version: unknown";
         }
 
         /// <summary>

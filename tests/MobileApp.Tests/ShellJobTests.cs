@@ -174,6 +174,10 @@ public class ShellJobTests : IAsyncLifetime
             Assert.Contains(shown, screen);
         Assert.Contains("opened link: https://", app.Run("tap Help"));
         Assert.Contains("[CabinetPage]", app.Run("back"));
+        // About closed before the server's answer came: the late answer is dropped.
+        app.Phone.OnMainThread(() => { new IxbeLio.SharedUI.AboutView().Dispose(); return 0; });
+        app.Phone.WaitIdle();
+        Assert.DoesNotContain("exception", app.Phone.Screen());
     }
 
     [Fact]
