@@ -91,8 +91,10 @@ namespace IxbeLio
                 // or not the check-in succeeded.
                 MessagingCenter.Send<string>("", "SetPageBackToLastPage");
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                ViewTapOut.IsVisible = false;
+                await DisplayAlert(App.NameOfApp, ex.Message, "Ok");
             }
             finally
             {

@@ -173,6 +173,18 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
     }
 
     [Fact]
+    public void ACheckInTheServerFailsSaysWhyAndThePageGoesBack()
+    {
+        Start();
+        app.SignIn();
+        string file = Path.Combine(app.Phone.DeviceFolder, "Welcome letterCID1DID1.txt");
+        File.WriteAllText(file, "");
+        Assert.Contains("The checked-in file is empty.", Run("open \"" + file + "\""));
+        Run("answer Ok");
+        Assert.Contains("[CabinetPage]", Run("tap Back"));
+    }
+
+    [Fact]
     public void TrayListsDeletesAndImportsItsFiles()
     {
         Start();
