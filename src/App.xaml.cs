@@ -403,8 +403,8 @@ namespace IxbeLio
                     {
                         RefNavDocumentTrayPage.Style = (Xamarin.Forms.Application.Current.Resources["DefaultNavigationPageStyle"] as Style);
                     }
+                    RefNavDocumentTrayPage.Popped += RefNavPage_Popped;
                 }
-                RefNavDocumentTrayPage.Popped += RefNavPage_Popped;
                 MainPage = RefNavDocumentTrayPage;
             }
             else
