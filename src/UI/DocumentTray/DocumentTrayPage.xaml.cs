@@ -23,6 +23,7 @@ namespace IxbeLio.UI.DocumentTray
         public ILoginManager iml;
         private ObservableCollection<DocumentTrayViewModel> UnfilteredDocTrayItems;
         private CancellationTokenSource CancelSource;
+        private GlobalEvents.DocTrayItemAddedEventHandler TrayItemAdded;
 
         /// <summary>
         /// Constructor
@@ -35,8 +36,8 @@ namespace IxbeLio.UI.DocumentTray
             this.IsPicker = IsPicker;
             HandleMenus();
             // Rebuilds the list whenever a document is added to the tray. The work is marshalled
-            // to the main thread because it touches the ListView.
-            GlobalEvents.DocTrayItemAddedEvent += () =>
+            // to the main thread because it touches the ListView. A picker lets go when it closes.
+            TrayItemAdded = () =>
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
@@ -57,6 +58,7 @@ namespace IxbeLio.UI.DocumentTray
                     }
                 });
             };
+            GlobalEvents.DocTrayItemAddedEvent += TrayItemAdded;
             // LoadDocs has no await before it assigns ItemsSource, so the list is already replaced
             // when the spinner is turned off here.
             lstDocuments.RefreshCommand = new Command(() =>
@@ -126,6 +128,7 @@ namespace IxbeLio.UI.DocumentTray
         /// <returns></returns>
         public async Task ClosePicker()
         {
+            GlobalEvents.DocTrayItemAddedEvent -= TrayItemAdded;
             await Navigation.PopModalAsync();
         }
 
@@ -136,6 +139,7 @@ namespace IxbeLio.UI.DocumentTray
         /// <param name="e"></param>
         async void btnCancel_Clicked(object sender, EventArgs e)
         {
+            GlobalEvents.DocTrayItemAddedEvent -= TrayItemAdded;
             await Navigation.PopModalAsync();
         }
 
