@@ -22,7 +22,7 @@ namespace IxbeLio.UI
 
         /// <summary>
         /// This is async void and is started from the constructor after LoadSettings. The page may
-        /// appear before the fingerprint row's visibility and state are set.
+        /// appear before the fingerprint row's visibility is set.
         /// </summary>
         private async void LoadFingerPrintUnlock ()
         {
@@ -62,6 +62,8 @@ namespace IxbeLio.UI
             pickerStartupPage.Items.Add("Favorites");
 
             swLastViewedPage.IsToggled = LocalSettingsHelper.GetLoadLastPage();
+            // Loaded here too, so a save before LoadFingerPrintUnlock has finished keeps it.
+            swFingerPrint.IsToggled = IxbeLio.Helpers.Settings.IsFingerPrintUnlockEnabled;
 
             switch (LocalSettingsHelper.GetInitialPageTypeToShow())
             {
