@@ -136,8 +136,8 @@ namespace IxbeLio.SharedUI
                     btnCancel.IsVisible = true;
                 }
 
-                // Span is set to 1 whether or not Clear is visible.
-                Grid.SetColumnSpan(txtSearch, 1);
+                // As on unfocus, the entry takes Clear's column back while Clear is hidden.
+                Grid.SetColumnSpan(txtSearch, btnCancel.IsVisible ? 1 : 2);
             }
 
             SearchTextChanged?.Invoke(e);
