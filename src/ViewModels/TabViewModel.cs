@@ -9,7 +9,7 @@ namespace IxbeLio.ViewModels
         /// </summary>
         public override string ToString()
         {
-            return string.Format(this.Name);
+            return string.Format("{0}", this.Name);
         }
     }
 }
