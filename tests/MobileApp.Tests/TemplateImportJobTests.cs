@@ -27,10 +27,10 @@ public class TemplateImportJobTests : IAsyncLifetime
     }
 
     /// <summary>Signs in and opens Clients, Acme Corporation.</summary>
-    void OpenFolder()
+    void OpenFolder(string user = "alice", string password = "alice123")
     {
         app.Start();
-        app.SignIn();
+        app.SignIn(user, password);
         // The folder list may still be loading when the tap returns.
         string folders = app.Run("tap Clients");
         for (int i = 0; i < 20 && !folders.Contains("row: Acme Corporation"); i++)
@@ -105,6 +105,18 @@ public class TemplateImportJobTests : IAsyncLifetime
         var held = Assert.Single(await Held(t => t == "Invoice 4711 Supplier Contoso"));
         Assert.Equal("Invoices", held.Tab);
         Assert.Equal(["acme", "invoice"], held.Keywords);
+    }
+
+    [Fact]
+    public void APresetClassTheUserMayNotFileInLeavesTheFirstClassPicked()
+    {
+        OpenFolder("bob", "bob123");
+        New("New");
+        // Customer Letter presets Management Only, which bob may not file in.
+        app.Phone.OnMainThread(() => ((IEnumerable<IxbeLio.ViewModels.DocumentTemplateViewModel>)app.Phone.App.MainPage.Navigation.ModalStack.OfType<TemplateMainPage>().Last()
+            .TemplateSelectorRef.FindByName<ListView>("lstTemplates").ItemsSource).First(t => t.TemplateName == "Customer Letter").DocumentSecurityID = 3);
+        Assert.Contains("[7] picker: Non Sensitive (2 items)", app.Run("row \"Customer Letter\""));
+        Assert.Contains("row: Subject", Next());
     }
 
     [Fact]

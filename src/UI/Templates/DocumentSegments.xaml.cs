@@ -189,7 +189,7 @@ namespace IxbeLio.UI.Templates
                 }
                 return Result;
             }
-            catch (Exception) { return true; }
+            catch (Exception) { return false; }
         }
 
         /// <summary>

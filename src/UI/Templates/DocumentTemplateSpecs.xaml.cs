@@ -108,8 +108,7 @@ namespace IxbeLio.UI.Templates
                     else
                     {
                         // A preset matches only an entry with TypeID 1. If nothing matches, the
-                        // picker has items but no selection, and SecurityID then indexes with -1
-                        // and throws.
+                        // first class is selected and the picker stays enabled, as for retention.
                         var sel = list.FirstOrDefault(i => i.ClassID == SelectSecurityID && i.TypeID == 1);    
                         if(sel != null)
                         {
@@ -120,6 +119,10 @@ namespace IxbeLio.UI.Templates
                                 cmbSensitivity.IsEnabled = true;
                             else
                                 cmbSensitivity.IsEnabled = false;
+                        }
+                        else
+                        {
+                            cmbSensitivity.SelectedIndex = 0;
                         }
 
                     }

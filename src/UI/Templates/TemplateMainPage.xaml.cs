@@ -97,15 +97,16 @@ namespace IxbeLio.UI.Templates
                 this.lblLocation.Text = "Specifications";
                 this.btnBack.Text = "Back";
 
-                // LoadCabinetData and LoadFolderData are async void and are not awaited, so
-                // CabinetMdl and FolderMdl may still be null when Next reads them. A failed load
-                // is swallowed inside those methods and leaves the field null.
-                this.LoadCabinetData();
+                // LoadCabinetData and LoadFolderData run alongside the specification loads and are
+                // awaited with them, so CabinetMdl and FolderMdl are set before Next can be tapped.
+                // A failed load is swallowed inside those methods and leaves the field null.
+                Task CabinetLoaded = this.LoadCabinetData();
                 // LoadFolderData copies CabinetMdl into the folder model when its own fetch
                 // finishes. If the cabinet fetch has not finished by then, CabinetInfo gets
                 // whatever CabinetMdl holds at that moment, which may be null.
-                this.LoadFolderData();
+                Task FolderLoaded = this.LoadFolderData();
                 await this.DocumentTemplateSpecsRef.LoadAllItems();
+                await Task.WhenAll(CabinetLoaded, FolderLoaded);
             }
             catch (Exception ex)
             {
@@ -300,8 +301,8 @@ namespace IxbeLio.UI.Templates
                             this.frmMain.Content = this.DocumentCreateConfirmViewRef;
                             this.DocumentCreateConfirmViewRef.Title = this.DocumentSegmentsRef.BuildDocumentTitle();
                             // CabinetMdl and FolderMdl are dereferenced here and in SetTemplate.
-                            // If their unawaited loads failed or have not finished, this throws a
-                            // NullReferenceException, which the outer catch shows as an alert.
+                            // If their loads failed, this throws a NullReferenceException, which
+                            // the outer catch shows as an alert.
                             this.DocumentCreateConfirmViewRef.SetDestinationLabels(CabinetMdl.RepositoryName, CabinetMdl.Name, FolderMdl.DefaultIndex, this.DocumentTemplateSpecsRef.TabName, this.DocumentTemplateSpecsRef.SecurityName, this.DocumentTemplateSpecsRef.RetentionName);
 
                             this.btnNext.Text = "File";
@@ -388,7 +389,7 @@ namespace IxbeLio.UI.Templates
                     this.ViewTapOut.IsVisible = true;
 
                     // create the file stream var
-                    System.IO.Stream tmpFileAsStream = DependencyService.Get<Common.IDirectoryIO>().GetFileFromAsset(this.MultiFileListAssets[OnFileIndexNumber]);
+                    using System.IO.Stream tmpFileAsStream = DependencyService.Get<Common.IDirectoryIO>().GetFileFromAsset(this.MultiFileListAssets[OnFileIndexNumber]);
                     string tmpFileName = DependencyService.Get<Common.IDirectoryIO>().GetFileNameFromAsset(this.MultiFileListAssets[OnFileIndexNumber]);
                     // file the document
                     int NewDocumentID = 0;
@@ -867,10 +868,10 @@ namespace IxbeLio.UI.Templates
         }
 
         /// <summary>
-        /// async void means callers cannot await this method or see its exceptions. Every error is
+        /// Callers await the returned task but never see its exceptions. Every error is
         /// swallowed, and CabinetMdl keeps its previous value.
         /// </summary>
-        private async void LoadCabinetData()
+        private async Task LoadCabinetData()
         {
             try
             {
@@ -883,7 +884,7 @@ namespace IxbeLio.UI.Templates
             }
         }
 
-        private async void LoadFolderData()
+        private async Task LoadFolderData()
         {
             try
             {
