@@ -9,7 +9,7 @@ namespace IxbeLio.ViewModels
         /// </summary>
         public override string ToString()
         {
-            return string.Format(this.DisplayValue);
+            return this.DisplayValue;
         }
     }
 }

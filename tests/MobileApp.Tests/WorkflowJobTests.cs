@@ -78,7 +78,9 @@ public class WorkflowJobTests : IAsyncLifetime
         Inbox("alice", "alice123");
         Menu("Acme Corporation", "Reject");
         app.Run("tap \"Pick User/Group\"");
-        app.Run("row carol");
+        // The send-to list shows the originator, also when searched.
+        Assert.Contains("row: Originator", app.Run("type 2 orig"));
+        app.Run("row Originator");
         Note("");
         Assert.Contains("Note is required on a reject.", app.Run("tap Reject"));
         app.Run("answer Ok");
@@ -107,11 +109,14 @@ public class WorkflowJobTests : IAsyncLifetime
     public void ATypedValueOverTheLimitHopsToTheManagersRule()
     {
         Inbox("alice", "alice123");
+        app.Run("type 3 invoice");
         var screen = Menu("Invoice 1001", "Approve");
         Assert.Contains("Approved amount", screen);
         app.Run("type 2 2500");
         Assert.Contains("Document routed.", app.Run("tap Approve"));
         app.Run("answer Ok");
+        // Routed under a search, it is gone from the whole list too.
+        Assert.DoesNotContain("Invoice 1001", app.Run("tap Clear"));
         // Managers (alice alone) now hold it, sent on by alice.
         Assert.Contains("Invoice 1001 | Status: Available | From: alice", app.Run("refresh"));
     }

@@ -311,7 +311,8 @@ namespace IxbeLio.UI.Workflow
 
         /// <summary>
         /// Sets the rule first because BuildTheRouteUI reads SelectedRuleMdl.RuleID. The
-        /// destination label and Route button change only after the rule prompt has loaded.
+        /// destination label and Route button change only after the rule prompt has loaded; Route
+        /// stays off when the prompt failed to load.
         /// </summary>
         private async void SetupPickedRuleRoute(WorkflowRuleModel SelectedRule)
         {
@@ -320,15 +321,15 @@ namespace IxbeLio.UI.Workflow
             await BuildTheRouteUI();
             lblDestination.Text = $"Route via rule: {SelectedRule.Name}";
             //Route button
-            btnRoute.IsEnabled = true;
+            btnRoute.IsEnabled = PreProcRuleInfo != null;
 
         }
 
         /// <summary>
         /// Asks the server how the selected rule starts and shows the matching input. Direct and
         /// sub-rule steps show only the label, a pick list step shows the picker, and a user input
-        /// step shows the text entry. Errors are shown and the earlier prompt controls stay as they
-        /// were.
+        /// step shows the text entry. Errors are shown, the step data is dropped and Route is turned
+        /// off; the earlier prompt controls stay as they were.
         /// </summary>
         private async Task BuildTheRouteUI ()
         { 
@@ -388,6 +389,8 @@ namespace IxbeLio.UI.Workflow
             }
             catch (Exception ex)
             {
+                PreProcRuleInfo = null;
+                btnRoute.IsEnabled = false;
                 await this.DisplayAlert(App.NameOfApp, ex.Message, "Ok");
             }
 

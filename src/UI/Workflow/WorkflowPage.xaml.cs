@@ -379,13 +379,13 @@ namespace IxbeLio.UI.Workflow
                 //Get the status of the item and check if its still in a group (another user beat me to access this item)
                 var res = await CabinetPCL.GetWorkFlowItemInfoAsync(App.ServerURL, App.Token, CancelSource.Token, SelectedWFVMItem.WorkFlowID);
                 // The server copy is no longer with a group, so another user claimed it between
-                // loading the list and this tap. It is taken out of the bound list.
+                // loading the list and this tap. It is taken out of the bound list and the full list.
                 if (res.IsGroup == false)
                 {
                     await DisplayAlert(App.NameOfApp, $"This item has already been claimed by user {res.CurrentUserName}.", "Ok");
                     var col = lstWorkflowItems.ItemsSource as ObservableCollection<WorkflowViewModel>;
                     var wfItem = col.FirstOrDefault(i => i.WorkFlowID == SelectedWFVMItem.WorkFlowID);
-                    if (wfItem != null) { col.Remove(wfItem); }
+                    if (wfItem != null) { col.Remove(wfItem); UnfilteredWorkflows.Remove(wfItem); }
                     return false;
                 }
                 else //The item is in a group so ask the user if they want to remove this item from the group (Touch the item)
@@ -665,14 +665,14 @@ namespace IxbeLio.UI.Workflow
             if (IsSubscribedWorkflowItemProcessed == false)
             {
                 // Removes the processed item by WorkFlowID from whichever collection is bound at
-                // the time the message arrives.
+                // the time the message arrives, and from the full list a cleared search shows.
                 MessagingCenter.Subscribe<WorkflowProcessRouteItem, WorkflowModel>(this, "WorkflowItemProcessed", (senderer, arg) =>
                 {
                     try
                     {
                         var col = lstWorkflowItems.ItemsSource as ObservableCollection<WorkflowViewModel>;
                         var wfItem = col.FirstOrDefault(i => i.WorkFlowID == arg.WorkFlowID);
-                        if (wfItem != null) { col.Remove(wfItem); }
+                        if (wfItem != null) { col.Remove(wfItem); UnfilteredWorkflows.Remove(wfItem); }
                     }
                     catch (Exception)
                     {

@@ -248,13 +248,11 @@ namespace IxbeLio.UI.Workflow
 							await DisplayRuleApprovalItems(AutoRouteIfPossible: true); //Set the new rule ID and display it.
 							return;
 						}
-                        // A lookup that lands in a folder is always sent as ApproveAndFile unless
-                        // the action is already a file action. Note that a RejectStep would become
-                        // an approval here. The change sticks for any later route attempt from
-                        // this page.
+                        // An approval whose lookup lands in a folder is sent as ApproveAndFile; a
+                        // reject or a file action is sent as requested. The change sticks for any
+                        // later route attempt from this page.
                         if (PreProcRuleInfo.ChoiceList[0].DestinationType == WorkflowDestinationType.Folder &&
-                            ActionTypeRequestedOnLoad != WorkflowActionType.ApproveAndFile &&
-                            ActionTypeRequestedOnLoad != WorkflowActionType.RejectAndFile)
+                            ActionTypeRequestedOnLoad == WorkflowActionType.ApproveStep)
                         {
                             ActionTypeRequestedOnLoad = WorkflowActionType.ApproveAndFile;
 						}
@@ -472,9 +470,9 @@ namespace IxbeLio.UI.Workflow
 		{
 			try
 			{
-				// ApproveAndFile and RejectAndFile never ask for a destination; they always send to
-				// folder ID 0. A destination picked earlier is overwritten.
-				if (ActionTypeRequestedOnLoad == WorkflowActionType.ApproveAndFile || ActionTypeRequestedOnLoad == WorkflowActionType.RejectAndFile)
+				// ApproveAndFile, ApproveFileAndLock and RejectAndFile never ask for a destination;
+				// they always send to folder ID 0. A destination picked earlier is overwritten.
+				if (ActionTypeRequestedOnLoad == WorkflowActionType.ApproveAndFile || ActionTypeRequestedOnLoad == WorkflowActionType.ApproveFileAndLock || ActionTypeRequestedOnLoad == WorkflowActionType.RejectAndFile)
 				{
 					SelectedSendToMdl = new WorkflowSendToViewModel() { ID = 0, Type = WorkflowDestinationType.Folder };
 				}
