@@ -177,9 +177,8 @@ namespace IxbeLio.UI.Checkout
         {
             try
             {
-                // The lookup works only when the list shows the unfiltered ObservableCollection.
-                // Otherwise the cast yields null and the handler stops in its catch.
-                ObservableCollection<CheckoutOutViewModel> MyCheckoutItems = lstCheckoutItems.ItemsSource as ObservableCollection<CheckoutOutViewModel>;
+                // The lookup runs on the unfiltered list, so an active filter does not stop it.
+                ObservableCollection<CheckoutOutViewModel> MyCheckoutItems = this.UnfilteredCheckoutItems;
 
                 CheckoutOutViewModel CheckoutItem = MyCheckoutItems.FirstOrDefault(i => i.CabinetID == CabinetID && i.FolderID == FolderID && i.DocumentID == DocumentID);
 
@@ -201,6 +200,8 @@ namespace IxbeLio.UI.Checkout
 
                         if (CheckoutItem != null)
                         {
+                            // The reload replaced every item, so the one to select is looked up again.
+                            CheckoutItem = this.UnfilteredCheckoutItems.FirstOrDefault(i => i.CabinetID == CabinetID && i.FolderID == FolderID && i.DocumentID == DocumentID);
                             // Clearing the selection first forces a change notification even when
                             // the same item was already selected.
                             lstCheckoutItems.SelectedItem = null;
