@@ -101,10 +101,9 @@ namespace IxbeLio.UI.Templates
                 // awaited with them, so CabinetMdl and FolderMdl are set before Next can be tapped.
                 // A failed load is swallowed inside those methods and leaves the field null.
                 Task CabinetLoaded = this.LoadCabinetData();
-                // LoadFolderData copies CabinetMdl into the folder model when its own fetch
-                // finishes. If the cabinet fetch has not finished by then, CabinetInfo gets
-                // whatever CabinetMdl holds at that moment, which may be null.
-                Task FolderLoaded = this.LoadFolderData();
+                // LoadFolderData waits for the cabinet fetch before it copies CabinetMdl into the
+                // folder model, whose DefaultIndex is read from it.
+                Task FolderLoaded = this.LoadFolderData(CabinetLoaded);
                 await this.DocumentTemplateSpecsRef.LoadAllItems();
                 await Task.WhenAll(CabinetLoaded, FolderLoaded);
             }
@@ -884,12 +883,13 @@ namespace IxbeLio.UI.Templates
             }
         }
 
-        private async Task LoadFolderData()
+        private async Task LoadFolderData(Task CabinetLoaded)
         {
             try
             {
                 global::Cabinet.Portable.Models.FolderModel NewFolderModel = await new global::Cabinet.Portable.clsFolder().GetFolderAsync(App.ServerURL, App.Token, default(CancellationToken),   this.CabinetID, this.FolderID);
 
+                await CabinetLoaded;
                 this.FolderMdl = NewFolderModel;
                 this.FolderMdl.CabinetInfo = this.CabinetMdl;
             }
