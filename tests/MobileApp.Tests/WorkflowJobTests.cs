@@ -78,9 +78,7 @@ public class WorkflowJobTests : IAsyncLifetime
         Inbox("alice", "alice123");
         Menu("Acme Corporation", "Reject");
         app.Run("tap \"Pick User/Group\"");
-        // The send-to list shows the originator, also when searched.
-        Assert.Contains("row: Originator", app.Run("type 2 orig"));
-        app.Run("row Originator");
+        app.Run("row carol");
         Note("");
         Assert.Contains("Note is required on a reject.", app.Run("tap Reject"));
         app.Run("answer Ok");

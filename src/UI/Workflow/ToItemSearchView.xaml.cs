@@ -68,8 +68,8 @@ namespace IxbeLio.UI.Workflow
         #endregion
         /// <summary>
         /// Filters on every text change. Blank or whitespace-only text restores the full list;
-        /// the entries shown are those the caller set, so a caller that leaves out "file to safe"
-        /// and "originator" does so before it sets the list.
+        /// user/group lists always drop "file to safe" and "originator", compared trimmed and
+        /// lower-cased, while rule lists are not filtered that way.
         /// </summary>
         private void TxtSearch_SearchTextChanged(TextChangedEventArgs e)
         {
@@ -78,7 +78,7 @@ namespace IxbeLio.UI.Workflow
                 if (IsRule)
                     lstToItemList.ItemsSource = RuleSourceList;
                 else
-                    lstToItemList.ItemsSource = SendToSourceList;
+                    lstToItemList.ItemsSource = SendToSourceList.Where(item => item.UserGroupName.ToLower().Trim() != "file to safe" && item.UserGroupName.ToLower().Trim() != "originator");
             }
             else
             {
@@ -87,7 +87,7 @@ namespace IxbeLio.UI.Workflow
                 if (IsRule)
                     lstToItemList.ItemsSource = RuleSourceList.Where(item => item.Name.ToLower().Contains(e.NewTextValue.ToLower()));
                 else
-                    lstToItemList.ItemsSource = SendToSourceList.Where(item => item.UserGroupName.ToLower().Contains(e.NewTextValue.ToLower()));
+                    lstToItemList.ItemsSource = SendToSourceList.Where(item => item.UserGroupName.ToLower().Contains(e.NewTextValue.ToLower()) && item.UserGroupName.ToLower().Trim() != "file to safe" && item.UserGroupName.ToLower().Trim() != "originator");
             }
             lstToItemList.EndRefresh();
         }
