@@ -9,7 +9,7 @@ namespace IxbeLio.ViewModels
         /// </summary>
         public override string ToString()
         {
-            return this.DisplayValue;
+            return string.Format("{0}", this.DisplayValue);
         }
     }
 }
