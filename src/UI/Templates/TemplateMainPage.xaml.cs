@@ -97,15 +97,15 @@ namespace IxbeLio.UI.Templates
                 this.lblLocation.Text = "Specifications";
                 this.btnBack.Text = "Back";
 
-                // LoadCabinetData and LoadFolderData are async void and are not awaited, so
-                // CabinetMdl and FolderMdl may still be null when Next reads them. A failed load
-                // is swallowed inside those methods and leaves the field null.
-                this.LoadCabinetData();
-                // LoadFolderData copies CabinetMdl into the folder model when its own fetch
-                // finishes. If the cabinet fetch has not finished by then, CabinetInfo gets
-                // whatever CabinetMdl holds at that moment, which may be null.
-                this.LoadFolderData();
+                // LoadCabinetData and LoadFolderData run alongside the specification loads and are
+                // awaited with them, so CabinetMdl and FolderMdl are set before Next can be tapped.
+                // A failed load is swallowed inside those methods and leaves the field null.
+                Task CabinetLoaded = this.LoadCabinetData();
+                // LoadFolderData waits for the cabinet fetch before it copies CabinetMdl into the
+                // folder model, whose DefaultIndex is read from it.
+                Task FolderLoaded = this.LoadFolderData(CabinetLoaded);
                 await this.DocumentTemplateSpecsRef.LoadAllItems();
+                await Task.WhenAll(CabinetLoaded, FolderLoaded);
             }
             catch (Exception ex)
             {
@@ -300,8 +300,8 @@ namespace IxbeLio.UI.Templates
                             this.frmMain.Content = this.DocumentCreateConfirmViewRef;
                             this.DocumentCreateConfirmViewRef.Title = this.DocumentSegmentsRef.BuildDocumentTitle();
                             // CabinetMdl and FolderMdl are dereferenced here and in SetTemplate.
-                            // If their unawaited loads failed or have not finished, this throws a
-                            // NullReferenceException, which the outer catch shows as an alert.
+                            // If their loads failed, this throws a NullReferenceException, which
+                            // the outer catch shows as an alert.
                             this.DocumentCreateConfirmViewRef.SetDestinationLabels(CabinetMdl.RepositoryName, CabinetMdl.Name, FolderMdl.DefaultIndex, this.DocumentTemplateSpecsRef.TabName, this.DocumentTemplateSpecsRef.SecurityName, this.DocumentTemplateSpecsRef.RetentionName);
 
                             this.btnNext.Text = "File";
@@ -388,7 +388,7 @@ namespace IxbeLio.UI.Templates
                     this.ViewTapOut.IsVisible = true;
 
                     // create the file stream var
-                    System.IO.Stream tmpFileAsStream = DependencyService.Get<Common.IDirectoryIO>().GetFileFromAsset(this.MultiFileListAssets[OnFileIndexNumber]);
+                    using System.IO.Stream tmpFileAsStream = DependencyService.Get<Common.IDirectoryIO>().GetFileFromAsset(this.MultiFileListAssets[OnFileIndexNumber]);
                     string tmpFileName = DependencyService.Get<Common.IDirectoryIO>().GetFileNameFromAsset(this.MultiFileListAssets[OnFileIndexNumber]);
                     // file the document
                     int NewDocumentID = 0;
@@ -867,10 +867,10 @@ namespace IxbeLio.UI.Templates
         }
 
         /// <summary>
-        /// async void means callers cannot await this method or see its exceptions. Every error is
+        /// Callers await the returned task but never see its exceptions. Every error is
         /// swallowed, and CabinetMdl keeps its previous value.
         /// </summary>
-        private async void LoadCabinetData()
+        private async Task LoadCabinetData()
         {
             try
             {
@@ -883,12 +883,13 @@ namespace IxbeLio.UI.Templates
             }
         }
 
-        private async void LoadFolderData()
+        private async Task LoadFolderData(Task CabinetLoaded)
         {
             try
             {
                 global::Cabinet.Portable.Models.FolderModel NewFolderModel = await new global::Cabinet.Portable.clsFolder().GetFolderAsync(App.ServerURL, App.Token, default(CancellationToken),   this.CabinetID, this.FolderID);
 
+                await CabinetLoaded;
                 this.FolderMdl = NewFolderModel;
                 this.FolderMdl.CabinetInfo = this.CabinetMdl;
             }
