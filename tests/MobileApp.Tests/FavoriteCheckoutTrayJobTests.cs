@@ -108,6 +108,41 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task FavoritesFirstOpenedAfterTheSessionEndedStopRefreshingAndARouteElsewhereLeavesThemBe()
+    {
+        Start();
+        app.SignIn();
+        await new clsSession().LogoutAsync(app.Server.Url, IxbeLio.App.Token); // as a server restart ends it
+        Section("Favorites");
+        Run("answer Ok");
+        Run("type Password alice123");
+        Assert.DoesNotContain("(refreshing)", Run("tap Login"));
+
+        Section("Cabinets");
+        string s = Run("tap Clients");
+        Run("tap " + Icon(s, "Acme", "folder"));
+        Run("answer Route");
+        Run("tap \"Pick User/Group\"");
+        Run("row bob");
+        Assert.DoesNotContain("exception:", Run("tap Route") + Run("answer Ok"));
+    }
+
+    [Fact]
+    public async Task ADocumentFavoriteMenuRefusedForAnEndedSessionLeavesThePageFree()
+    {
+        Start();
+        app.SignIn();
+        string s = Section("Favorites");
+        await new clsSession().LogoutAsync(app.Server.Url, IxbeLio.App.Token);
+        Assert.Contains("Your session has ended", Run("tap " + Icon(s, "Service contract", "pdf.png")));
+        Run("answer Ok");
+        Run("type Password alice123");
+        s = Run("tap Login");
+        Assert.DoesNotContain("tap-area", s);
+        Assert.Contains("Remove Favorite", Run("tap " + Icon(s, "Service contract", "pdf.png")));
+    }
+
+    [Fact]
     public async Task CheckoutIsListedAndTheFileOpenedWithTheAppIsCheckedIn()
     {
         string s = BaxterDocuments();

@@ -139,37 +139,42 @@ namespace IxbeLio.UI.Favorites
             // updates are marshalled to the UI thread because they touch bound view models.
             Device.BeginInvokeOnMainThread(async () =>
             {
-                FavoriteViewModel.FavoriteType ItemTypeWeAreLookingFor = FavoriteViewModel.FavoriteType.Document;
-                // A DocumentID of 0 marks the routed item as a folder, so only folder favorites
-                // are matched in that case.
-                if (DocumentID == 0)
+                try
                 {
-                    ItemTypeWeAreLookingFor = FavoriteViewModel.FavoriteType.Folder;
-                }
+                    FavoriteViewModel.FavoriteType ItemTypeWeAreLookingFor = FavoriteViewModel.FavoriteType.Document;
+                    // A DocumentID of 0 marks the routed item as a folder, so only folder favorites
+                    // are matched in that case.
+                    if (DocumentID == 0)
+                    {
+                        ItemTypeWeAreLookingFor = FavoriteViewModel.FavoriteType.Folder;
+                    }
 
-                ObservableCollection<FavoriteViewModel> MyDataContext = this.lstFavorites.ItemsSource as ObservableCollection<FavoriteViewModel>;
-                // ItemsSource may be the filtered collection built by FilterSearch, so only items
-                // currently shown are found and updated.
-                FavoriteViewModel FavItem = MyDataContext.FirstOrDefault(i => i.TypeOfFavorite == ItemTypeWeAreLookingFor && i.CabinetID == CabinetID && i.FolderID == FolderID && i.DocumentID == DocumentID);
-                if (FavItem != null)
-                {
-                    if (FavItem.TypeOfFavorite == FavoriteViewModel.FavoriteType.Folder)
+                    ObservableCollection<FavoriteViewModel> MyDataContext = this.lstFavorites.ItemsSource as ObservableCollection<FavoriteViewModel>;
+                    // ItemsSource may be the filtered collection built by FilterSearch, so only items
+                    // currently shown are found and updated.
+                    FavoriteViewModel FavItem = MyDataContext.FirstOrDefault(i => i.TypeOfFavorite == ItemTypeWeAreLookingFor && i.CabinetID == CabinetID && i.FolderID == FolderID && i.DocumentID == DocumentID);
+                    if (FavItem != null)
                     {
-                        clsFolder clsFolderObj = new clsFolder();
-                        // Replacing CancelSource means a tap-out cancels this request instead of
-                        // the one started earlier.
-                        CancelSource = new CancellationTokenSource();
-                        var thedata = await clsFolderObj.GetFolderAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, FolderID);
-                        FavItem.StatusID = thedata.StatusID;
-                    }
-                    else if (FavItem.TypeOfFavorite == FavoriteViewModel.FavoriteType.Document)
-                    {
-                        clsDocument clsDocumentObj = new clsDocument();
-                        CancelSource = new CancellationTokenSource();
-                        global::Cabinet.Portable.Models.Document.DocumentModel docmodel = await clsDocumentObj.GetDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, DocumentID);
-                        FavItem.StatusID = docmodel.StatusID;
+                        if (FavItem.TypeOfFavorite == FavoriteViewModel.FavoriteType.Folder)
+                        {
+                            clsFolder clsFolderObj = new clsFolder();
+                            // Replacing CancelSource means a tap-out cancels this request instead of
+                            // the one started earlier.
+                            CancelSource = new CancellationTokenSource();
+                            var thedata = await clsFolderObj.GetFolderAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, FolderID);
+                            FavItem.StatusID = thedata.StatusID;
+                        }
+                        else if (FavItem.TypeOfFavorite == FavoriteViewModel.FavoriteType.Document)
+                        {
+                            clsDocument clsDocumentObj = new clsDocument();
+                            CancelSource = new CancellationTokenSource();
+                            global::Cabinet.Portable.Models.Document.DocumentModel docmodel = await clsDocumentObj.GetDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, DocumentID);
+                            FavItem.StatusID = docmodel.StatusID;
+                        }
                     }
                 }
+                catch (Exception)
+                {}
             });
         }
 
@@ -670,6 +675,7 @@ namespace IxbeLio.UI.Favorites
             }
             catch (Exception ex)
             {
+                this.ViewTapOut.IsVisible = false;
                 await DisplayAlert(App.NameOfApp, ex.Message, "Ok");
             }
         }
@@ -775,8 +781,6 @@ namespace IxbeLio.UI.Favorites
                     // UnfilteredFavorites and the displayed list are the same instance here until
                     // a search creates a filtered copy.
                     this.lstFavorites.ItemsSource = UnfilteredFavorites;
-
-                    lstFavorites.IsRefreshing = false;
                 }
             }
             catch (OperationCanceledException)
@@ -790,9 +794,10 @@ namespace IxbeLio.UI.Favorites
             finally
             {
                 // The finally block runs on success, on cancellation and on error, so the page is
-                // never left dimmed or blocked by the tap-out.
+                // never left dimmed, refreshing or blocked by the tap-out.
                 slMain.Opacity = 1;
                 ViewTapOut.IsVisible = false;
+                lstFavorites.IsRefreshing = false;
             }
         }
     }
