@@ -113,6 +113,30 @@ public class SearchJobTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task ItemMenusRefusedForAnEndedSessionAskToSignInAgainAndLeaveThePageFree()
+    {
+        OpenSearch();
+        Options(folders: true, titles: true, text: false, cabinet: "", limit: "50");
+        Search("warehouse");
+        await new Cabinet.Portable.clsSession().LogoutAsync(app.Server.Url, IxbeLio.App.Token); // as a server restart ends it
+        string s = app.Run("tap 12");
+        Assert.DoesNotContain("exception:", s);
+        Assert.Contains("Your session has ended", s);
+        app.Run("answer Ok");
+        app.Run("type Password alice123");
+        Assert.DoesNotContain("tap-area", app.Run("tap Login"));
+        Assert.Contains("(2) Checkout", app.Run("tap 12"));
+        app.Run("cancel");
+
+        // The folder's Favorite after the session ended again.
+        await new Cabinet.Portable.clsSession().LogoutAsync(app.Server.Url, IxbeLio.App.Token);
+        app.Run("tap 7");
+        s = app.Run("answer Favorite");
+        Assert.DoesNotContain("exception:", s);
+        Assert.Contains("Your session has ended", s);
+    }
+
+    [Fact]
     public void OnATabletResultsOpenInTheDetailAndAFolderEmptiesIt()
     {
         app.Start(tablet: true);

@@ -1008,7 +1008,7 @@ namespace IxbeLio.UI.Search
         /// Actions for a folder row. "Edit" and "Route" open modally. "Open Folder" is pushed even
         /// in split view, unlike "Folder Info".
         /// </summary>
-        private async void MainIconTappedAndIsTypeFolder(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
+        private async System.Threading.Tasks.Task MainIconTappedAndIsTypeFolder(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
         {
             var ToFavoriteActionOptions = new string[] { "Folder Info", "Edit", "Open Folder", "Route", "Favorite" };
             string ToFavoriteActionOption = await DisplayActionSheet("Folder Index", "Close", null, ToFavoriteActionOptions);
@@ -1109,7 +1109,7 @@ namespace IxbeLio.UI.Search
             }
         }
 
-        private async void MainIconTappedAndIsTypeDoc(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
+        private async System.Threading.Tasks.Task MainIconTappedAndIsTypeDoc(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
         {
             // The overlay covers the screen while the document's current status is fetched,
             // because the action list depends on it.
@@ -1275,7 +1275,7 @@ namespace IxbeLio.UI.Search
             }
         }
 
-        private async void MainIconTappedAndIsTypeFTS(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
+        private async System.Threading.Tasks.Task MainIconTappedAndIsTypeFTS(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
         {
             // Full-text hits offer no check-in or checkout actions, so no status fetch is needed
             // before the sheet.
@@ -1400,9 +1400,8 @@ namespace IxbeLio.UI.Search
 
         /// <summary>
         /// Shows the action sheet for the tapped row's icon, chosen by the row's type. The three
-        /// handlers are async void and are not awaited. Exceptions raised inside them after their
-        /// first await do not reach this catch, and the finally hides the overlay as soon as they
-        /// return.
+        /// handlers are awaited, so their failures reach the catches below, and the finally hides the
+        /// overlay once they have finished.
         /// </summary>
         private async void SearchPageListViewCell_IconTapped(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
         {
@@ -1412,17 +1411,18 @@ namespace IxbeLio.UI.Search
 
                 if ((IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType)SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
                 {
-                    MainIconTappedAndIsTypeFolder(SelectedSearchResultsItem);
+                    await MainIconTappedAndIsTypeFolder(SelectedSearchResultsItem);
                 }
                 else if (SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.DocTitle)
                 {
-                    MainIconTappedAndIsTypeDoc(SelectedSearchResultsItem);
+                    await MainIconTappedAndIsTypeDoc(SelectedSearchResultsItem);
                 }
                 else if (SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.FTS)
                 {
-                    MainIconTappedAndIsTypeFTS(SelectedSearchResultsItem);
+                    await MainIconTappedAndIsTypeFTS(SelectedSearchResultsItem);
                 }
             }
+            catch (OperationCanceledException) { }
             catch (Exception ex)
             {
                 ViewTapOut.IsVisible = false;
