@@ -50,6 +50,9 @@ namespace IxbeLio.UI.Favorites
         {
             try
             {
+                GlobalEvents.DocumentCheckOutActionEvent -= GlobalEvents_DocumentCheckOutActionEvent;
+                GlobalEvents.WorkflowNewItemRoutedEvent -= GlobalEvents_WorkflowNewItemRoutedEvent;
+                GlobalEvents.FolderEditEvent -= GlobalEvents_FolderEditEvent;
                 AddRemoveEventHandlers(false);
 
             }
@@ -117,6 +120,7 @@ namespace IxbeLio.UI.Favorites
                     lstFavorites.ItemTapped -= lstFavorites_OnItemTapped;
 
                     // Header
+                    MyNavBar.OpenSettingsRequested -= SettingsClicked;
                     MyNavBar.OpenMenuRequested -= OpenMenuView;
 
                     // Search Events

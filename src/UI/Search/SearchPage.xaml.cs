@@ -42,7 +42,7 @@ namespace IxbeLio.UI.Search
             ToolbarItems.Add(mnuItmMenu);
 
             // These global subscriptions are made once per page instance here. They are not part
-            // of the AddHandlers and RemoveHandlers pair.
+            // of the AddHandlers and RemoveHandlers pair; Dispose removes them.
             IxbeLio.Common.GlobalEvents.FolderEditEvent += GlobalEvents_FolderEditEvent;
             IxbeLio.Common.GlobalEvents.DocumentCheckOutActionEvent += GlobalEvents_DocumentCheckOutActionEvent;
         }
@@ -51,6 +51,8 @@ namespace IxbeLio.UI.Search
         {
             try
             {
+                IxbeLio.Common.GlobalEvents.FolderEditEvent -= GlobalEvents_FolderEditEvent;
+                IxbeLio.Common.GlobalEvents.DocumentCheckOutActionEvent -= GlobalEvents_DocumentCheckOutActionEvent;
                 RemoveHandlers();
             }
             catch (Exception) { }
@@ -903,7 +905,7 @@ namespace IxbeLio.UI.Search
                     {
                         if (CurrentSearchItem.CabinetID == SelectedSearchItem.CabinetID && CurrentSearchItem.FolderID == SelectedSearchItem.FolderID && CurrentSearchItem.DocumentID == SelectedSearchItem.DocumentID)
                         {
-                            SelectedSearchItem.TheCellsBackGroundColor = Xamarin.Forms.Color.FromHex("#D8F2C9");
+                            CurrentSearchItem.TheCellsBackGroundColor = Xamarin.Forms.Color.FromHex("#D8F2C9");
                         }
                         else
                         {
