@@ -92,6 +92,39 @@ public class DocumentJobTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task APageThatFailedToLoadIsAskedForAgain()
+    {
+        CrossSettings.Current.AddOrUpdateValue("PageSizeForDocumentList", 2);
+        Open("Clients", "Acme");
+        await new Cabinet.Portable.clsSession().LogoutAsync(app.Server.Url, IxbeLio.App.Token);
+        Assert.Contains("[HandleInvalidTokenPage]", app.Run("more"));
+        app.Run("type Password alice123");
+        Until("tap Login", "[DocumentPage]");
+        Assert.Equal(4, Rows(Until("more", "Showing: 4")).Count);
+    }
+
+    [Fact]
+    public void AListReloadedWhileAPageIsLoadingGetsNoRowsOfTheOldRequest()
+    {
+        using var proxy = new HoldingProxy(app.Server.Url, "\"TabID\":0");
+        app.Start();
+        app.Run("type \"Server address\" " + proxy.Url);
+        app.Run("type Database RECORDS");
+        app.Run("type Username alice");
+        app.Run("type Password alice123");
+        Until("tap Login", "Clients");
+        Until("tap Clients", "Acme");
+        app.Phone.MaxWait = TimeSpan.FromSeconds(2);
+        Assert.Contains("tap-area: Loading.", app.Run("tap Acme"));
+        app.Phone.MaxWait = TimeSpan.FromSeconds(30);
+        Until("toolbar Settings", "(10 items)");
+        app.Run("pick 3 Invoices");
+        Until("tap Back", "Total: 1");
+        proxy.Release();
+        Assert.Equal(["Invoice 1001"], Rows(app.Run("wait 1000")));
+    }
+
+    [Fact]
     public void SortPickerChoicesReachTheServer()
     {
         // A list closed before and an import of several photos cancelled leave the settings' close to this list.
@@ -186,10 +219,11 @@ public class DocumentJobTests : IAsyncLifetime
         Assert.Equal(1200000, new FileInfo(saved).Length);
     }
 
-    /// <summary>A relay to the server that never answers a request naming `hold`.</summary>
+    /// <summary>A relay to the server that does not answer a request naming `hold` until released.</summary>
     sealed class HoldingProxy : IDisposable
     {
         readonly TcpListener listener = new(IPAddress.Loopback, 0);
+        readonly TaskCompletionSource released = new();
 
         public HoldingProxy(string target, string hold)
         {
@@ -211,7 +245,7 @@ public class DocumentJobTests : IAsyncLifetime
 
         public string Url => "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
 
-        static async Task Pipe(Stream from, Stream to, Func<byte[], int, bool> stop)
+        async Task Pipe(Stream from, Stream to, Func<byte[], int, bool> stop)
         {
             var buffer = new byte[65536];
             int n;
@@ -220,7 +254,7 @@ public class DocumentJobTests : IAsyncLifetime
                 while ((n = await from.ReadAsync(buffer)) > 0)
                 {
                     if (stop(buffer, n))
-                        await Task.Delay(Timeout.Infinite);
+                        await released.Task;
                     await to.WriteAsync(buffer.AsMemory(0, n));
                 }
             }
@@ -228,6 +262,8 @@ public class DocumentJobTests : IAsyncLifetime
             {
             }
         }
+
+        public void Release() => released.TrySetResult();
 
         public void Dispose() => listener.Stop();
     }

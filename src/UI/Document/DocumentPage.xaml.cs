@@ -925,6 +925,7 @@ namespace IxbeLio.UI.Document
                     // This is the scenario when you selected to look at Attachments to a Document.
                     if (this.CancelSource != null)
                     {
+                        this.CancelSource.Cancel();
                         this.CancelSource.Dispose();
                         this.CancelSource = null;
                     }
@@ -953,9 +954,9 @@ namespace IxbeLio.UI.Document
                 }
                 else if (dvms.Count < TotalDocumentsFromSearchResults || isFirstSearch)
                 {
-                    // The page number goes up before the request, so the first call after a reset
-                    // asks for page 1.
-                    LastLoadedPage++;
+                    // The page number goes up only once the server has answered, so the first call
+                    // after a reset asks for page 1 and a cancelled or failed call asks again for
+                    // the same page.
                     // A blank or whitespace-only search box is sent as an empty term. Typing "inv"
                     // sends "cmd:like:contains:inv".
                     string paramText = " ";
@@ -971,18 +972,22 @@ namespace IxbeLio.UI.Document
 
                     var PageSize = Settings.PageSizeForDocumentList;
 
+                    // A request still waiting (a refresh or search started meanwhile) is cancelled,
+                    // so its rows are not added to the list that was cleared for this one.
                     if (this.CancelSource != null)
                     {
+                        this.CancelSource.Cancel();
                         this.CancelSource.Dispose();
                         this.CancelSource = null;
                     }
 
                     this.CancelSource = new System.Threading.CancellationTokenSource();
                     var doc = new global::Cabinet.Portable.clsDocument();
-                    var Docs = await doc.GetDocumentsAsync(App.ServerURL, App.Token, this.CancelSource.Token, CurrentFolder.CabinetID, CurrentFolder.FolderID, string.Format("cmd:like:contains:{0}", paramText), LastUsedTabID, LastLoadedPage, PageSize, GetSortOnColumn(), Settings.SortDirectionForDocumentList % 2, 0, "", "");
+                    var Docs = await doc.GetDocumentsAsync(App.ServerURL, App.Token, this.CancelSource.Token, CurrentFolder.CabinetID, CurrentFolder.FolderID, string.Format("cmd:like:contains:{0}", paramText), LastUsedTabID, LastLoadedPage + 1, PageSize, GetSortOnColumn(), Settings.SortDirectionForDocumentList % 2, 0, "", "");
                     // This is cleared only once the server has answered, so a first request that
                     // is cancelled or throws leaves it set.
                     isFirstSearch = false;
+                    LastLoadedPage++;
 
                     //Need to push this into the main thread so it will update in the UI
                     Device.BeginInvokeOnMainThread(() =>
@@ -1016,6 +1021,7 @@ namespace IxbeLio.UI.Document
             }
             finally
             {
+                isLoading = false;
                 slMain.Opacity = 1;
                 ViewTapOut.IsVisible = false;
             }
