@@ -125,6 +125,14 @@ public class DocumentJobTests : IAsyncLifetime
     }
 
     [Fact]
+    public void ADocumentAddedToAnotherFolderIsNotListed()
+    {
+        Assert.Equal(2, Rows(Open("Clients", "Baxter")).Count);
+        app.Phone.OnMainThread(() => { IxbeLio.Common.GlobalEvents.FireDocumentAddedEvent(1, 1, 1); return 0; });
+        Assert.Equal(2, Rows(app.Run("wait 500")).Count);
+    }
+
+    [Fact]
     public void SortPickerChoicesReachTheServer()
     {
         // A list closed before and an import of several photos cancelled leave the settings' close to this list.

@@ -218,13 +218,18 @@ namespace IxbeLio.UI.Document
         }
 
         /// <summary>
-        /// With no list bound yet, a full search runs instead of an append. Otherwise the fetched
-        /// document is added at the end of the list.
+        /// A document added to another folder or cabinet is left out. With no list bound yet, a
+        /// full search runs instead of an append. Otherwise the fetched document is added at the
+        /// end of the list.
         /// </summary>
         private async void GlobalEvents_DocumentAddedEvent(int CabinetID, int FolderID, int DocumentID)
         {
             try
             {
+                if (CabinetID != CurrentFolder.CabinetID || FolderID != CurrentFolder.FolderID)
+                {
+                    return;
+                }
                 if (lstDocuments.ItemsSource == null)
                 {
                     DoInitalSearch();
@@ -252,8 +257,8 @@ namespace IxbeLio.UI.Document
         }
 
         /// <summary>
-        /// When a list is already bound, each document is converted and appended in the order
-        /// given.
+        /// When a list is already bound, each document of this folder is converted and appended in
+        /// the order given.
         /// </summary>
         private void GlobalEvents_DocumentsAddedEvent(List<DocumentModel> ListOfDocumentMdl)
         {
@@ -268,6 +273,10 @@ namespace IxbeLio.UI.Document
                 {
                     foreach (var doc in ListOfDocumentMdl)
                     {
+                        if (doc.CabinetID != CurrentFolder.CabinetID || doc.FolderID != CurrentFolder.FolderID)
+                        {
+                            continue;
+                        }
                         var json = JsonConvert.SerializeObject(doc);
                         var docVM = JsonConvert.DeserializeObject(json, typeof(DocumentViewModel)) as DocumentViewModel;
                         (lstDocuments.ItemsSource as ObservableCollection<DocumentViewModel>).Add(docVM);
