@@ -48,6 +48,8 @@ namespace IxbeLio.UI.Document
                     MyDetailsBar.SetBoxSeparatorBackgroundColor();
                     MyDetailsBar.IsVisible = true;
                     btnSettingsForMyDetailsBar.Text = "";
+                    btnSettingsForMyDetailsBar.ImageSource = ImageSource.FromFile("settings.png");
+                    MyDetailsBar.AddRightSideButton(btnSettingsForMyDetailsBar);
                 }
                 else
                 {
