@@ -194,7 +194,8 @@ namespace IxbeLio.ViewModels
             }
             catch (Exception)
             {
-
+                // The label goes back to the page still shown.
+                LabelDescription = string.Format("{0} of {1}", CurrentPage.ToString(), TotalPages.ToString());
             }
             finally
             {

@@ -137,7 +137,7 @@ namespace IxbeLio.UI.Document
         /// </summary>
         private string TranslateDisplayNameOfSizeMode()
         {
-            string displayName = "size800x600";
+            string displayName = "Small";
 
             try
             {

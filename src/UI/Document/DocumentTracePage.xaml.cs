@@ -54,8 +54,8 @@ namespace IxbeLio.UI.Document
         //Loads the trace information into the list
         public async void LoadDocumentTraceInformation()
         {
-            // Errors are swallowed here because an async void method has no caller that could
-            // observe them.
+            // Errors stop here because an async void method has no caller that could observe
+            // them; the page then shows its no-records label.
             try
             {
                 // A cached value is reused as is, without checking its document, so the cache must
@@ -87,6 +87,7 @@ namespace IxbeLio.UI.Document
             }
             catch (Exception)
             {
+                lblNoInfoFound.IsVisible = true;
             }
         }
     }
