@@ -218,13 +218,18 @@ namespace IxbeLio.UI.Document
         }
 
         /// <summary>
-        /// With no list bound yet, a full search runs instead of an append. Otherwise the fetched
-        /// document is added at the end of the list.
+        /// A document added to another folder or cabinet is left out. With no list bound yet, a
+        /// full search runs instead of an append. Otherwise the fetched document is added at the
+        /// end of the list.
         /// </summary>
         private async void GlobalEvents_DocumentAddedEvent(int CabinetID, int FolderID, int DocumentID)
         {
             try
             {
+                if (CabinetID != CurrentFolder.CabinetID || FolderID != CurrentFolder.FolderID)
+                {
+                    return;
+                }
                 if (lstDocuments.ItemsSource == null)
                 {
                     DoInitalSearch();
@@ -252,8 +257,8 @@ namespace IxbeLio.UI.Document
         }
 
         /// <summary>
-        /// When a list is already bound, each document is converted and appended in the order
-        /// given.
+        /// When a list is already bound, each document of this folder is converted and appended in
+        /// the order given.
         /// </summary>
         private void GlobalEvents_DocumentsAddedEvent(List<DocumentModel> ListOfDocumentMdl)
         {
@@ -268,6 +273,10 @@ namespace IxbeLio.UI.Document
                 {
                     foreach (var doc in ListOfDocumentMdl)
                     {
+                        if (doc.CabinetID != CurrentFolder.CabinetID || doc.FolderID != CurrentFolder.FolderID)
+                        {
+                            continue;
+                        }
                         var json = JsonConvert.SerializeObject(doc);
                         var docVM = JsonConvert.DeserializeObject(json, typeof(DocumentViewModel)) as DocumentViewModel;
                         (lstDocuments.ItemsSource as ObservableCollection<DocumentViewModel>).Add(docVM);
@@ -925,6 +934,7 @@ namespace IxbeLio.UI.Document
                     // This is the scenario when you selected to look at Attachments to a Document.
                     if (this.CancelSource != null)
                     {
+                        this.CancelSource.Cancel();
                         this.CancelSource.Dispose();
                         this.CancelSource = null;
                     }
@@ -953,9 +963,9 @@ namespace IxbeLio.UI.Document
                 }
                 else if (dvms.Count < TotalDocumentsFromSearchResults || isFirstSearch)
                 {
-                    // The page number goes up before the request, so the first call after a reset
-                    // asks for page 1.
-                    LastLoadedPage++;
+                    // The page number goes up only once the server has answered, so the first call
+                    // after a reset asks for page 1 and a cancelled or failed call asks again for
+                    // the same page.
                     // A blank or whitespace-only search box is sent as an empty term. Typing "inv"
                     // sends "cmd:like:contains:inv".
                     string paramText = " ";
@@ -971,18 +981,22 @@ namespace IxbeLio.UI.Document
 
                     var PageSize = Settings.PageSizeForDocumentList;
 
+                    // A request still waiting (a refresh or search started meanwhile) is cancelled,
+                    // so its rows are not added to the list that was cleared for this one.
                     if (this.CancelSource != null)
                     {
+                        this.CancelSource.Cancel();
                         this.CancelSource.Dispose();
                         this.CancelSource = null;
                     }
 
                     this.CancelSource = new System.Threading.CancellationTokenSource();
                     var doc = new global::Cabinet.Portable.clsDocument();
-                    var Docs = await doc.GetDocumentsAsync(App.ServerURL, App.Token, this.CancelSource.Token, CurrentFolder.CabinetID, CurrentFolder.FolderID, string.Format("cmd:like:contains:{0}", paramText), LastUsedTabID, LastLoadedPage, PageSize, GetSortOnColumn(), Settings.SortDirectionForDocumentList % 2, 0, "", "");
+                    var Docs = await doc.GetDocumentsAsync(App.ServerURL, App.Token, this.CancelSource.Token, CurrentFolder.CabinetID, CurrentFolder.FolderID, string.Format("cmd:like:contains:{0}", paramText), LastUsedTabID, LastLoadedPage + 1, PageSize, GetSortOnColumn(), Settings.SortDirectionForDocumentList % 2, 0, "", "");
                     // This is cleared only once the server has answered, so a first request that
                     // is cancelled or throws leaves it set.
                     isFirstSearch = false;
+                    LastLoadedPage++;
 
                     //Need to push this into the main thread so it will update in the UI
                     Device.BeginInvokeOnMainThread(() =>
@@ -1016,6 +1030,7 @@ namespace IxbeLio.UI.Document
             }
             finally
             {
+                isLoading = false;
                 slMain.Opacity = 1;
                 ViewTapOut.IsVisible = false;
             }
