@@ -135,6 +135,26 @@ public class CabinetFolderJobTests : IAsyncLifetime
     }
 
     [Fact]
+    public void AFolderInformationPageLeftOpenKeepsShowingItsOwnFolder()
+    {
+        string screen = SignIn(true);
+        screen = Run("row Clients");
+        Run("tap " + In(screen, "Baxter & Sons", "folder"));
+        Run("answer Trace");
+        Run("toolbar Menu");
+        screen = Run("tap Favorites");
+        Run("tap " + In(screen, "Acme Corporation", "folder"));
+        Assert.Contains("Client Name: | Acme Corporation", Run("answer Folder Info"));
+        Run("toolbar Menu");
+        Run("tap Cabinets");
+        screen = Run("swipe right");
+        Assert.Contains("New contact", screen);
+        Assert.DoesNotContain("Credit hold", screen);
+        Assert.Contains("Document Count: | 2", Run("swipe right"));
+        Assert.Contains("Client Name: | Baxter & Sons", Run("swipe right"));
+    }
+
+    [Fact]
     public void FolderNotesAddedEditedAndDeletedAndABlankSubjectRefused()
     {
         string screen = OpenClients();

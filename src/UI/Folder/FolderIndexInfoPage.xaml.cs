@@ -46,11 +46,12 @@ namespace IxbeLio.UI.Folder
 
             try
             {
-                // The details are fetched only when the shared static cache is null; otherwise the
-                // cached object is reused without a server call.
-                if (FolderInformationPage.CachedFolderInfo == null)
+                // The details are fetched only when the shared static cache is null or holds
+                // another folder; otherwise the cached object is reused without a server call.
+                if (FolderInformationPage.CachedFolderInfo == null || FolderInformationPage.CachedFolder != Folder)
                 {
                     FolderInformationPage.CachedFolderInfo = await new global::Cabinet.Portable.clsFolder().GetFolderInfoAsync(App.ServerURL, App.Token, new System.Threading.CancellationToken(), CabinetMdl.CabinetID, Folder.FolderID);
+                    FolderInformationPage.CachedFolder = Folder;
                 }
 
                 List<ViewModels.FolderIndexesViewModel> FolderIndexList = new List<ViewModels.FolderIndexesViewModel>();

@@ -52,6 +52,12 @@ namespace IxbeLio.UI.Folder
         public static FolderInfoModel CachedFolderInfo;
 
         /// <summary>
+        /// The folder CachedFolderInfo was fetched for; a tab of another folder fetches its own.
+        /// </summary>
+
+        public static FolderViewModel CachedFolder;
+
+        /// <summary>
         /// Get Cabinet ID of Cabinet Item
         /// </summary>
 

@@ -60,13 +60,14 @@ namespace IxbeLio.UI.Folder
             try
             {
                 // The cache is a static on FolderInformationPage. This page fetches only when it
-                // is null and otherwise shows whatever is cached as is.
-                if (FolderInformationPage.CachedFolderInfo == null)
+                // is null or holds another folder, and otherwise shows whatever is cached as is.
+                if (FolderInformationPage.CachedFolderInfo == null || FolderInformationPage.CachedFolder != this.Folder)
                 {
                     clsFolder objFolder = new clsFolder();
                     // CabinetMdl and Folder must be set before this runs. A null here throws, and
                     // the catch swallows it.
                     FolderInformationPage.CachedFolderInfo = await objFolder.GetFolderInfoAsync(App.ServerURL, App.Token, default(CancellationToken), CabinetMdl.CabinetID, this.Folder.FolderID);
+                    FolderInformationPage.CachedFolder = this.Folder;
                 }
 
                 // Only the first extra-info entry is shown. An empty list throws here, so the rows

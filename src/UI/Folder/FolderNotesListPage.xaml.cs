@@ -193,12 +193,14 @@ namespace IxbeLio.UI.Folder
         {
             try
             {
-                if (FolderInformationPage.CachedFolderInfo == null)
+                if (FolderInformationPage.CachedFolderInfo == null || FolderInformationPage.CachedFolder != Folder)
                 {
                     // The folder info is cached in a static field on FolderInformationPage, so the
-                    // server is only asked when it is null and every later load reuses the same
-                    // object. A new CancellationToken() can never be cancelled.
+                    // server is only asked when it is null or holds another folder, and every later
+                    // load of this folder reuses the same object. A new CancellationToken() can
+                    // never be cancelled.
                     FolderInformationPage.CachedFolderInfo = await new clsFolder().GetFolderInfoAsync(App.ServerURL, App.Token, new System.Threading.CancellationToken(), CabinetMdl.CabinetID, Folder.FolderID);
+                    FolderInformationPage.CachedFolder = Folder;
                 }
 
                 // An empty note list shows the "No records found." label in place of the list.

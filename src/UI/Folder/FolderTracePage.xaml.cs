@@ -44,10 +44,11 @@ namespace IxbeLio.UI.Folder
             try
             {
                 // Reuses folder details cached by FolderInformationPage; fetches from the server
-                // only when nothing is cached.
-                if (FolderInformationPage.CachedFolderInfo == null)
+                // only when nothing, or another folder, is cached.
+                if (FolderInformationPage.CachedFolderInfo == null || FolderInformationPage.CachedFolder != Folder)
                 {
                     FolderInformationPage.CachedFolderInfo = await new clsFolder().GetFolderInfoAsync(App.ServerURL, App.Token, CancellationToken.None, CabinetMdl.CabinetID, Folder.FolderID);//first folder, load it
+                    FolderInformationPage.CachedFolder = Folder;
                 }
 
                 #region folder Trace info
