@@ -192,7 +192,7 @@ public class CabinetFolderJobTests : IAsyncLifetime
         Run("answer Ok");
         Run("type 6 Zenith Partners");
         Run("type 8 12x");
-        Run("type 10 2500.50");
+        Run("type 10 2,500.50");
         Run("type 12 4.25");
         Run("pick 17 West");
         Run("tap 15");
@@ -202,6 +202,9 @@ public class CabinetFolderJobTests : IAsyncLifetime
         Assert.Contains("'*Account Number' value is not a proper numeric format", Run("tap Save"));
         Run("answer Ok");
         Run("type 8 1099");
+        Assert.Contains("'Credit Limit' value is not a proper currency format", Run("tap Save"));
+        Run("answer Ok");
+        Run("type 10 2500.50");
         Assert.Contains("Folder Created", Run("tap Save"));
         string screen = Run("answer Ok");
         Assert.Contains("[7] row: Zenith Partners | 1099", screen);

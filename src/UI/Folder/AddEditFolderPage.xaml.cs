@@ -262,11 +262,10 @@ namespace IxbeLio.UI.Folder
                                         Idx.Value = "0";
                                     }
 
-                                    // decimal.TryParse uses the current culture, but the text that
-                                    // passed is sent as typed, not the parsed number. A value like
-                                    // "1,5" can pass here and still be read differently by the
-                                    // server.
-                                    if (decimal.TryParse(Idx.Value, out decimal convertedInt))
+                                    // The text is sent as typed, so it is checked the way the
+                                    // server reads it: invariant culture, "." as the decimal mark
+                                    // and no group separators. A value like "1,5" is refused here.
+                                    if (decimal.TryParse(Idx.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal convertedInt))
                                     {
                                         if (convertedInt < currencyMin || convertedInt > currencyMax)
                                         {
@@ -301,7 +300,7 @@ namespace IxbeLio.UI.Folder
                                         Idx.Value = "0";
                                     }
 
-                                    if (decimal.TryParse(Idx.Value, out decimal convertedInt))
+                                    if (decimal.TryParse(Idx.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal convertedInt))
                                     {
                                         // Decimal values must stay within ±9999999999999999.99,
                                         // which is 16 integer digits and 2 fraction digits.
