@@ -1,3 +1,6 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Plugin.Settings;
 
@@ -61,11 +64,22 @@ public class CabinetFolderJobTests : IAsyncLifetime
     [Fact]
     public void CabinetsOfTheChosenRepositoryFilteredWithInformationAndTheRepositoryRemembered()
     {
+        // The app's calls for the cabinets of a repository.
+        int loads = 0;
+        using var calls = new ActivityListener
+        {
+            ShouldListenTo = source => source.Name == "System.Net.Http",
+            Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
+            ActivityStopped = call => { if ((call.GetTagItem("url.full") as string) == app.Server.Url + "/api/Cabinet/GetCabinets") Interlocked.Increment(ref loads); }
+        };
+        ActivitySource.AddActivityListener(calls);
         string screen = SignIn();
         Assert.Contains("row: Projects", screen);
+        Assert.Equal(1, loads);
         screen = Run("pick 3 Archive");
         Assert.Contains("row: Invoices 2019", screen);
         Assert.DoesNotContain("row: Clients", screen);
+        Assert.Equal(2, loads);
 
         screen = SignIn();
         Assert.Contains("picker: Archive", screen);

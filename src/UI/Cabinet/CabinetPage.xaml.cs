@@ -30,6 +30,7 @@ namespace IxbeLio.UI.Cabinet
         private Page1 p1 = null;
         private ToolbarItem mnuItmMenu = new ToolbarItem();
         private bool IsFirstAppear = true;
+        private bool IsInitialLoad = false;
 
         public CabinetPage()
         {
@@ -246,11 +247,12 @@ namespace IxbeLio.UI.Cabinet
                 //First time load of page. Load Reps and Cabs.
                 try
                 {
-                    // Detach the picker handler while the initial selection is made. Otherwise
-                    // setting SelectedIndex or SelectedItem below would save the repo and start a
-                    // second LoadCabinets alongside the one this method awaits. The finally block
-                    // reattaches it, even after an error.
-                    this.pkRepositories.SelectedIndexChanged -= pkRepositories_SelectedIndexChanged; //don't trigger the index changed event yet.
+                    // The picker handler does nothing while the initial selection is made.
+                    // Otherwise setting SelectedIndex or SelectedItem below would save the repo and
+                    // start a second LoadCabinets alongside the one this method awaits. OnAppearing
+                    // attaches the handler meanwhile, so a flag is used, not a detach. The finally
+                    // block clears it, even after an error.
+                    IsInitialLoad = true; //don't let the index changed event act yet.
                     this.slMain.Opacity = 0.3;
                     this.ViewTapOut.TapOutMessage = "Loading.";
                     this.ViewTapOut.IsVisible = true;
@@ -314,7 +316,7 @@ namespace IxbeLio.UI.Cabinet
             finally
             {
 
-                this.pkRepositories.SelectedIndexChanged += pkRepositories_SelectedIndexChanged;
+                IsInitialLoad = false;
                 this.slMain.Opacity = 1;
                 this.ViewTapOut.IsVisible = false;
             }
@@ -541,6 +543,7 @@ namespace IxbeLio.UI.Cabinet
         {
             try
             {
+                if (IsInitialLoad == true) return;
 
                 int selIndex = pkRepositories.SelectedIndex;
                 // SelectedIndex is -1 when nothing is selected. In that case nothing is stored,
