@@ -144,7 +144,7 @@ namespace IxbeLio.UI.CabinetUI
                 // Not awaited, so it runs only up to its delay and the fetch starts at once.
                 ShowLoadingViewerIfLongRunning();
                 global::Cabinet.Portable.clsCabinet Cabinet = new global::Cabinet.Portable.clsCabinet();
-                if (CancelSource == null)
+                if (CancelSource == null || CancelSource.IsCancellationRequested)
                 {
                     CancelSource = new System.Threading.CancellationTokenSource();
                 }
@@ -167,7 +167,8 @@ namespace IxbeLio.UI.CabinetUI
             finally
             {
                 // This runs after success, failure or cancellation, so the overlay never stays up
-                // after the load ends.
+                // after the load ends, nor shows later.
+                NeedToShowLoadingView = false;
                 if (this.Content != null && ViewTapOut != null)
                 {
                     ViewTapOut.IsVisible = false;

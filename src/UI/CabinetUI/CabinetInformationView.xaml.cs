@@ -88,7 +88,7 @@ namespace IxbeLio.UI.CabinetUI
                     this.lstCabinetInfo.ItemsSource = null;
                 }
 
-                if (this.CancelSource == null)
+                if (this.CancelSource == null || this.CancelSource.IsCancellationRequested)
                 {
                     this.CancelSource = new CancellationTokenSource();
                 }
