@@ -151,7 +151,15 @@ public class CabinetFolderJobTests : IAsyncLifetime
         Assert.Contains("[7] row: 1088 | South", screen);
 
         Assert.Equal(20, Rows(Run("more")));
-        Assert.Equal(25, Rows(Run("more")));
+        // The person scrolls on at once: the end of the list is reached again while the last
+        // page is still settling.
+        app.Phone.Settle = TimeSpan.FromMilliseconds(400);
+        Assert.Equal(25, Rows(app.Run("more")));
+        app.Run("more");
+        app.Phone.Settle = TimeSpan.FromMilliseconds(600);
+        app.Phone.MaxWait = TimeSpan.FromSeconds(3);
+        Assert.DoesNotContain("still busy", app.Run("screen"));
+        app.Phone.MaxWait = TimeSpan.FromSeconds(30);
         Run("row 7");
         Run("back");
         screen = Run("refresh");

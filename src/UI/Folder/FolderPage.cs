@@ -200,8 +200,6 @@ namespace IxbeLio.UI.Folder
 					}
 					if (this.lstFolders != null)
 					{
-
-						this.lstFolders.RefreshCommand = null;
 						this.lstFolders.ItemTapped -= lstFolders_OnItemTapped;
 						this.lstFolders.ItemAppearing -= lstFolders_ItemAppearing;
 					}
@@ -721,7 +719,7 @@ namespace IxbeLio.UI.Folder
 			}
 			catch (Exception)
 			{
-				return CurrentCabinetMdl.ReferenceIndex;
+				return 50;
 			}
 		}
 		private string GetSearchType()
@@ -1150,6 +1148,11 @@ namespace IxbeLio.UI.Folder
 					// newer load clears the flag.
 					do { await Task.Delay(500); } while (this.isLoading == true);
 
+				}
+				else
+				{
+					// Nothing more to load: a waiting earlier search may now end.
+					this.isLoading = false;
 				}
 			}
 			catch (OperationCanceledException)
