@@ -76,9 +76,9 @@ namespace IxbeLio.UI.Folder
                 pkFolderSortIndex.ItemsSource = lstPreFolderSortIndicies;
                 pkFolderReferenceIndex.ItemsSource = lstIndicies;
 
-                // The cabinet's own default index is applied first. Stored per-cabinet settings
-                // then override it in LoadSettings.
-                var modelSortIndex = lstIndicies.FirstOrDefault(i => i.IndexID == CabinetMdl.DefaultIndex);
+                // The cabinet's own default index is applied first, if the sort picker offers it.
+                // Stored per-cabinet settings then override it in LoadSettings.
+                var modelSortIndex = lstPreFolderSortIndicies.FirstOrDefault(i => i.IndexID == CabinetMdl.DefaultIndex);
                 if (modelSortIndex == null)
                 {
                     pkFolderSortIndex.SelectedIndex = 0;
