@@ -39,6 +39,11 @@ namespace IxbeLio.ViewUI
         public MyEmptyPage(CabinetModel CabinetMdl)
         {
             InitializeComponent();
+            this.CurrentCabinetMdl = CabinetMdl;
+            this.fvms = new ObservableCollection<FolderViewModel>();
+            this.lstFolders.ItemsSource = this.fvms;
+            // Unwired in Dispose.
+            this.WireUpGlobalEvents(true);
         }
 
         #region Destructor, Dispose Method, and ReleaseMemory Methods
@@ -568,7 +573,7 @@ namespace IxbeLio.ViewUI
             }
             catch (Exception)
             {
-                return this.CurrentCabinetMdl.ReferenceIndex;
+                return 50;
             }
         }
 
@@ -917,9 +922,11 @@ namespace IxbeLio.ViewUI
             catch (OperationCanceledException)
             {
                 //Swallow this message, it is to be expected
+                this.isLoading = false;
             }
             catch (Exception ex)
             {
+                this.isLoading = false;
                 await this.DisplayAlert(App.NameOfApp, ex.Message, "Ok");
             }
             finally
