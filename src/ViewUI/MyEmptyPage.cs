@@ -843,8 +843,9 @@ namespace IxbeLio.ViewUI
 
         private void lstFolders_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            // isLoading is set before every page request and cleared only after a page has been
-            // appended. This keeps scrolling during a fetch from requesting the same page twice.
+            // isLoading is set before every page request and cleared once a page has been appended
+            // or the request was cancelled or failed. This keeps scrolling during a fetch from
+            // requesting the same page twice.
             if (this.isLoading) { return; }
             // An empty collection would make fvms[fvms.Count - 1] throw.
             if (fvms.Count == 0)
