@@ -39,6 +39,11 @@ namespace IxbeLio.ViewUI
         public MyEmptyPage(CabinetModel CabinetMdl)
         {
             InitializeComponent();
+            this.CurrentCabinetMdl = CabinetMdl;
+            this.fvms = new ObservableCollection<FolderViewModel>();
+            this.lstFolders.ItemsSource = this.fvms;
+            // Unwired in Dispose.
+            this.WireUpGlobalEvents(true);
         }
 
         #region Destructor, Dispose Method, and ReleaseMemory Methods
@@ -568,7 +573,7 @@ namespace IxbeLio.ViewUI
             }
             catch (Exception)
             {
-                return this.CurrentCabinetMdl.ReferenceIndex;
+                return 50;
             }
         }
 
@@ -838,8 +843,9 @@ namespace IxbeLio.ViewUI
 
         private void lstFolders_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            // isLoading is set before every page request and cleared only after a page has been
-            // appended. This keeps scrolling during a fetch from requesting the same page twice.
+            // isLoading is set before every page request and cleared once a page has been appended
+            // or the request was cancelled or failed. This keeps scrolling during a fetch from
+            // requesting the same page twice.
             if (this.isLoading) { return; }
             // An empty collection would make fvms[fvms.Count - 1] throw.
             if (fvms.Count == 0)
@@ -917,9 +923,11 @@ namespace IxbeLio.ViewUI
             catch (OperationCanceledException)
             {
                 //Swallow this message, it is to be expected
+                this.isLoading = false;
             }
             catch (Exception ex)
             {
+                this.isLoading = false;
                 await this.DisplayAlert(App.NameOfApp, ex.Message, "Ok");
             }
             finally

@@ -1,3 +1,6 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Plugin.Settings;
 
@@ -61,11 +64,22 @@ public class CabinetFolderJobTests : IAsyncLifetime
     [Fact]
     public void CabinetsOfTheChosenRepositoryFilteredWithInformationAndTheRepositoryRemembered()
     {
+        // The app's calls for the cabinets of a repository.
+        int loads = 0;
+        using var calls = new ActivityListener
+        {
+            ShouldListenTo = source => source.Name == "System.Net.Http",
+            Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
+            ActivityStopped = call => { if ((call.GetTagItem("url.full") as string) == app.Server.Url + "/api/Cabinet/GetCabinets") Interlocked.Increment(ref loads); }
+        };
+        ActivitySource.AddActivityListener(calls);
         string screen = SignIn();
         Assert.Contains("row: Projects", screen);
+        Assert.Equal(1, loads);
         screen = Run("pick 3 Archive");
         Assert.Contains("row: Invoices 2019", screen);
         Assert.DoesNotContain("row: Clients", screen);
+        Assert.Equal(2, loads);
 
         screen = SignIn();
         Assert.Contains("picker: Archive", screen);
@@ -77,6 +91,38 @@ public class CabinetFolderJobTests : IAsyncLifetime
         Assert.Contains("Cabinet Information", screen);
         Assert.Contains("Name: | Projects", screen);
         Assert.Contains("Repository: | Head Office", screen);
+    }
+
+    [Fact]
+    public async Task CabinetInformationWithTheServerUnreachableLeavesNoLoadingCover()
+    {
+        string screen = SignIn();
+        // The server goes away (another one starts elsewhere); the call fails at once.
+        await app.Server.DisposeAsync();
+        await app.Server.InitializeAsync();
+        screen = app.Run("tap " + In(screen, "Projects", "info.png"));
+        Assert.Contains("[CabinetInformationPage]", screen);
+        Assert.DoesNotContain("tap-area: Loading", screen);
+    }
+
+    [Fact]
+    public void CabinetInformationLoadsAgainAfterALoadWasCancelled()
+    {
+        using var relay = new Relay(app.Server.Url);
+        app.Start(true);
+        app.Run("type \"Server address\" " + relay.Url);
+        app.Run("type Database RECORDS");
+        app.Run("type Username alice");
+        app.Run("type Password alice123");
+        string screen = Run("tap Login");
+        relay.Holding = true;
+        app.Phone.MaxWait = TimeSpan.FromSeconds(2);
+        Assert.Contains("tap-area: Loading.", app.Run("tap " + In(screen, "Projects", "info.png")));
+        app.Phone.MaxWait = TimeSpan.FromSeconds(30);
+        app.Run("tap Loading.");
+        relay.Holding = false;
+        screen = app.Run("tap " + In(screen, "Projects", "info.png"));
+        Assert.Contains("Name: | Projects", screen[screen.IndexOf("split view: detail")..]);
     }
 
     [Fact]
@@ -105,7 +151,15 @@ public class CabinetFolderJobTests : IAsyncLifetime
         Assert.Contains("[7] row: 1088 | South", screen);
 
         Assert.Equal(20, Rows(Run("more")));
-        Assert.Equal(25, Rows(Run("more")));
+        // The person scrolls on at once: the end of the list is reached again while the last
+        // page is still settling.
+        app.Phone.Settle = TimeSpan.FromMilliseconds(400);
+        Assert.Equal(25, Rows(app.Run("more")));
+        app.Run("more");
+        app.Phone.Settle = TimeSpan.FromMilliseconds(600);
+        app.Phone.MaxWait = TimeSpan.FromSeconds(3);
+        Assert.DoesNotContain("still busy", app.Run("screen"));
+        app.Phone.MaxWait = TimeSpan.FromSeconds(30);
         Run("row 7");
         Run("back");
         screen = Run("refresh");
@@ -132,6 +186,26 @@ public class CabinetFolderJobTests : IAsyncLifetime
         Assert.Contains("New contact", screen);
         Assert.DoesNotContain("Credit hold", screen);
         Assert.DoesNotContain("Credit limit raised", Run("swipe left"));
+    }
+
+    [Fact]
+    public void AFolderInformationPageLeftOpenKeepsShowingItsOwnFolder()
+    {
+        string screen = SignIn(true);
+        screen = Run("row Clients");
+        Run("tap " + In(screen, "Baxter & Sons", "folder"));
+        Run("answer Trace");
+        Run("toolbar Menu");
+        screen = Run("tap Favorites");
+        Run("tap " + In(screen, "Acme Corporation", "folder"));
+        Assert.Contains("Client Name: | Acme Corporation", Run("answer Folder Info"));
+        Run("toolbar Menu");
+        Run("tap Cabinets");
+        screen = Run("swipe right");
+        Assert.Contains("New contact", screen);
+        Assert.DoesNotContain("Credit hold", screen);
+        Assert.Contains("Document Count: | 2", Run("swipe right"));
+        Assert.Contains("Client Name: | Baxter & Sons", Run("swipe right"));
     }
 
     [Fact]
@@ -172,7 +246,7 @@ public class CabinetFolderJobTests : IAsyncLifetime
         Run("answer Ok");
         Run("type 6 Zenith Partners");
         Run("type 8 12x");
-        Run("type 10 2500.50");
+        Run("type 10 2,500.50");
         Run("type 12 4.25");
         Run("pick 17 West");
         Run("tap 15");
@@ -182,6 +256,9 @@ public class CabinetFolderJobTests : IAsyncLifetime
         Assert.Contains("'*Account Number' value is not a proper numeric format", Run("tap Save"));
         Run("answer Ok");
         Run("type 8 1099");
+        Assert.Contains("'Credit Limit' value is not a proper currency format", Run("tap Save"));
+        Run("answer Ok");
+        Run("type 10 2500.50");
         Assert.Contains("Folder Created", Run("tap Save"));
         string screen = Run("answer Ok");
         Assert.Contains("[7] row: Zenith Partners | 1099", screen);
@@ -227,5 +304,53 @@ public class CabinetFolderJobTests : IAsyncLifetime
         Run("tap " + In(screen, "Invoice 1001", "pdf.png"));
         screen = Run("answer Document Information");
         Assert.Contains("Title: | Invoice 1001", screen[screen.IndexOf("split view: detail")..]);
+    }
+
+    /// <summary>A relay to the server that leaves unanswered the requests sent while Holding is set.</summary>
+    sealed class Relay : IDisposable
+    {
+        readonly TcpListener listener = new(IPAddress.Loopback, 0);
+
+        public volatile bool Holding;
+
+        public Relay(string target)
+        {
+            listener.Start();
+            var to = new Uri(target);
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var client = await listener.AcceptTcpClientAsync();
+                    var server = new TcpClient();
+                    await server.ConnectAsync(to.Host, to.Port);
+                    var held = new bool[1];
+                    _ = Pipe(client.GetStream(), server.GetStream(), () => { held[0] = Holding; return false; });
+                    _ = Pipe(server.GetStream(), client.GetStream(), () => held[0]);
+                }
+            });
+        }
+
+        public string Url => "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+
+        static async Task Pipe(Stream from, Stream to, Func<bool> stop)
+        {
+            var buffer = new byte[65536];
+            int n;
+            try
+            {
+                while ((n = await from.ReadAsync(buffer)) > 0)
+                {
+                    if (stop())
+                        await Task.Delay(Timeout.Infinite);
+                    await to.WriteAsync(buffer.AsMemory(0, n));
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void Dispose() => listener.Stop();
     }
 }
