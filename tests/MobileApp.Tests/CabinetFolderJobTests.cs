@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Plugin.Settings;
 
@@ -108,19 +106,20 @@ public class CabinetFolderJobTests : IAsyncLifetime
     [Fact]
     public void CabinetInformationLoadsAgainAfterALoadWasCancelled()
     {
-        using var relay = new Relay(app.Server.Url);
+        bool holding = false;
+        using var relay = new HoldingProxy(app.Server.Url, _ => holding);
         app.Start(true);
         app.Run("type \"Server address\" " + relay.Url);
         app.Run("type Database RECORDS");
         app.Run("type Username alice");
         app.Run("type Password alice123");
         string screen = Run("tap Login");
-        relay.Holding = true;
+        holding = true;
         app.Phone.MaxWait = TimeSpan.FromSeconds(2);
         Assert.Contains("tap-area: Loading.", app.Run("tap " + In(screen, "Projects", "info.png")));
         app.Phone.MaxWait = TimeSpan.FromSeconds(30);
         app.Run("tap Loading.");
-        relay.Holding = false;
+        holding = false;
         screen = app.Run("tap " + In(screen, "Projects", "info.png"));
         Assert.Contains("Name: | Projects", screen[screen.IndexOf("split view: detail")..]);
     }
@@ -304,53 +303,5 @@ public class CabinetFolderJobTests : IAsyncLifetime
         Run("tap " + In(screen, "Invoice 1001", "pdf.png"));
         screen = Run("answer Document Information");
         Assert.Contains("Title: | Invoice 1001", screen[screen.IndexOf("split view: detail")..]);
-    }
-
-    /// <summary>A relay to the server that leaves unanswered the requests sent while Holding is set.</summary>
-    sealed class Relay : IDisposable
-    {
-        readonly TcpListener listener = new(IPAddress.Loopback, 0);
-
-        public volatile bool Holding;
-
-        public Relay(string target)
-        {
-            listener.Start();
-            var to = new Uri(target);
-            _ = Task.Run(async () =>
-            {
-                while (true)
-                {
-                    var client = await listener.AcceptTcpClientAsync();
-                    var server = new TcpClient();
-                    await server.ConnectAsync(to.Host, to.Port);
-                    var held = new bool[1];
-                    _ = Pipe(client.GetStream(), server.GetStream(), () => { held[0] = Holding; return false; });
-                    _ = Pipe(server.GetStream(), client.GetStream(), () => held[0]);
-                }
-            });
-        }
-
-        public string Url => "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-
-        static async Task Pipe(Stream from, Stream to, Func<bool> stop)
-        {
-            var buffer = new byte[65536];
-            int n;
-            try
-            {
-                while ((n = await from.ReadAsync(buffer)) > 0)
-                {
-                    if (stop())
-                        await Task.Delay(Timeout.Infinite);
-                    await to.WriteAsync(buffer.AsMemory(0, n));
-                }
-            }
-            catch (Exception)
-            {
-            }
-        }
-
-        public void Dispose() => listener.Stop();
     }
 }

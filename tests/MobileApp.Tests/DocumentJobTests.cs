@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
 using Plugin.Settings;
 
@@ -106,7 +103,7 @@ public class DocumentJobTests : IAsyncLifetime
     [Fact]
     public void AListReloadedWhileAPageIsLoadingGetsNoRowsOfTheOldRequest()
     {
-        using var proxy = new HoldingProxy(app.Server.Url, "\"TabID\":0");
+        using var proxy = new HoldingProxy(app.Server.Url, request => request.Contains("\"TabID\":0"));
         app.Start();
         app.Run("type \"Server address\" " + proxy.Url);
         app.Run("type Database RECORDS");
@@ -185,7 +182,7 @@ public class DocumentJobTests : IAsyncLifetime
     [Fact]
     public void PreviewLoadingOverlayCancels()
     {
-        using var proxy = new HoldingProxy(app.Server.Url, "Action=getpreview");
+        using var proxy = new HoldingProxy(app.Server.Url, request => request.Contains("Action=getpreview"));
         app.Start();
         app.Run("type \"Server address\" " + proxy.Url);
         app.Run("type Database RECORDS");
@@ -225,54 +222,5 @@ public class DocumentJobTests : IAsyncLifetime
         app.Run("answer Open In");
         Assert.Contains("(1200000 bytes)", Until("answer Yes", "bytes)"));
         Assert.Equal(1200000, new FileInfo(saved).Length);
-    }
-
-    /// <summary>A relay to the server that does not answer a request naming `hold` until released.</summary>
-    sealed class HoldingProxy : IDisposable
-    {
-        readonly TcpListener listener = new(IPAddress.Loopback, 0);
-        readonly TaskCompletionSource released = new();
-
-        public HoldingProxy(string target, string hold)
-        {
-            listener.Start();
-            var to = new Uri(target);
-            _ = Task.Run(async () =>
-            {
-                while (true)
-                {
-                    var client = await listener.AcceptTcpClientAsync();
-                    var server = new TcpClient();
-                    await server.ConnectAsync(to.Host, to.Port);
-                    var held = new bool[1];
-                    _ = Pipe(client.GetStream(), server.GetStream(), (b, n) => { held[0] = Encoding.ASCII.GetString(b, 0, n).Contains(hold); return false; });
-                    _ = Pipe(server.GetStream(), client.GetStream(), (b, n) => held[0]);
-                }
-            });
-        }
-
-        public string Url => "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-
-        async Task Pipe(Stream from, Stream to, Func<byte[], int, bool> stop)
-        {
-            var buffer = new byte[65536];
-            int n;
-            try
-            {
-                while ((n = await from.ReadAsync(buffer)) > 0)
-                {
-                    if (stop(buffer, n))
-                        await released.Task;
-                    await to.WriteAsync(buffer.AsMemory(0, n));
-                }
-            }
-            catch (Exception)
-            {
-            }
-        }
-
-        public void Release() => released.TrySetResult();
-
-        public void Dispose() => listener.Stop();
     }
 }
