@@ -38,10 +38,10 @@ public sealed class AppDriver : IAsyncLifetime
 
     public string Run(string command) => Phone.Run(command);
 
-    /// <summary>Fills the sign-in page and taps Login; returns the screen after it.</summary>
-    public string SignIn(string user = "alice", string password = "alice123", string database = "RECORDS")
+    /// <summary>Fills the sign-in page (the server's address unless another is given) and taps Login; returns the screen after it.</summary>
+    public string SignIn(string user = "alice", string password = "alice123", string database = "RECORDS", string url = null)
     {
-        Run("type \"Server address\" " + Server.Url);
+        Run("type \"Server address\" " + (url ?? Server.Url));
         Run("type Database " + database);
         Run("type Username " + user);
         Run("type Password " + password);

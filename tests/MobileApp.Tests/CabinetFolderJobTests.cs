@@ -46,10 +46,10 @@ public class CabinetFolderJobTests : IAsyncLifetime
 
     static int Rows(string screen) => Regex.Matches(screen, @"\] row: ").Count;
 
-    string SignIn(bool tablet = false, string user = "alice", string password = "alice123")
+    string SignIn(bool tablet = false, string user = "alice", string password = "alice123", string url = null)
     {
         app.Start(tablet);
-        app.SignIn(user, password);
+        app.SignIn(user, password, url: url);
         return Run("screen");
     }
 
@@ -108,12 +108,7 @@ public class CabinetFolderJobTests : IAsyncLifetime
     {
         bool holding = false;
         using var relay = new HoldingProxy(app.Server.Url, _ => holding);
-        app.Start(true);
-        app.Run("type \"Server address\" " + relay.Url);
-        app.Run("type Database RECORDS");
-        app.Run("type Username alice");
-        app.Run("type Password alice123");
-        string screen = Run("tap Login");
+        string screen = SignIn(true, url: relay.Url);
         holding = true;
         app.Phone.MaxWait = TimeSpan.FromSeconds(2);
         Assert.Contains("tap-area: Loading.", app.Run("tap " + In(screen, "Projects", "info.png")));

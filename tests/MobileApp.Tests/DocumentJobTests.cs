@@ -105,11 +105,8 @@ public class DocumentJobTests : IAsyncLifetime
     {
         using var proxy = new HoldingProxy(app.Server.Url, request => request.Contains("\"TabID\":0"));
         app.Start();
-        app.Run("type \"Server address\" " + proxy.Url);
-        app.Run("type Database RECORDS");
-        app.Run("type Username alice");
-        app.Run("type Password alice123");
-        Until("tap Login", "Clients");
+        app.SignIn(url: proxy.Url);
+        Until("screen", "Clients");
         Until("tap Clients", "Acme");
         app.Phone.MaxWait = TimeSpan.FromSeconds(2);
         Assert.Contains("tap-area: Loading.", app.Run("tap Acme"));
@@ -184,11 +181,8 @@ public class DocumentJobTests : IAsyncLifetime
     {
         using var proxy = new HoldingProxy(app.Server.Url, request => request.Contains("Action=getpreview"));
         app.Start();
-        app.Run("type \"Server address\" " + proxy.Url);
-        app.Run("type Database RECORDS");
-        app.Run("type Username alice");
-        app.Run("type Password alice123");
-        Until("tap Login", "Projects");
+        app.SignIn(url: proxy.Url);
+        Until("screen", "Projects");
         Until("tap Projects", "Warehouse");
         Until("tap Warehouse", "Total: ");
         app.Phone.MaxWait = TimeSpan.FromSeconds(2);
