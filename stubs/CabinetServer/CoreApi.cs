@@ -313,16 +313,7 @@ public static partial class ServerHost
         }).ToList();
         info.FolderTrace = state.FolderTrace.Where(t => t.CabinetID == folder.CabinetID && t.FolderID == folder.FolderID)
             .OrderByDescending(t => t.CreateDateTime)
-            .Select(t => new TraceModel
-            {
-                CreateDateTime = t.CreateDateTime,
-                ActionName = t.ActionName,
-                ActionUserName = t.ActionUserName,
-                SourceName = t.SourceName,
-                DestinationName = t.DestinationName,
-                StatusName = t.StatusName,
-                Remarks = t.Remarks
-            }).ToList();
+            .Select(t => t.ToModel()).ToList();
         info.FolderNotes = state.Notes.Where(n => n.CabinetID == folder.CabinetID && n.FolderID == folder.FolderID)
             .OrderByDescending(n => n.CreateDateTime)
             .Select(n => new FolderInfoModel.FolderNoteModel

@@ -83,17 +83,10 @@ public class NoteRecord
 }
 
 /// <summary>One trace row of a folder.</summary>
-public class FolderTraceRecord
+public class FolderTraceRecord : TraceRecord
 {
     public int CabinetID { get; set; }
     public int FolderID { get; set; }
-    public DateTime CreateDateTime { get; set; }
-    public string ActionName { get; set; }
-    public string ActionUserName { get; set; }
-    public string SourceName { get; set; }
-    public string DestinationName { get; set; }
-    public string StatusName { get; set; }
-    public string Remarks { get; set; }
 }
 
 /// <summary>A user's favorite folder (DocumentID 0) or document.</summary>

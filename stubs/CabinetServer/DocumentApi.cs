@@ -412,16 +412,7 @@ public static partial class ServerHost
                 }
             ],
             Keywords = d.Keywords.Select(k => new DocumentKeywordModel { Keyword = k }).ToList(),
-            Trace = d.Trace.OrderByDescending(t => t.CreateDateTime).Select(t => new TraceModel
-            {
-                CreateDateTime = t.CreateDateTime,
-                ActionName = t.ActionName,
-                ActionUserName = t.ActionUserName,
-                SourceName = t.SourceName,
-                DestinationName = t.DestinationName,
-                StatusName = t.StatusName,
-                Remarks = t.Remarks
-            }).ToList()
+            Trace = d.Trace.OrderByDescending(t => t.CreateDateTime).Select(t => t.ToModel()).ToList()
         };
     }
 

@@ -49,6 +49,18 @@ public class TraceRecord
     public string DestinationName { get; set; }
     public string StatusName { get; set; }
     public string Remarks { get; set; }
+
+    /// <summary>The row as the client library reads it.</summary>
+    public Cabinet.Portable.Models.TraceModel ToModel() => new()
+    {
+        CreateDateTime = CreateDateTime,
+        ActionName = ActionName,
+        ActionUserName = ActionUserName,
+        SourceName = SourceName,
+        DestinationName = DestinationName,
+        StatusName = StatusName,
+        Remarks = Remarks
+    };
 }
 
 public class TabRecord
