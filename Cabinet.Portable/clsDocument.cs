@@ -15,9 +15,9 @@ namespace Cabinet.Portable
         /// <summary>Reports transfer progress in bytes.</summary>
         public delegate void ProgressCallback(long Position, long Total);
 
-        /// <summary>Criteria "cmd:like:contains:text"; TabID 0 = all tabs; PageNumber from 1. The last four are passed through (the app sends 0, 0, "", "").</summary>
-        public Task<List<DocumentModel>> GetDocumentsAsync(string url, string token, CancellationToken ct, int CabinetID, int FolderID, string Criteria, int TabID, int PageNumber, int PageSize, DocumentSortOn SortOn, int Reserved1, int Reserved2, string Reserved3, string Reserved4)
-            => clsCabinetCommon.PostAsync<List<DocumentModel>>(url, token, ct, "Document", "GetDocuments", new { CabinetID, FolderID, Criteria, TabID, PageNumber, PageSize, SortOn, Reserved1, Reserved2, Reserved3, Reserved4 });
+        /// <summary>Criteria "cmd:like:contains:text"; TabID 0 = all tabs; PageNumber from 1; SortDirection 0 ascending, 1 descending. The last three are passed through (the app sends 0, "", "").</summary>
+        public Task<List<DocumentModel>> GetDocumentsAsync(string url, string token, CancellationToken ct, int CabinetID, int FolderID, string Criteria, int TabID, int PageNumber, int PageSize, DocumentSortOn SortOn, int SortDirection, int Reserved1, string Reserved2, string Reserved3)
+            => clsCabinetCommon.PostAsync<List<DocumentModel>>(url, token, ct, "Document", "GetDocuments", new { CabinetID, FolderID, Criteria, TabID, PageNumber, PageSize, SortOn, SortDirection, Reserved1, Reserved2, Reserved3 });
 
         /// <summary>The attachments of a document.</summary>
         public Task<List<DocumentModel>> GetChildDocumentsAsync(string url, string token, CancellationToken ct, int CabinetID, int ParentDocumentID)

@@ -28,8 +28,8 @@ public static partial class ServerHost
             var docs = state.Documents.Where(d => d.CabinetID == cabinetID && d.FolderID == folderID && d.ParentID == 0
                 && (tabID == 0 || d.TabID == tabID) && match(d.Title));
             var sorted = SortDocuments(state, docs, (DocumentSortOn)call.Arg<int>("SortOn")).ToList();
-            // The app sends the direction as the first reserved argument: 1 = descending.
-            if (call.Arg<int>("Reserved1") == 1)
+            // 1 = descending.
+            if (call.Arg<int>("SortDirection") == 1)
                 sorted.Reverse();
             var rows = pageSize > 0 ? sorted.Skip((page - 1) * pageSize).Take(pageSize) : sorted;
             return rows.Select(d => ToModel(state, call.User, d, sorted.Count)).ToList();
