@@ -2,6 +2,7 @@
 // with their indexes, pick lists and folder classes, folders, folder notes and trace, favorites), kept in memory
 // and loaded at start from Seed/core.json.
 using Newtonsoft.Json;
+using ItemStatus = Cabinet.Portable.Models.Enumerations.Status;
 
 namespace CabinetServer;
 
@@ -161,13 +162,13 @@ public partial class ServerState
     public int DocumentCountOf(FolderRecord folder) =>
         Documents.Count(d => d.CabinetID == folder.CabinetID && d.FolderID == folder.FolderID && d.ParentID == 0);
 
-    public static string FolderStatusName(int statusID) => statusID switch
+    public static string FolderStatusName(int statusID) => (ItemStatus)statusID switch
     {
-        3 => "Routed (private)",
-        4 => "Routed (public)",
-        5 => "Locked",
-        6 => "In process",
-        7 => "Complete",
+        ItemStatus.Private => "Routed (private)",
+        ItemStatus.Public => "Routed (public)",
+        ItemStatus.Locked => "Locked",
+        ItemStatus.InProcess => "In process",
+        ItemStatus.Complete => "Complete",
         _ => "Available"
     };
 

@@ -9,12 +9,13 @@ using Cabinet.Portable.Models.Search;
 using Cabinet.Portable.Models.TemplateModel;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using ItemStatus = Cabinet.Portable.Models.Enumerations.Status;
 
 namespace CabinetServer;
 
 public static partial class ServerHost
 {
-    const int CheckedOut = 13;
+    const int CheckedOut = (int)ItemStatus.CheckedOut;
 
     static partial void MapDocuments(WebApplication app, ServerState state)
     {
@@ -115,7 +116,7 @@ public static partial class ServerHost
             // Refused (false) unless this user has it out.
             if (doc.StatusID != CheckedOut || doc.StatusUserID != call.User.UserID)
                 return false;
-            doc.StatusID = 0;
+            doc.StatusID = (int)ItemStatus.CheckedIn;
             doc.StatusUserID = 0;
             state.AddDocumentTrace(doc, "Undo Checkout", call.User.UserName, call.Arg<string>("Comment"), StatusName(doc.StatusID));
             return true;
@@ -305,7 +306,7 @@ public static partial class ServerHost
                 doc.PageCount = ServerState.PageCountOf(doc.Extension, body);
                 doc.ModifyUserID = user.UserID;
                 doc.ModifyDateTime = DateTime.Now;
-                doc.StatusID = 0;
+                doc.StatusID = (int)ItemStatus.CheckedIn;
                 doc.StatusUserID = 0;
                 state.AddDocumentTrace(doc, "Checked In", user.UserName, q["Comment"].ToString(), StatusName(doc.StatusID));
                 return Results.Content("true", "application/json");
@@ -356,7 +357,7 @@ public static partial class ServerHost
             LastAccessedDateTime = now
         };
         state.Documents.Add(doc);
-        state.AddDocumentTrace(doc, "Created", user.UserName, remarks, StatusName(0));
+        state.AddDocumentTrace(doc, "Created", user.UserName, remarks, StatusName((int)ItemStatus.CheckedIn));
         return doc;
     }
 
@@ -428,15 +429,15 @@ public static partial class ServerHost
 
     static bool MayFileIn(DocumentClassRecord c, UserRecord user) => c.UserIDs.Count == 0 || c.UserIDs.Contains(user.UserID);
 
-    static string StatusName(int statusID) => statusID switch
+    static string StatusName(int statusID) => (ItemStatus)statusID switch
     {
-        0 => "Checked In",
-        3 => "Private Route",
-        4 => "Public Route",
-        5 => "Locked",
-        6 => "In Process",
-        7 => "Complete",
-        CheckedOut => "Checked Out",
+        ItemStatus.CheckedIn => "Checked In",
+        ItemStatus.Private => "Private Route",
+        ItemStatus.Public => "Public Route",
+        ItemStatus.Locked => "Locked",
+        ItemStatus.InProcess => "In Process",
+        ItemStatus.Complete => "Complete",
+        ItemStatus.CheckedOut => "Checked Out",
         _ => $"Status {statusID}"
     };
 

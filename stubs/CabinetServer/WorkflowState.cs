@@ -1,6 +1,7 @@
 // Stand-in for the document-management server: its workflow part (groups, routing rules, inbox items with their
 // trace), kept in memory and loaded at start from Seed/workflow.json.
 using Cabinet.Portable.Models;
+using ItemStatus = Cabinet.Portable.Models.Enumerations.Status;
 using WfStatus = Cabinet.Portable.Enumerations.Status;
 using WorkFlowType = Cabinet.Portable.Models.Workflow.Enumerations.WorkFlowType;
 using WorkflowDestinationType = Cabinet.Portable.Models.Workflow.Enumerations.WorkflowDestinationType;
@@ -97,13 +98,13 @@ public partial class ServerState
         // A folder or document on a route shows it (3 private, 4 public), as when a route is started.
         foreach (var item in WorkflowItems.Where(i => !i.Finished))
         {
-            var status = item.IsPrivateRoute ? 3 : 4;
+            var status = (int)(item.IsPrivateRoute ? ItemStatus.Private : ItemStatus.Public);
             if (item.Type == WorkFlowType.Document)
             {
-                if (FindDocument(item.CabinetID, item.DocumentID) is { StatusID: 0 } doc)
+                if (FindDocument(item.CabinetID, item.DocumentID) is { StatusID: (int)ItemStatus.CheckedIn } doc)
                     doc.StatusID = status;
             }
-            else if (FindFolder(item.CabinetID, item.FolderID) is { StatusID: 0 } folder)
+            else if (FindFolder(item.CabinetID, item.FolderID) is { StatusID: (int)ItemStatus.CheckedIn } folder)
                 folder.StatusID = status;
         }
     }
