@@ -5,6 +5,7 @@ using Cabinet.Portable;
 using Cabinet.Portable.Enumerations;
 using Cabinet.Portable.Models;
 using Microsoft.AspNetCore.Builder;
+using FieldType = Cabinet.Portable.Models.FolderIndexingSupportModel.FieldType;
 
 namespace CabinetServer;
 
@@ -275,7 +276,7 @@ public static partial class ServerHost
     /// <summary>Orders two index values by the index type: numbers and dates by value (empty first), text ignoring case.</summary>
     static int CompareValues(int typeID, string a, string b)
     {
-        if (typeID is 2 or 3 or 4)
+        if ((FieldType)typeID is FieldType.Numeric or FieldType.Double or FieldType.Amount)
         {
             bool hasA = decimal.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out var x);
             bool hasB = decimal.TryParse(b, NumberStyles.Float, CultureInfo.InvariantCulture, out var y);
@@ -284,7 +285,7 @@ public static partial class ServerHost
             if (hasA != hasB)
                 return hasA ? 1 : -1;
         }
-        else if (typeID == 5)
+        else if ((FieldType)typeID == FieldType.Date)
         {
             bool hasA = DateTime.TryParse(a, CultureInfo.InvariantCulture, DateTimeStyles.None, out var x);
             bool hasB = DateTime.TryParse(b, CultureInfo.InvariantCulture, DateTimeStyles.None, out var y);
@@ -438,29 +439,29 @@ public static partial class ServerHost
     {
         if (value.Length > 75)
             throw new ApiException(400, $"{index.Name}: the value is longer than 75 characters.");
-        switch (index.TypeID)
+        switch ((FieldType)index.TypeID)
         {
-            case 2:
+            case FieldType.Numeric:
                 if (value.Length == 0)
                     return "0";
                 if (!long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out long whole))
                     throw new ApiException(400, $"{index.Name}: \"{value}\" is not a whole number.");
                 return whole.ToString(CultureInfo.InvariantCulture);
-            case 3:
-            case 4:
+            case FieldType.Double:
+            case FieldType.Amount:
                 if (value.Length == 0)
                     return "0";
                 if (!decimal.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal number))
                     throw new ApiException(400, $"{index.Name}: \"{value}\" is not a number.");
-                return number.ToString(index.TypeID == 4 ? "0.00" : "0.##########", CultureInfo.InvariantCulture);
-            case 5:
+                return number.ToString((FieldType)index.TypeID == FieldType.Amount ? "0.00" : "0.##########", CultureInfo.InvariantCulture);
+            case FieldType.Date:
                 if (value.Length == 0)
                     return "";
                 if (!DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
                     throw new ApiException(400, $"{index.Name}: \"{value}\" is not a date.");
                 return date.ToString("s", CultureInfo.InvariantCulture);
         }
-        if (index.ListType == 1 && value.Length > 0)
+        if ((FolderIndexModel.ListTypeEnum)index.ListType == FolderIndexModel.ListTypeEnum.PickOnly && value.Length > 0)
         {
             var entry = state.PickLists.FirstOrDefault(p => p.CabinetID == index.CabinetID && p.IndexID == index.IndexID
                 && string.Equals(p.IndexText, value, StringComparison.OrdinalIgnoreCase))
