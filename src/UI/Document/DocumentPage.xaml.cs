@@ -1348,7 +1348,7 @@ namespace IxbeLio.UI.Document
         private string[] GetListOfActionButtons(DocumentViewModel DocumentViewMdl)
         {
             string[] MsgActions = null;
-            if (DocumentViewMdl.StatusID == 13 && DocumentViewMdl.StatusUserID == App.CabinetUserID) // Checked Out
+            if (DocumentViewMdl.StatusID == (int)Enumerations.Status.CheckedOut && DocumentViewMdl.StatusUserID == App.CabinetUserID) // Checked Out
             {
                 MsgActions = new string[]{
                     "Open In",
@@ -1362,7 +1362,7 @@ namespace IxbeLio.UI.Document
                     "Favorite"
                 };
             }
-            else if (DocumentViewMdl.StatusID == 13 && DocumentViewMdl.StatusUserID != App.CabinetUserID) // Checked Out by Another
+            else if (DocumentViewMdl.StatusID == (int)Enumerations.Status.CheckedOut && DocumentViewMdl.StatusUserID != App.CabinetUserID) // Checked Out by Another
             {
                 MsgActions = new string[]{
                     "Open In",

@@ -2,6 +2,7 @@ using IxbeLio.Common;
 using IxbeLio.UI;
 using IxbeLio.ViewModels;
 using Cabinet.Portable;
+using Cabinet.Portable.Models;
 using System;
 using System.Threading;
 using Xamarin.Forms;
@@ -67,7 +68,7 @@ namespace IxbeLio.UI.Document
                 // A document with status 13 held by this user gets the same CID/DID-tagged name
                 // that the checkout path uses. This way both paths save under one file name per
                 // cabinet and document.
-                if (dInfo.StatusID == 13 && dInfo.StatusUserID == App.CabinetUserID)
+                if (dInfo.StatusID == (int)Enumerations.Status.CheckedOut && dInfo.StatusUserID == App.CabinetUserID)
                 {
                     DocumentTitleAndExt = String.Format("{0}CID{1}DID{2}.{3}", dInfo.Title, dInfo.CabinetID, dInfo.DocumentID, dInfo.ExtensionName.Replace(".", "").Trim());
                 }
@@ -83,14 +84,14 @@ namespace IxbeLio.UI.Document
                     // When the status is already 13, no checkout call is made. blnCO stays false,
                     // so the user is told the document was not checked out and no download
                     // happens.
-                    if (dInfo.StatusID != 13)
+                    if (dInfo.StatusID != (int)Enumerations.Status.CheckedOut)
                     {
                         blnCO = await new clsCheckout().CheckoutDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, dInfo.CabinetID, dInfo.DocumentID, "Checked out by user " + App.CabinetUserName + " on the Galtarix SellaLix Mobile.");
                         if (blnCO == true)
                         {
                             // Other screens learn of the checkout only through this event. It is
                             // raised only when the server call reports success.
-                            GlobalEvents.FireDocumentCheckOutActionEvent(GlobalEvents.CheckoutActionEnum.Checkout, dInfo.CabinetID, dInfo.FolderID, dInfo.DocumentID, 13, App.CabinetUserID, App.CabinetUserName);
+                            GlobalEvents.FireDocumentCheckOutActionEvent(GlobalEvents.CheckoutActionEnum.Checkout, dInfo.CabinetID, dInfo.FolderID, dInfo.DocumentID, (int)Enumerations.Status.CheckedOut, App.CabinetUserID, App.CabinetUserName);
                         }
                     }
 
