@@ -366,7 +366,7 @@ namespace IxbeLio.UI.Document
                         // with cabinet 7 gives the key "srv7LastTabID". A missing key reads as tab
                         // 0.
                         var key = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                        tmpPage2.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0, (string)null);
+                        tmpPage2.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0);
                         await Navigation.PushModalAsync(tmpPage2);
                         break;
                     case "Import":
@@ -406,13 +406,13 @@ namespace IxbeLio.UI.Document
                             {
                                 TemplateMainPage tmpPage = new TemplateMainPage() { ImportType = TemplateMainPage.ImportTypeEnum.Camera, CabinetID = CurrentFolder.CabinetID, FolderID = CurrentFolder.FolderID };
                                 var keyLatTabID = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(keyLatTabID, 0, (string)null);
+                                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(keyLatTabID, 0);
                                 tmpPage.DocumentFileExtension = "jpg";
                                 tmpPage.TheFile = null;
                                 tmpPage.MultiFileListAssets = arguments;
                                 await Navigation.PushModalAsync(tmpPage);
                             }
-                        }, (IDirectoryIO)null);
+                        });
 
                         // We can't have a background worker in Xamarin.forms (at of May 8th 2019), so we seem to need to set 
                         // get the photos and then pass them to the TemplateMainPage
@@ -463,7 +463,7 @@ namespace IxbeLio.UI.Document
 
                 TemplateMainPage tmpPage = new TemplateMainPage() { ImportType = TemplateMainPage.ImportTypeEnum.Camera, CabinetID = CurrentFolder.CabinetID, FolderID = CurrentFolder.FolderID };
                 var key = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0, (string)null);
+                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0);
                 tmpPage.DocumentFileExtension = "jpg";
                 // The extension is dropped from the name because it is passed separately as "jpg".
                 tmpPage.FileName = Path.GetFileNameWithoutExtension(file.Path);
@@ -504,7 +504,7 @@ namespace IxbeLio.UI.Document
 
                 TemplateMainPage tmpPage = new TemplateMainPage() { ImportType = TemplateMainPage.ImportTypeEnum.Camera, CabinetID = CurrentFolder.CabinetID, FolderID = CurrentFolder.FolderID };
                 var key = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0, (string)null);
+                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0);
                 tmpPage.DocumentFileExtension = "jpg";
                 tmpPage.FileName = Path.GetFileNameWithoutExtension(file.Path);
                 tmpPage.TheFile = file.GetStream();
@@ -536,7 +536,7 @@ namespace IxbeLio.UI.Document
                         FolderID = CurrentFolder.FolderID
                     };
                     var key = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                    tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0, (string)null);
+                    tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0);
                     tmpPage.TrayFilePath = TrayItm.FullPath;
                     var tmpStream = Xamarin.Forms.DependencyService.Get<IDirectoryIO>().GetFileStream(TrayItm.FullPath);
                     tmpPage.TheFile = tmpStream;
@@ -928,7 +928,7 @@ namespace IxbeLio.UI.Document
                 ViewTapOut.IsVisible = true;
                 txtSearch.Unfocus();
                 var key = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                var LastUsedTabID = CrossSettings.Current.GetValueOrDefault(key, 0, (string)null);
+                var LastUsedTabID = CrossSettings.Current.GetValueOrDefault(key, 0);
                 if (DocumentIDForAttachments > 0)
                 {
                     // This is the scenario when you selected to look at Attachments to a Document.
