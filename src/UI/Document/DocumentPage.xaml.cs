@@ -538,8 +538,7 @@ namespace IxbeLio.UI.Document
                     var key = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
                     tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0);
                     tmpPage.TrayFilePath = TrayItm.FullPath;
-                    var tmpStream = Xamarin.Forms.DependencyService.Get<IDirectoryIO>().GetFileStream(TrayItm.FullPath);
-                    tmpPage.TheFile = tmpStream;
+                    tmpPage.TheFile = Xamarin.Forms.DependencyService.Get<IDirectoryIO>().GetFileStream(TrayItm.FullPath);
                     await TrayListPage.ClosePicker();
                     await Navigation.PushModalAsync(tmpPage);
                 };
@@ -677,8 +676,7 @@ namespace IxbeLio.UI.Document
                     });
                     MessagingCenter.Subscribe<DocumentViewModel>(this, "ShowDocumentInformation", (sender) =>
                     {
-                        var doc = sender;
-                        DocLstViewCell_ImageInfoTapRequested(doc);
+                        DocLstViewCell_ImageInfoTapRequested(sender);
                     });
                     MessagingCenter.Subscribe<string>(this, "PullToRefreshRequested", (sender) =>
                     {
@@ -693,18 +691,15 @@ namespace IxbeLio.UI.Document
                     });
                     MessagingCenter.Subscribe<DocumentViewModel>(this, "ShowDocumentMenu", (sender) =>
                     {
-                        var doc = sender;
-                        DisplayActionsMenu(doc);
+                        DisplayActionsMenu(sender);
                     });
                     MessagingCenter.Subscribe<DocumentViewModel>(this, "OpenDocument", (sender) =>
                     {
-                        var doc = sender;
-                        HandleDocumentTapped(doc);
+                        HandleDocumentTapped(sender);
                     });
                     MessagingCenter.Subscribe<DocumentViewModel>(this, "OpenDocumentAttachments", (sender) =>
                     {
-                        var doc = sender;
-                        DocLstViewCell_ImageAttachRequested(doc);
+                        DocLstViewCell_ImageAttachRequested(sender);
                     });
                 }
                 else

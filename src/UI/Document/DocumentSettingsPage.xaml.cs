@@ -11,8 +11,7 @@ namespace IxbeLio.UI.Document{
 
         public DocumentSettingsPage(ViewModels.FolderViewModel FVM){
             InitializeComponent();
-            Style peopleOnlyStyle = (Style)Application.Current.Resources["DefaultPageStyle"];
-            this.Style = peopleOnlyStyle;
+            this.Style = (Style)Application.Current.Resources["DefaultPageStyle"];
 
             this.FVM = FVM;
             this.CabinetID = FVM.CabinetID;
@@ -41,8 +40,7 @@ namespace IxbeLio.UI.Document{
                                                              TabID = TMs[x].TabID,  
                                                           TabOrder = TMs[x].TabOrder});
                 }
-                var TabsList = tabs;
-                this.pkTab.ItemsSource = TabsList;
+                this.pkTab.ItemsSource = tabs;
 
                 this.txtPageSize.Text = Helpers.Settings.PageSizeForDocumentList.ToString();
 
