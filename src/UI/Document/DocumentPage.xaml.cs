@@ -405,8 +405,8 @@ namespace IxbeLio.UI.Document
                             if (arguments.Count > 0)
                             {
                                 TemplateMainPage tmpPage = new TemplateMainPage() { ImportType = TemplateMainPage.ImportTypeEnum.Camera, CabinetID = CurrentFolder.CabinetID, FolderID = CurrentFolder.FolderID };
-                                var keyLatTabID = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(keyLatTabID, 0);
+                                var keyLastTabID = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
+                                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(keyLastTabID, 0);
                                 tmpPage.DocumentFileExtension = "jpg";
                                 tmpPage.TheFile = null;
                                 tmpPage.MultiFileListAssets = arguments;

@@ -74,11 +74,11 @@ namespace IxbeLio.UI.Document{
                 int lastUsedTabID = Plugin.Settings.CrossSettings.Current.GetValueOrDefault(lastUsedTabSetting, 0);
                 var TabsList = this.pkTab.ItemsSource as System.Collections.Generic.List<ViewModels.TabViewModel>;
                 // A stored tab ID that is no longer in the list also falls back to index 0.
-                var Tab1 = TabsList.FirstOrDefault(i => i.TabID == lastUsedTabID);
-                if (Tab1 == null){
+                var LastUsedTab = TabsList.FirstOrDefault(i => i.TabID == lastUsedTabID);
+                if (LastUsedTab == null){
                     this.pkTab.SelectedIndex = 0;
                 }else{
-                    this.pkTab.SelectedItem = Tab1;
+                    this.pkTab.SelectedItem = LastUsedTab;
                 }
                 this.txtPageSize.Text = Helpers.Settings.PageSizeForDocumentList.ToString();
                 // The sort setting is stored as a picker index. The meaning of each stored number
@@ -114,7 +114,7 @@ namespace IxbeLio.UI.Document{
         /// banner settings saved. The caller must not navigate away when this returns false.
         /// </summary>
         private bool SaveSettings() {
-            var flag = false;
+            var isSaved = false;
             try{
                 int tempPageSize = -1;
                 // A failed parse sets tempPageSize to 0, so empty or non-numeric text fails the
@@ -158,11 +158,11 @@ namespace IxbeLio.UI.Document{
                     Helpers.Settings.UseAndroidIntentToPreview = this.switchUseAndroidIntentToPreview.IsToggled;
                 }
 
-                flag = true;
+                isSaved = true;
             }catch (Exception ex) {
                 this.DisplayAlert(App.NameOfApp, ex.Message, "Ok");
             }
-            return flag;
+            return isSaved;
         }
         private void switchFileSizeDownloadWarningEnabled_Toggled(object sender, ToggledEventArgs e) {
             try{
