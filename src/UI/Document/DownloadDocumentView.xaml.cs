@@ -303,7 +303,7 @@ namespace IxbeLio.UI.Document
         {
             String ShareDisplayText = "Open In";
             // Android shows the feature as "Share"; all other platforms show "Open In".
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 ShareDisplayText = "Share";
             }
