@@ -1,11 +1,3 @@
-namespace CabinetPortable
-{
-    /// <summary>Marker: the app imports this namespace (DocumentListViewCell) without using anything in it.</summary>
-    public static class CabinetPortableMarker
-    {
-    }
-}
-
 namespace Cabinet.Portable.Enumerations
 {
     // Pairs of names that mean one thing to the app share one value.

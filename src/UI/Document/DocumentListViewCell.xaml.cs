@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using CabinetPortable;
 using System.Runtime.CompilerServices;
 
 namespace IxbeLio.UI.Document
