@@ -366,7 +366,7 @@ namespace IxbeLio.UI.Document
                         // with cabinet 7 gives the key "srv7LastTabID". A missing key reads as tab
                         // 0.
                         var key = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                        tmpPage2.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0, (string)null);
+                        tmpPage2.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0);
                         await Navigation.PushModalAsync(tmpPage2);
                         break;
                     case "Import":
@@ -405,14 +405,14 @@ namespace IxbeLio.UI.Document
                             if (arguments.Count > 0)
                             {
                                 TemplateMainPage tmpPage = new TemplateMainPage() { ImportType = TemplateMainPage.ImportTypeEnum.Camera, CabinetID = CurrentFolder.CabinetID, FolderID = CurrentFolder.FolderID };
-                                var keyLatTabID = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(keyLatTabID, 0, (string)null);
+                                var keyLastTabID = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
+                                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(keyLastTabID, 0);
                                 tmpPage.DocumentFileExtension = "jpg";
                                 tmpPage.TheFile = null;
                                 tmpPage.MultiFileListAssets = arguments;
                                 await Navigation.PushModalAsync(tmpPage);
                             }
-                        }, (IDirectoryIO)null);
+                        });
 
                         // We can't have a background worker in Xamarin.forms (at of May 8th 2019), so we seem to need to set 
                         // get the photos and then pass them to the TemplateMainPage
@@ -463,7 +463,7 @@ namespace IxbeLio.UI.Document
 
                 TemplateMainPage tmpPage = new TemplateMainPage() { ImportType = TemplateMainPage.ImportTypeEnum.Camera, CabinetID = CurrentFolder.CabinetID, FolderID = CurrentFolder.FolderID };
                 var key = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0, (string)null);
+                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0);
                 tmpPage.DocumentFileExtension = "jpg";
                 // The extension is dropped from the name because it is passed separately as "jpg".
                 tmpPage.FileName = Path.GetFileNameWithoutExtension(file.Path);
@@ -504,7 +504,7 @@ namespace IxbeLio.UI.Document
 
                 TemplateMainPage tmpPage = new TemplateMainPage() { ImportType = TemplateMainPage.ImportTypeEnum.Camera, CabinetID = CurrentFolder.CabinetID, FolderID = CurrentFolder.FolderID };
                 var key = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0, (string)null);
+                tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0);
                 tmpPage.DocumentFileExtension = "jpg";
                 tmpPage.FileName = Path.GetFileNameWithoutExtension(file.Path);
                 tmpPage.TheFile = file.GetStream();
@@ -536,10 +536,9 @@ namespace IxbeLio.UI.Document
                         FolderID = CurrentFolder.FolderID
                     };
                     var key = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                    tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0, (string)null);
+                    tmpPage.CurrentlyOnTabID = CrossSettings.Current.GetValueOrDefault(key, 0);
                     tmpPage.TrayFilePath = TrayItm.FullPath;
-                    var tmpStream = Xamarin.Forms.DependencyService.Get<IDirectoryIO>().GetFileStream(TrayItm.FullPath);
-                    tmpPage.TheFile = tmpStream;
+                    tmpPage.TheFile = Xamarin.Forms.DependencyService.Get<IDirectoryIO>().GetFileStream(TrayItm.FullPath);
                     await TrayListPage.ClosePicker();
                     await Navigation.PushModalAsync(tmpPage);
                 };
@@ -677,8 +676,7 @@ namespace IxbeLio.UI.Document
                     });
                     MessagingCenter.Subscribe<DocumentViewModel>(this, "ShowDocumentInformation", (sender) =>
                     {
-                        var doc = sender;
-                        DocLstViewCell_ImageInfoTapRequested(doc);
+                        DocLstViewCell_ImageInfoTapRequested(sender);
                     });
                     MessagingCenter.Subscribe<string>(this, "PullToRefreshRequested", (sender) =>
                     {
@@ -693,18 +691,15 @@ namespace IxbeLio.UI.Document
                     });
                     MessagingCenter.Subscribe<DocumentViewModel>(this, "ShowDocumentMenu", (sender) =>
                     {
-                        var doc = sender;
-                        DisplayActionsMenu(doc);
+                        DisplayActionsMenu(sender);
                     });
                     MessagingCenter.Subscribe<DocumentViewModel>(this, "OpenDocument", (sender) =>
                     {
-                        var doc = sender;
-                        HandleDocumentTapped(doc);
+                        HandleDocumentTapped(sender);
                     });
                     MessagingCenter.Subscribe<DocumentViewModel>(this, "OpenDocumentAttachments", (sender) =>
                     {
-                        var doc = sender;
-                        DocLstViewCell_ImageAttachRequested(doc);
+                        DocLstViewCell_ImageAttachRequested(sender);
                     });
                 }
                 else
@@ -928,7 +923,7 @@ namespace IxbeLio.UI.Document
                 ViewTapOut.IsVisible = true;
                 txtSearch.Unfocus();
                 var key = string.Format("{0}{1}LastTabID", App.ConnectTo, CurrentFolder.CabinetID);
-                var LastUsedTabID = CrossSettings.Current.GetValueOrDefault(key, 0, (string)null);
+                var LastUsedTabID = CrossSettings.Current.GetValueOrDefault(key, 0);
                 if (DocumentIDForAttachments > 0)
                 {
                     // This is the scenario when you selected to look at Attachments to a Document.
@@ -1348,7 +1343,7 @@ namespace IxbeLio.UI.Document
         private string[] GetListOfActionButtons(DocumentViewModel DocumentViewMdl)
         {
             string[] MsgActions = null;
-            if (DocumentViewMdl.StatusID == 13 && DocumentViewMdl.StatusUserID == App.CabinetUserID) // Checked Out
+            if (DocumentViewMdl.StatusID == (int)Enumerations.Status.CheckedOut && DocumentViewMdl.StatusUserID == App.CabinetUserID) // Checked Out
             {
                 MsgActions = new string[]{
                     "Open In",
@@ -1362,7 +1357,7 @@ namespace IxbeLio.UI.Document
                     "Favorite"
                 };
             }
-            else if (DocumentViewMdl.StatusID == 13 && DocumentViewMdl.StatusUserID != App.CabinetUserID) // Checked Out by Another
+            else if (DocumentViewMdl.StatusID == (int)Enumerations.Status.CheckedOut && DocumentViewMdl.StatusUserID != App.CabinetUserID) // Checked Out by Another
             {
                 MsgActions = new string[]{
                     "Open In",
