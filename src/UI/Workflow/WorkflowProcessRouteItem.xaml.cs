@@ -567,11 +567,11 @@ namespace IxbeLio.UI.Workflow
 						// Remarks are saved as soon as the editor completes, before any route. If
 						// the save fails, the exception is swallowed and the editor stays open.
 						await ctlWF.SetRemarksAsync(App.ServerURL, App.Token, GetCancellationToken, WorkFlowViewMdl.WorkFlowID, Notes);
-						var SkeySource = lstNotesTrace.ItemsSource as List<TraceViewModel>;
-						int SkeyCount = 0;
-						if (SkeySource != null)
+						var TraceSource = lstNotesTrace.ItemsSource as List<TraceViewModel>;
+						int TraceCount = 0;
+						if (TraceSource != null)
 						{
-							SkeyCount = SkeySource.Count;
+							TraceCount = TraceSource.Count;
 						}
 						await Navigation.PopModalAsync();
 					}
