@@ -659,16 +659,16 @@ namespace IxbeLio.UI.Workflow
 
                 //Routing is determined by routing type
                 int CabID;
-                int FolID;
+                int ItemID;
                 if (RouteItemType == RouteItemTypeEnum.Folder)
                 {
                     CabID = Folders2Route[0].CabinetID;
-                    FolID = Folders2Route[0].FolderID;
+                    ItemID = Folders2Route[0].FolderID;
                 }
                 else if (RouteItemType == RouteItemTypeEnum.Document)
                 {
                     CabID = Documents2Route[0].CabinetID;
-                    FolID = Documents2Route[0].DocumentID;
+                    ItemID = Documents2Route[0].DocumentID;
                 }
                 else
                 {
@@ -685,7 +685,7 @@ namespace IxbeLio.UI.Workflow
 
                 // Routing always goes with IsPrivateRoute false and under the rule that was
                 // current when Route was pressed.
-                await busCPCL.RouteViaRuleAsync(App.ServerURL, App.Token, GetCancellationToken, CabID, FolID, RouterType, RuleModel.RuleID, DestType, ToID.ToString(), Notes, IsPrivateRoute);
+                await busCPCL.RouteViaRuleAsync(App.ServerURL, App.Token, GetCancellationToken, CabID, ItemID, RouterType, RuleModel.RuleID, DestType, ToID.ToString(), Notes, IsPrivateRoute);
                
                 //Finish route
                 if (RouteItemType == RouteItemTypeEnum.Folder)

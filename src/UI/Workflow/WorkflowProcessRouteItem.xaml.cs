@@ -140,11 +140,11 @@ namespace IxbeLio.UI.Workflow
 			try
 			{
 				int RuleID = WorkFlowViewMdl.RuleID;
-				int FolderID = WorkFlowViewMdl.WorkFlowID;
+				int WorkFlowID = WorkFlowViewMdl.WorkFlowID;
 				var ctlWF = new clsWorkflow();
-				// The item's WorkFlowID is passed as the folder ID. The server decides the step
+				// The item's WorkFlowID is passed as the ID. The server decides the step
 				// type and choices for the action requested on load.
-				PreProcRuleInfo = await ctlWF.PreProcessRouteRuleAsync(App.ServerURL, App.Token, GetCancellationToken, FolderID, ActionTypeRequestedOnLoad);
+				PreProcRuleInfo = await ctlWF.PreProcessRouteRuleAsync(App.ServerURL, App.Token, GetCancellationToken, WorkFlowID, ActionTypeRequestedOnLoad);
 				grdRuleInfoAndInput.IsVisible = true;
 				lblDestination.IsVisible = false;
 				btnManualPickTo.IsVisible = false;
