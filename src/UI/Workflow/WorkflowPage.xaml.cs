@@ -666,7 +666,7 @@ namespace IxbeLio.UI.Workflow
             {
                 // Removes the processed item by WorkFlowID from whichever collection is bound at
                 // the time the message arrives, and from the full list a cleared search shows.
-                MessagingCenter.Subscribe<WorkflowProcessRouteItem, WorkflowModel>(this, "WorkflowItemProcessed", (senderer, arg) =>
+                MessagingCenter.Subscribe<WorkflowProcessRouteItem, WorkflowModel>(this, "WorkflowItemProcessed", (sender, arg) =>
                 {
                     try
                     {
