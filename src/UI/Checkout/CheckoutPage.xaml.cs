@@ -313,17 +313,17 @@ namespace IxbeLio.UI.Checkout
                     Title = CheckoutModel.Title,
                 };
 
-                var p1 = new DocPreviewPage(DocVM);
+                var PreviewPage = new DocPreviewPage(DocVM);
 
                 // On a phone the page is pushed onto the navigation stack. In split view it
                 // replaces the detail pane through the login manager.
                 if (!App.IsSplitView)
                 {
-                    await Navigation.PushAsync(p1);
+                    await Navigation.PushAsync(PreviewPage);
                 }
                 else
                 {
-                    this.iml.SetDetailsPage(p1, true);
+                    this.iml.SetDetailsPage(PreviewPage, true);
                 }
             }
             catch (Exception ex)
@@ -349,15 +349,15 @@ namespace IxbeLio.UI.Checkout
                     FolderID = CheckoutModel.FolderID
                 };
 
-                var p1 = new FolderInformationPage(CM, FVM, PageToSelect);
+                var FolderInfoPage = new FolderInformationPage(CM, FVM, PageToSelect);
 
                 if (!App.IsSplitView)
                 {
-                    await Navigation.PushAsync(p1);
+                    await Navigation.PushAsync(FolderInfoPage);
                 }
                 else
                 {
-                    this.iml.SetDetailsPage(p1, true);
+                    this.iml.SetDetailsPage(FolderInfoPage, true);
                 }
             }
             catch (Exception ex)
@@ -378,15 +378,15 @@ namespace IxbeLio.UI.Checkout
                     Title = CheckoutModel.Title,
                 };
 
-                var p1 = new DocumentInformationPage(DocVM, PageToSelect);
+                var DocumentInfoPage = new DocumentInformationPage(DocVM, PageToSelect);
 
                 if (!App.IsSplitView)
                 {
-                    await Navigation.PushAsync(p1);
+                    await Navigation.PushAsync(DocumentInfoPage);
                 }
                 else
                 {
-                    this.iml.SetDetailsPage(p1, true);
+                    this.iml.SetDetailsPage(DocumentInfoPage, true);
                 }
             }
             catch (Exception ex)
@@ -641,15 +641,15 @@ namespace IxbeLio.UI.Checkout
                     FolderID = SelectedChkVMItem.FolderID,
                 };
 
-                var p1 = new Document.DocumentInformationPage(DocVM, DocumentInformationPage.StartInfoPage.Information);
+                var DocumentInfoPage = new Document.DocumentInformationPage(DocVM, DocumentInformationPage.StartInfoPage.Information);
 
                 if (!App.IsSplitView)
                 {
-                    await Navigation.PushAsync(p1);
+                    await Navigation.PushAsync(DocumentInfoPage);
                 }
                 else
                 {
-                    this.iml.SetDetailsPage(p1, true);
+                    this.iml.SetDetailsPage(DocumentInfoPage, true);
                 }
             }
             catch (Exception ex)
