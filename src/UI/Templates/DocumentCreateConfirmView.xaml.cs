@@ -57,9 +57,9 @@ namespace IxbeLio.UI.Templates
                     var lstKeywords = new List<DocumentKeywordModel>();
                     foreach (string strKeyword in lstStrKeywords)
                     {
-                        if (!string.IsNullOrWhiteSpace(strKeyword.ToString().Trim()))
+                        if (!string.IsNullOrWhiteSpace(strKeyword.Trim()))
                         {
-                            lstKeywords.Add(new DocumentKeywordModel() { Keyword = strKeyword.ToString().Trim() });
+                            lstKeywords.Add(new DocumentKeywordModel() { Keyword = strKeyword.Trim() });
                         }
                     }
                     return lstKeywords;

@@ -424,7 +424,7 @@ namespace IxbeLio.UI.Workflow
                 {
                     return "";
                 }
-                return ((string)txtNotes.Text).ToString().Trim();
+                return txtNotes.Text.Trim();
 
             }
 
@@ -497,7 +497,7 @@ namespace IxbeLio.UI.Workflow
             }
             catch(Exception ex)
             { 
-                await this.DisplayAlert(App.NameOfApp, ex.Message.ToString(), "Ok");
+                await this.DisplayAlert(App.NameOfApp, ex.Message, "Ok");
             }
         }
 
@@ -720,7 +720,7 @@ namespace IxbeLio.UI.Workflow
             }
             catch (Exception ex)
             { 
-                await this.DisplayAlert(App.NameOfApp, ex.Message.ToString(), "Ok");
+                await this.DisplayAlert(App.NameOfApp, ex.Message, "Ok");
             }
         }
 

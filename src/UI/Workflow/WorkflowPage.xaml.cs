@@ -175,13 +175,11 @@ namespace IxbeLio.UI.Workflow
                     // sender.
                     MessagingCenter.Subscribe<WorkflowViewModel>(this, "ShowItemMenu", (sender) =>
                     {
-                        var SelectedWFVMItem = sender as WorkflowViewModel;
-                        ShowItemMenu(SelectedWFVMItem);
+                        ShowItemMenu(sender);
                     }, null);
                     MessagingCenter.Subscribe<WorkflowViewModel>(this, "ShowItemInformation", (sender) =>
                     {
-                        var SelectedWFVMItem = sender as WorkflowViewModel;
-                        ShowItemInfomation(SelectedWFVMItem);
+                        ShowItemInfomation(sender);
                     }, null);
                 }
                 else
@@ -292,7 +290,7 @@ namespace IxbeLio.UI.Workflow
                 ToolbarItems.Add(mnuItmMenu);
 
                 //Handle Staus bar on Andriod.
-                if (Device.RuntimePlatform.ToString() == "Android")
+                if (Device.RuntimePlatform == "Android")
                 {
                     NavigationPage.SetTitleIconImageSource(this, ImageSource.FromFile("appicon.png"));
                     if (App.IsSplitView)
@@ -303,7 +301,7 @@ namespace IxbeLio.UI.Workflow
                 }
 
                 //Handle an Iphone X change
-                if (App.IsSplitView && Device.RuntimePlatform.ToString() == "iOS")
+                if (App.IsSplitView && Device.RuntimePlatform == "iOS")
                 {
                     grdColumnSpliter.Width = 1;
                 }

@@ -530,7 +530,7 @@ namespace IxbeLio.UI.Workflow
 				if (string.IsNullOrWhiteSpace(txtNotes.Text))
 					return "";
 				else
-					return txtNotes.Text.ToString().Trim();
+					return txtNotes.Text.Trim();
 			}
 			set
 			{
