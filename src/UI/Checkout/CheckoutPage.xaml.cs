@@ -101,14 +101,12 @@ namespace IxbeLio.UI.Checkout
                     // so the page receives the tapped item directly.
                     MessagingCenter.Subscribe<CheckoutOutViewModel>(this, "ShowItemInformation", (CheckoutOutViewModel sender) =>
                     {
-                        CheckoutOutViewModel SelectedChkVMItem = sender;
-                        ShowItemInformation(SelectedChkVMItem);
+                        ShowItemInformation(sender);
                     });
 
                     MessagingCenter.Subscribe<CheckoutOutViewModel>(this, "ShowItemMenu", (CheckoutOutViewModel sender) =>
                     {
-                        CheckoutOutViewModel SelectedCKVMItem = sender;
-                        ShowItemMenu(SelectedCKVMItem);
+                        ShowItemMenu(sender);
                     });
                 }
                 else
@@ -698,8 +696,7 @@ namespace IxbeLio.UI.Checkout
                 // The result is a lazy query, not an ObservableCollection. While a filter is
                 // applied, the casts to ObservableCollection elsewhere on this page do not find
                 // the shown items.
-                var MyNewItemSource = UnfilteredCheckoutItems.Where(item => item.Title.ToLower().Contains(txtSearch.Text.ToLower()));
-                this.lstCheckoutItems.ItemsSource = MyNewItemSource;
+                this.lstCheckoutItems.ItemsSource = UnfilteredCheckoutItems.Where(item => item.Title.ToLower().Contains(txtSearch.Text.ToLower()));
             }
             catch (Exception ex)
             {

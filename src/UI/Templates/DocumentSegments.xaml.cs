@@ -34,8 +34,7 @@ namespace IxbeLio.UI.Templates
             {
                 // The server call returns the segment list with PrePopulated filled in; it
                 // replaces SegmentList.Segments, so the caller's model object is changed too.
-                List<global::Cabinet.Portable.Models.TemplateModel.DocumentSegments.Segment> PrePopList = await new clsTemplate().SetPrePopulatedSegmentValuesAsync(App.ServerURL, App.Token, default(System.Threading.CancellationToken), CabinetID, FolderID, TabID, ManagerID, SegmentList.Segments);
-                SegmentList.Segments = PrePopList;
+                SegmentList.Segments = await new clsTemplate().SetPrePopulatedSegmentValuesAsync(App.ServerURL, App.Token, default(System.Threading.CancellationToken), CabinetID, FolderID, TabID, ManagerID, SegmentList.Segments);
 
                 List<DocumentSegment> myList = new List<DocumentSegment>();
                 foreach(global::Cabinet.Portable.Models.TemplateModel.DocumentSegments.Segment Seg in SegmentList.Segments)
@@ -90,8 +89,7 @@ namespace IxbeLio.UI.Templates
         {
             try
             {
-                List<global::Cabinet.Portable.Models.TemplateModel.DocumentSegments.Segment> PrePopList = await new clsTemplate().SetPrePopulatedSegmentValuesAsync(App.ServerURL, App.Token, default(System.Threading.CancellationToken), CabinetID, FolderID, TabID, ManagerID, SegmentList.Segments);
-                SegmentList.Segments = PrePopList;
+                SegmentList.Segments = await new clsTemplate().SetPrePopulatedSegmentValuesAsync(App.ServerURL, App.Token, default(System.Threading.CancellationToken), CabinetID, FolderID, TabID, ManagerID, SegmentList.Segments);
 
                 List<DocumentSegment> myList = new List<DocumentSegment>();
                 foreach (global::Cabinet.Portable.Models.TemplateModel.DocumentSegments.Segment Seg in SegmentList.Segments)

@@ -138,8 +138,7 @@ namespace IxbeLio.UI.Templates
         {
             try
             {
-                var result = await new global::Cabinet.Portable.clsTemplate().GetTemplateDataSetAsync(App.ServerURL, App.Token, default, TemplateVM.TemplateID, CabinetID, FolderID, 0, TemplateVM.ManagerType, TemplateVM.TemplateExtensionName.Replace(".", ""), AcceptRemarks: false);
-                DocumentSegmentsMdl = result;
+                DocumentSegmentsMdl = await new global::Cabinet.Portable.clsTemplate().GetTemplateDataSetAsync(App.ServerURL, App.Token, default, TemplateVM.TemplateID, CabinetID, FolderID, 0, TemplateVM.ManagerType, TemplateVM.TemplateExtensionName.Replace(".", ""), AcceptRemarks: false);
                 await TabsLoaded;
                 if (cmbTabs.ItemsSource != null && DocumentSegmentsMdl.Tabs != null && DocumentSegmentsMdl.Tabs.Count > 0)
                 {

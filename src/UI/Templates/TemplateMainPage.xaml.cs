@@ -874,9 +874,7 @@ namespace IxbeLio.UI.Templates
         {
             try
             {
-                global::Cabinet.Portable.Models.CabinetModel NewCabinetModel = await new global::Cabinet.Portable.clsCabinet().GetCabinetAsync(App.ServerURL, App.Token, default(CancellationToken), this.CabinetID);
-
-                this.CabinetMdl = NewCabinetModel;
+                this.CabinetMdl = await new global::Cabinet.Portable.clsCabinet().GetCabinetAsync(App.ServerURL, App.Token, default(CancellationToken), this.CabinetID);
             }
             catch (Exception ex)
             {

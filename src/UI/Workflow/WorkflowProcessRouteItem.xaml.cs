@@ -92,8 +92,7 @@ namespace IxbeLio.UI.Workflow
 				// request can be cancelled from the tap-out view.
 				string WFTraceJSONStr = await ctl.GetTraceAsync(App.ServerURL, App.Token, GetCancellationToken, WorkFlowViewMdl.WorkFlowID);
 				// The trace arrives as a JSON string: a JSON array of trace entries.
-				string SerializedResult = WFTraceJSONStr;
-				List<TraceViewModel> TraceList = (List<TraceViewModel>)JsonConvert.DeserializeObject(SerializedResult, typeof(List<TraceViewModel>));
+				List<TraceViewModel> TraceList = (List<TraceViewModel>)JsonConvert.DeserializeObject(WFTraceJSONStr, typeof(List<TraceViewModel>));
 				if (TraceList != null)
 				{
 					if (TraceList.Count > 0)
@@ -139,7 +138,6 @@ namespace IxbeLio.UI.Workflow
 		{
 			try
 			{
-				int RuleID = WorkFlowViewMdl.RuleID;
 				int WorkFlowID = WorkFlowViewMdl.WorkFlowID;
 				var ctlWF = new clsWorkflow();
 				// The item's WorkFlowID is passed as the ID. The server decides the step
@@ -398,8 +396,7 @@ namespace IxbeLio.UI.Workflow
 			get
 			{
 				CancelTokenSource = new CancellationTokenSource();
-				CancellationToken Token = CancelTokenSource.Token;
-				return Token;
+				return CancelTokenSource.Token;
 			}
 		}
 
