@@ -462,11 +462,11 @@ namespace IxbeLio.UI.Workflow
                         // A private route sets StatusID to 3, otherwise it is set to 4.
                         if (IsPrivateRoute == true)
                         {
-                            FolderItemToRoute.StatusID = 3;
+                            FolderItemToRoute.StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Private;
                         }
                         else
                         {
-                            FolderItemToRoute.StatusID = 4;
+                            FolderItemToRoute.StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Public;
                         }
                         await this.DisplayAlert(App.NameOfApp, "Folder was routed.", "Ok");
                     }
@@ -481,11 +481,11 @@ namespace IxbeLio.UI.Workflow
                         await busCPCL.RouteViaUserOrGroupAsync(App.ServerURL, App.Token, GetCancellationToken, DocumentItemToRoute.CabinetID, DocumentItemToRoute.DocumentID, "document", SelectedSendToMdl.ID, IsGroup, Notes, IsPrivateRoute);
                         if (IsPrivateRoute == true)
                         {
-                            DocumentItemToRoute.StatusID = 3;
+                            DocumentItemToRoute.StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Private;
                         }
                         else
                         {
-                            DocumentItemToRoute.StatusID = 4;
+                            DocumentItemToRoute.StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Public;
                         }
                         await this.DisplayAlert(App.NameOfApp, $"Item '{DocumentItemToRoute.Title}' was routed.", "Ok");
                     }
@@ -693,7 +693,7 @@ namespace IxbeLio.UI.Workflow
                     var retJsonFol = new List<FolderModel>();
 
                     //Update to send queued
-                    Folders2Route[0].StatusID = 4;
+                    Folders2Route[0].StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Public;
                     retJsonFol.Add(Folders2Route[0]);
 
                     if (retJsonFol.Count > 0)
@@ -706,7 +706,7 @@ namespace IxbeLio.UI.Workflow
                 else if (RouteItemType == RouteItemTypeEnum.Document)
                 {
                     var retJsonDoc = new List<IxbeLio.ViewModels.DocumentViewModel>();
-                    Documents2Route[0].StatusID = 4;
+                    Documents2Route[0].StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Public;
                     retJsonDoc.Add(Documents2Route[0]);
                     if (retJsonDoc.Count > 0)
                     {
