@@ -424,7 +424,7 @@ namespace IxbeLio.UI.Workflow
                 {
                     return "";
                 }
-                return ((string)txtNotes.Text).ToString().Trim();
+                return txtNotes.Text.Trim();
 
             }
 
@@ -462,11 +462,11 @@ namespace IxbeLio.UI.Workflow
                         // A private route sets StatusID to 3, otherwise it is set to 4.
                         if (IsPrivateRoute == true)
                         {
-                            FolderItemToRoute.StatusID = 3;
+                            FolderItemToRoute.StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Private;
                         }
                         else
                         {
-                            FolderItemToRoute.StatusID = 4;
+                            FolderItemToRoute.StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Public;
                         }
                         await this.DisplayAlert(App.NameOfApp, "Folder was routed.", "Ok");
                     }
@@ -481,11 +481,11 @@ namespace IxbeLio.UI.Workflow
                         await busCPCL.RouteViaUserOrGroupAsync(App.ServerURL, App.Token, GetCancellationToken, DocumentItemToRoute.CabinetID, DocumentItemToRoute.DocumentID, "document", SelectedSendToMdl.ID, IsGroup, Notes, IsPrivateRoute);
                         if (IsPrivateRoute == true)
                         {
-                            DocumentItemToRoute.StatusID = 3;
+                            DocumentItemToRoute.StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Private;
                         }
                         else
                         {
-                            DocumentItemToRoute.StatusID = 4;
+                            DocumentItemToRoute.StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Public;
                         }
                         await this.DisplayAlert(App.NameOfApp, $"Item '{DocumentItemToRoute.Title}' was routed.", "Ok");
                     }
@@ -497,7 +497,7 @@ namespace IxbeLio.UI.Workflow
             }
             catch(Exception ex)
             { 
-                await this.DisplayAlert(App.NameOfApp, ex.Message.ToString(), "Ok");
+                await this.DisplayAlert(App.NameOfApp, ex.Message, "Ok");
             }
         }
 
@@ -659,16 +659,16 @@ namespace IxbeLio.UI.Workflow
 
                 //Routing is determined by routing type
                 int CabID;
-                int FolID;
+                int ItemID;
                 if (RouteItemType == RouteItemTypeEnum.Folder)
                 {
                     CabID = Folders2Route[0].CabinetID;
-                    FolID = Folders2Route[0].FolderID;
+                    ItemID = Folders2Route[0].FolderID;
                 }
                 else if (RouteItemType == RouteItemTypeEnum.Document)
                 {
                     CabID = Documents2Route[0].CabinetID;
-                    FolID = Documents2Route[0].DocumentID;
+                    ItemID = Documents2Route[0].DocumentID;
                 }
                 else
                 {
@@ -685,7 +685,7 @@ namespace IxbeLio.UI.Workflow
 
                 // Routing always goes with IsPrivateRoute false and under the rule that was
                 // current when Route was pressed.
-                await busCPCL.RouteViaRuleAsync(App.ServerURL, App.Token, GetCancellationToken, CabID, FolID, RouterType, RuleModel.RuleID, DestType, ToID.ToString(), Notes, IsPrivateRoute);
+                await busCPCL.RouteViaRuleAsync(App.ServerURL, App.Token, GetCancellationToken, CabID, ItemID, RouterType, RuleModel.RuleID, DestType, ToID.ToString(), Notes, IsPrivateRoute);
                
                 //Finish route
                 if (RouteItemType == RouteItemTypeEnum.Folder)
@@ -693,7 +693,7 @@ namespace IxbeLio.UI.Workflow
                     var retJsonFol = new List<FolderModel>();
 
                     //Update to send queued
-                    Folders2Route[0].StatusID = 4;
+                    Folders2Route[0].StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Public;
                     retJsonFol.Add(Folders2Route[0]);
 
                     if (retJsonFol.Count > 0)
@@ -706,7 +706,7 @@ namespace IxbeLio.UI.Workflow
                 else if (RouteItemType == RouteItemTypeEnum.Document)
                 {
                     var retJsonDoc = new List<IxbeLio.ViewModels.DocumentViewModel>();
-                    Documents2Route[0].StatusID = 4;
+                    Documents2Route[0].StatusID = (int)global::Cabinet.Portable.Models.Enumerations.Status.Public;
                     retJsonDoc.Add(Documents2Route[0]);
                     if (retJsonDoc.Count > 0)
                     {
@@ -720,7 +720,7 @@ namespace IxbeLio.UI.Workflow
             }
             catch (Exception ex)
             { 
-                await this.DisplayAlert(App.NameOfApp, ex.Message.ToString(), "Ok");
+                await this.DisplayAlert(App.NameOfApp, ex.Message, "Ok");
             }
         }
 

@@ -92,8 +92,7 @@ namespace IxbeLio.UI.Workflow
 				// request can be cancelled from the tap-out view.
 				string WFTraceJSONStr = await ctl.GetTraceAsync(App.ServerURL, App.Token, GetCancellationToken, WorkFlowViewMdl.WorkFlowID);
 				// The trace arrives as a JSON string: a JSON array of trace entries.
-				string SerializedResult = WFTraceJSONStr;
-				List<TraceViewModel> TraceList = (List<TraceViewModel>)JsonConvert.DeserializeObject(SerializedResult, typeof(List<TraceViewModel>));
+				List<TraceViewModel> TraceList = (List<TraceViewModel>)JsonConvert.DeserializeObject(WFTraceJSONStr, typeof(List<TraceViewModel>));
 				if (TraceList != null)
 				{
 					if (TraceList.Count > 0)
@@ -139,12 +138,11 @@ namespace IxbeLio.UI.Workflow
 		{
 			try
 			{
-				int RuleID = WorkFlowViewMdl.RuleID;
-				int FolderID = WorkFlowViewMdl.WorkFlowID;
+				int WorkFlowID = WorkFlowViewMdl.WorkFlowID;
 				var ctlWF = new clsWorkflow();
-				// The item's WorkFlowID is passed as the folder ID. The server decides the step
+				// The item's WorkFlowID is passed as the ID. The server decides the step
 				// type and choices for the action requested on load.
-				PreProcRuleInfo = await ctlWF.PreProcessRouteRuleAsync(App.ServerURL, App.Token, GetCancellationToken, FolderID, ActionTypeRequestedOnLoad);
+				PreProcRuleInfo = await ctlWF.PreProcessRouteRuleAsync(App.ServerURL, App.Token, GetCancellationToken, WorkFlowID, ActionTypeRequestedOnLoad);
 				grdRuleInfoAndInput.IsVisible = true;
 				lblDestination.IsVisible = false;
 				btnManualPickTo.IsVisible = false;
@@ -398,8 +396,7 @@ namespace IxbeLio.UI.Workflow
 			get
 			{
 				CancelTokenSource = new CancellationTokenSource();
-				CancellationToken Token = CancelTokenSource.Token;
-				return Token;
+				return CancelTokenSource.Token;
 			}
 		}
 
@@ -530,7 +527,7 @@ namespace IxbeLio.UI.Workflow
 				if (string.IsNullOrWhiteSpace(txtNotes.Text))
 					return "";
 				else
-					return txtNotes.Text.ToString().Trim();
+					return txtNotes.Text.Trim();
 			}
 			set
 			{
@@ -567,11 +564,11 @@ namespace IxbeLio.UI.Workflow
 						// Remarks are saved as soon as the editor completes, before any route. If
 						// the save fails, the exception is swallowed and the editor stays open.
 						await ctlWF.SetRemarksAsync(App.ServerURL, App.Token, GetCancellationToken, WorkFlowViewMdl.WorkFlowID, Notes);
-						var SkeySource = lstNotesTrace.ItemsSource as List<TraceViewModel>;
-						int SkeyCount = 0;
-						if (SkeySource != null)
+						var TraceSource = lstNotesTrace.ItemsSource as List<TraceViewModel>;
+						int TraceCount = 0;
+						if (TraceSource != null)
 						{
-							SkeyCount = SkeySource.Count;
+							TraceCount = TraceSource.Count;
 						}
 						await Navigation.PopModalAsync();
 					}
