@@ -196,7 +196,7 @@ namespace IxbeLio.UI.Search
                 }
 
                 var FoundSearchItem = (lstSearchResults.ItemsSource as System.Collections.ObjectModel.ObservableCollection<IxbeLio.ViewModels.SearchResultsViewModel>)
-                                        .FirstOrDefault(i => ((IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType)i.ItemType != IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder && i.CabinetID == CabinetID && i.DocumentID == DocumentID));
+                                        .FirstOrDefault(i => (i.ItemType != IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder && i.CabinetID == CabinetID && i.DocumentID == DocumentID));
                 switch (CheckoutAction)
                 {
                     case IxbeLio.Common.GlobalEvents.CheckoutActionEnum.Checkin:
@@ -813,7 +813,7 @@ namespace IxbeLio.UI.Search
 
                 await SetSelectedSearchItem(SelectedSearchResultsItem);
 
-                if ((IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType)SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
+                if (SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
                 {
                     IxbeLio.UI.Document.DocumentPage NP_DocPage = new IxbeLio.UI.Document.DocumentPage(new IxbeLio.ViewModels.FolderViewModel()
                     {
@@ -937,7 +937,7 @@ namespace IxbeLio.UI.Search
             {
                 await SetSelectedSearchItem(SelectedSearchResultsItem);
 
-                if ((IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType)SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
+                if (SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
                 {
                     var CabinetDataModel = new global::Cabinet.Portable.Models.CabinetModel();
                     CabinetDataModel.CabinetID = SelectedSearchResultsItem.CabinetID;
@@ -1411,7 +1411,7 @@ namespace IxbeLio.UI.Search
             {
                 await SetSelectedSearchItem(SelectedSearchResultsItem);
 
-                if ((IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType)SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
+                if (SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
                 {
                     await MainIconTappedAndIsTypeFolder(SelectedSearchResultsItem);
                 }
