@@ -178,7 +178,7 @@ namespace IxbeLio.UI.Search
         void Handle_InfoItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var SelectedSearchResultsItem = e.SelectedItem as IxbeLio.ViewModels.SearchResultsViewModel;
-            this.ShowI(SelectedSearchResultsItem);
+            this.ShowItemInformation(SelectedSearchResultsItem);
         }
 
         /// <summary>
@@ -931,7 +931,7 @@ namespace IxbeLio.UI.Search
         /// Shows folder or document information for the row. Title and text hits open the same
         /// information page.
         /// </summary>
-        private async void ShowI(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
+        private async void ShowItemInformation(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
         {
             try
             {
@@ -1003,7 +1003,7 @@ namespace IxbeLio.UI.Search
 
         void SearchPageListViewCell_InfoRequested(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
         {
-            this.ShowI(SelectedSearchResultsItem);
+            this.ShowItemInformation(SelectedSearchResultsItem);
         }
 
         /// <summary>
