@@ -700,15 +700,15 @@ namespace IxbeLio.UI.Search
                 var SearchResults = await Search.DoSearchAsync(App.ServerURL, App.Token, CancelSource.Token, SrchModel);
                 // Each result group is ordered on its own field before the groups are merged.
                 // Concatenation order sets the group order shown on screen.
-                var FTSItems1 = SearchResults.DocumentText.OrderBy(item => item.Title);
-                var DocItems1 = SearchResults.DocumentTitle.OrderBy(item => item.Title);
-                var FolderItems1 = SearchResults.FolderIndexes.OrderBy(item => item.DefaultFolderName);
+                var FTSItems = SearchResults.DocumentText.OrderBy(item => item.Title);
+                var DocItems = SearchResults.DocumentTitle.OrderBy(item => item.Title);
+                var FolderItems = SearchResults.FolderIndexes.OrderBy(item => item.DefaultFolderName);
 
                 var CombinedSearchItems = new System.Collections.ObjectModel.ObservableCollection<IxbeLio.ViewModels.SearchResultsViewModel>();
 
                 #region Populate List From Folder Information
 
-                foreach (var CurrentFolderIndex in FolderItems1)
+                foreach (var CurrentFolderIndex in FolderItems)
                 {
                     CombinedSearchItems.Add(new IxbeLio.ViewModels.SearchResultsViewModel()
                     {
@@ -724,7 +724,7 @@ namespace IxbeLio.UI.Search
                 #endregion
                 #region Populate List From Document Information
 
-                foreach (var CurrentDocumentIndex in DocItems1)
+                foreach (var CurrentDocumentIndex in DocItems)
                 {
                     CombinedSearchItems.Add(new IxbeLio.ViewModels.SearchResultsViewModel()
                     {
@@ -742,7 +742,7 @@ namespace IxbeLio.UI.Search
                 #endregion
                 #region Populate List From Document Text
 
-                foreach (var CurrentDocumentText in FTSItems1)
+                foreach (var CurrentDocumentText in FTSItems)
                 {
                     CombinedSearchItems.Add(new IxbeLio.ViewModels.SearchResultsViewModel()
                     {
