@@ -1128,12 +1128,12 @@ namespace IxbeLio.UI.Search
             // Which check-in and checkout actions appear depends on the fetched status and on
             // whether the status user is the current user. The rest of the list is the same in all
             // cases.
-            if (DocInfo.StatusID == 13 && DocInfo.StatusUserID == App.CabinetUserID)
+            if (DocInfo.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && DocInfo.StatusUserID == App.CabinetUserID)
                 {
                     //If Document is checked out and is checked out by this user
                 LocalFavoriteActionOptions = new string[] { "Open In", "Check-In", "Undo Checkout", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
             }
-            else if (DocInfo.StatusID == 13 && DocInfo.StatusUserID != App.CabinetUserID)
+            else if (DocInfo.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && DocInfo.StatusUserID != App.CabinetUserID)
             {
                 //If Document is checked out but is not checked out by this user
                 LocalFavoriteActionOptions = new string[] { "Open In", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
