@@ -578,11 +578,11 @@ namespace IxbeLio.UI.Favorites
                 // Check-In and Undo Checkout are offered only when StatusID is 13 and StatusUserID
                 // is the current user. For the same status under another user, all checkout
                 // actions are withheld.
-                if (docmodel.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && docmodel.StatusUserID == (int)App.CabinetUserID)
+                if (docmodel.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && docmodel.StatusUserID == App.CabinetUserID)
                 {
                     MatchingActions = new string[] { "Open In", "Check-In", "Undo Checkout", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route" };
                 }
-                else if (docmodel.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && docmodel.StatusUserID != (int)App.CabinetUserID)
+                else if (docmodel.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && docmodel.StatusUserID != App.CabinetUserID)
                 {
                     MatchingActions = new string[] { "Open In", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route" }; 
                 }
