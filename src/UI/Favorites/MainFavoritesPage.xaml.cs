@@ -287,12 +287,11 @@ namespace IxbeLio.UI.Favorites
             }
 
             // Toolbar Item For The Menu
-            ToolbarItem handItem = new ToolbarItem();
-            handItem.Text = "Menu";
-            handItem.IconImageSource = ImageSource.FromFile("menu.png");
-            ToolbarItem TheItem = handItem;
-            TheItem.Clicked += OpenMenuView;
-            this.ToolbarItems.Add(TheItem);
+            ToolbarItem mnuItmMenu = new ToolbarItem();
+            mnuItmMenu.Text = "Menu";
+            mnuItmMenu.IconImageSource = ImageSource.FromFile("menu.png");
+            mnuItmMenu.Clicked += OpenMenuView;
+            this.ToolbarItems.Add(mnuItmMenu);
 
             // This starts the first load from the constructor. LoadFavorites is async void, so the
             // constructor returns before the data arrives.
