@@ -33,7 +33,7 @@ namespace IxbeLio.ViewModels
         /// True when the cabinet lets its index display be overridden, which also opens the unique
         /// index of an existing folder to editing.
         /// </summary>
-        public bool IsRSAOverridden { get; set; }
+        public bool IsIndexDisplayOverridden { get; set; }
         public List<string> PickListItemsAsString { get; set; }
         public IndexPickListItemModel[] PickListItems { get; set; }
 
@@ -55,7 +55,7 @@ namespace IxbeLio.ViewModels
         /// </summary>
         public bool IsTheIndexEnabled
         {
-            get { return IsNew || !IsUniqueIndex || IsRSAOverridden; }
+            get { return IsNew || !IsUniqueIndex || IsIndexDisplayOverridden; }
         }
 
         /// <summary>

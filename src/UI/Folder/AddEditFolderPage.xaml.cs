@@ -643,7 +643,7 @@ namespace IxbeLio.UI.Folder
                         IsNew = IsNew,
                         Value = IndexValue,
                         IndexModel = item,
-                        IsRSAOverridden = IsDisplayOverridden,
+                        IsIndexDisplayOverridden = IsDisplayOverridden,
                         PickListItemsAsString = new List<string>(),
                         PickListItems = PickListCollectionTask.Result.Where(i => i.CabinetID == item.CabinetID && i.IndexID == item.IndexID).ToArray()
                     };
