@@ -10,7 +10,7 @@ namespace IxbeLio.ViewModels {
     /// IndexValue and keep no state of their own.
     /// </summary>
     public class FolderIndexesViewModel : FolderInfoIndexesModel {
-        public string IndexNameWithSemicolon{
+        public string IndexNameWithColon{
             get{ return $"{IndexName}: ";}
         }
         public string IndexNameAndValue{
