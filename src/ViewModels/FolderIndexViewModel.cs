@@ -87,11 +87,6 @@ namespace IxbeLio.ViewModels
             }
         }
 
-        public string ISample
-        {
-            get { return IndexSample; }
-        }
-
         //All the Property Changed Stuff and Needed Methods
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
