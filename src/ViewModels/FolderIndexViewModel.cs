@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Cabinet.Portable.Models;
+using Cabinet.Portable.Models.FolderIndexingSupportModel;
 using Xamarin.Forms;
 
 namespace IxbeLio.ViewModels
@@ -75,11 +76,11 @@ namespace IxbeLio.ViewModels
             {
                 switch (IndexModel?.TypeID)
                 {
-                    case 2:
+                    case (int)FieldType.Numeric:
                         return "0";
-                    case 3:
+                    case (int)FieldType.Double:
                         return "0.0";
-                    case 4:
+                    case (int)FieldType.Amount:
                         return "0.00";
                     default:
                         return "";
