@@ -1012,10 +1012,10 @@ namespace IxbeLio.UI.Search
         /// </summary>
         private async System.Threading.Tasks.Task MainIconTappedAndIsTypeFolder(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
         {
-            var ToFavoriteActionOptions = new string[] { "Folder Info", "Edit", "Open Folder", "Route", "Favorite" };
-            string ToFavoriteActionOption = await DisplayActionSheet("Folder Index", "Close", null, ToFavoriteActionOptions);
+            var ActionOptions = new string[] { "Folder Info", "Edit", "Open Folder", "Route", "Favorite" };
+            string SelectedAction = await DisplayActionSheet("Folder Index", "Close", null, ActionOptions);
 
-            switch (ToFavoriteActionOption)
+            switch (SelectedAction)
             {
                 case "Edit":
                     var NP_EditFldPg = new IxbeLio.UI.Folder.AddEditFolderPage(false)
@@ -1123,7 +1123,7 @@ namespace IxbeLio.UI.Search
             var DocInfo = await DocObj.GetDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, SelectedSearchResultsItem.CabinetID, SelectedSearchResultsItem.DocumentID);
 
 
-            string[] LocalFavoriteActionOptions = null;
+            string[] ActionOptions = null;
 
             // Which check-in and checkout actions appear depends on the fetched status and on
             // whether the status user is the current user. The rest of the list is the same in all
@@ -1131,25 +1131,25 @@ namespace IxbeLio.UI.Search
             if (DocInfo.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && DocInfo.StatusUserID == App.CabinetUserID)
                 {
                     //If Document is checked out and is checked out by this user
-                LocalFavoriteActionOptions = new string[] { "Open In", "Check-In", "Undo Checkout", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
+                ActionOptions = new string[] { "Open In", "Check-In", "Undo Checkout", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
             }
             else if (DocInfo.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && DocInfo.StatusUserID != App.CabinetUserID)
             {
                 //If Document is checked out but is not checked out by this user
-                LocalFavoriteActionOptions = new string[] { "Open In", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
+                ActionOptions = new string[] { "Open In", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
             }
             else
             {
                 //If Document is not checked out 
-                LocalFavoriteActionOptions = new string[] { "Open In", "Checkout", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
+                ActionOptions = new string[] { "Open In", "Checkout", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
             }
 
             // The overlay is hidden before the sheet opens so the sheet is not covered. If the
             // fetch throws, the caller's catch and finally hide it instead.
             this.ViewTapOut.IsVisible = false;
 
-            var DocOptsActionSheetSelItems = await DisplayActionSheet("Document Title", "Close", null, LocalFavoriteActionOptions);
-            switch (DocOptsActionSheetSelItems)
+            var SelectedAction = await DisplayActionSheet("Document Title", "Close", null, ActionOptions);
+            switch (SelectedAction)
             {
                 case "Open In":
                     SharedDocLoader.OpenInForDocument(SelectedSearchResultsItem.CabinetID, SelectedSearchResultsItem.DocumentID, false);
@@ -1281,10 +1281,10 @@ namespace IxbeLio.UI.Search
         {
             // Full-text hits offer no check-in or checkout actions, so no status fetch is needed
             // before the sheet.
-            string[] LocalFavoriteActionOptions = new string[] { "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
+            string[] ActionOptions = new string[] { "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
 
-            string localFavoriteActionOption = await DisplayActionSheet("Document Full Text", "Close", null, LocalFavoriteActionOptions);
-            switch (localFavoriteActionOption)
+            string SelectedAction = await DisplayActionSheet("Document Full Text", "Close", null, ActionOptions);
+            switch (SelectedAction)
             {
                 case "Folder Information":
                     var CabinetDataModel = new global::Cabinet.Portable.Models.CabinetModel();
