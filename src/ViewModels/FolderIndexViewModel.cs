@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Cabinet.Portable.Models;
+using Cabinet.Portable.Models.FolderIndexingSupportModel;
 using Xamarin.Forms;
 
 namespace IxbeLio.ViewModels
@@ -33,7 +34,7 @@ namespace IxbeLio.ViewModels
         /// True when the cabinet lets its index display be overridden, which also opens the unique
         /// index of an existing folder to editing.
         /// </summary>
-        public bool IsRSAOverridden { get; set; }
+        public bool IsIndexDisplayOverridden { get; set; }
         public List<string> PickListItemsAsString { get; set; }
         public IndexPickListItemModel[] PickListItems { get; set; }
 
@@ -55,7 +56,7 @@ namespace IxbeLio.ViewModels
         /// </summary>
         public bool IsTheIndexEnabled
         {
-            get { return IsNew || !IsUniqueIndex || IsRSAOverridden; }
+            get { return IsNew || !IsUniqueIndex || IsIndexDisplayOverridden; }
         }
 
         /// <summary>
@@ -75,21 +76,16 @@ namespace IxbeLio.ViewModels
             {
                 switch (IndexModel?.TypeID)
                 {
-                    case 2:
+                    case (int)FieldType.Numeric:
                         return "0";
-                    case 3:
+                    case (int)FieldType.Double:
                         return "0.0";
-                    case 4:
+                    case (int)FieldType.Amount:
                         return "0.00";
                     default:
                         return "";
                 }
             }
-        }
-
-        public string ISample
-        {
-            get { return IndexSample; }
         }
 
         //All the Property Changed Stuff and Needed Methods

@@ -287,12 +287,11 @@ namespace IxbeLio.UI.Favorites
             }
 
             // Toolbar Item For The Menu
-            ToolbarItem handItem = new ToolbarItem();
-            handItem.Text = "Menu";
-            handItem.IconImageSource = ImageSource.FromFile("menu.png");
-            ToolbarItem TheItem = handItem;
-            TheItem.Clicked += OpenMenuView;
-            this.ToolbarItems.Add(TheItem);
+            ToolbarItem mnuItmMenu = new ToolbarItem();
+            mnuItmMenu.Text = "Menu";
+            mnuItmMenu.IconImageSource = ImageSource.FromFile("menu.png");
+            mnuItmMenu.Clicked += OpenMenuView;
+            this.ToolbarItems.Add(mnuItmMenu);
 
             // This starts the first load from the constructor. LoadFavorites is async void, so the
             // constructor returns before the data arrives.
@@ -578,11 +577,11 @@ namespace IxbeLio.UI.Favorites
                 // Check-In and Undo Checkout are offered only when StatusID is 13 and StatusUserID
                 // is the current user. For the same status under another user, all checkout
                 // actions are withheld.
-                if (docmodel.StatusID == 13 && docmodel.StatusUserID == (int)App.CabinetUserID)
+                if (docmodel.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && docmodel.StatusUserID == App.CabinetUserID)
                 {
                     MatchingActions = new string[] { "Open In", "Check-In", "Undo Checkout", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route" };
                 }
-                else if (docmodel.StatusID == 13 && docmodel.StatusUserID != (int)App.CabinetUserID)
+                else if (docmodel.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && docmodel.StatusUserID != App.CabinetUserID)
                 {
                     MatchingActions = new string[] { "Open In", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route" }; 
                 }

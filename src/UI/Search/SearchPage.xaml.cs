@@ -178,7 +178,7 @@ namespace IxbeLio.UI.Search
         void Handle_InfoItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var SelectedSearchResultsItem = e.SelectedItem as IxbeLio.ViewModels.SearchResultsViewModel;
-            this.ShowI(SelectedSearchResultsItem);
+            this.ShowItemInformation(SelectedSearchResultsItem);
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace IxbeLio.UI.Search
                 }
 
                 var FoundSearchItem = (lstSearchResults.ItemsSource as System.Collections.ObjectModel.ObservableCollection<IxbeLio.ViewModels.SearchResultsViewModel>)
-                                        .FirstOrDefault(i => ((IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType)i.ItemType != IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder && i.CabinetID == CabinetID && i.DocumentID == DocumentID));
+                                        .FirstOrDefault(i => (i.ItemType != IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder && i.CabinetID == CabinetID && i.DocumentID == DocumentID));
                 switch (CheckoutAction)
                 {
                     case IxbeLio.Common.GlobalEvents.CheckoutActionEnum.Checkin:
@@ -700,15 +700,15 @@ namespace IxbeLio.UI.Search
                 var SearchResults = await Search.DoSearchAsync(App.ServerURL, App.Token, CancelSource.Token, SrchModel);
                 // Each result group is ordered on its own field before the groups are merged.
                 // Concatenation order sets the group order shown on screen.
-                var FTSItems1 = SearchResults.DocumentText.OrderBy(item => item.Title);
-                var DocItems1 = SearchResults.DocumentTitle.OrderBy(item => item.Title);
-                var FolderItems1 = SearchResults.FolderIndexes.OrderBy(item => item.DefaultFolderName);
+                var FTSItems = SearchResults.DocumentText.OrderBy(item => item.Title);
+                var DocItems = SearchResults.DocumentTitle.OrderBy(item => item.Title);
+                var FolderItems = SearchResults.FolderIndexes.OrderBy(item => item.DefaultFolderName);
 
                 var CombinedSearchItems = new System.Collections.ObjectModel.ObservableCollection<IxbeLio.ViewModels.SearchResultsViewModel>();
 
                 #region Populate List From Folder Information
 
-                foreach (var CurrentFolderIndex in FolderItems1)
+                foreach (var CurrentFolderIndex in FolderItems)
                 {
                     CombinedSearchItems.Add(new IxbeLio.ViewModels.SearchResultsViewModel()
                     {
@@ -724,7 +724,7 @@ namespace IxbeLio.UI.Search
                 #endregion
                 #region Populate List From Document Information
 
-                foreach (var CurrentDocumentIndex in DocItems1)
+                foreach (var CurrentDocumentIndex in DocItems)
                 {
                     CombinedSearchItems.Add(new IxbeLio.ViewModels.SearchResultsViewModel()
                     {
@@ -742,7 +742,7 @@ namespace IxbeLio.UI.Search
                 #endregion
                 #region Populate List From Document Text
 
-                foreach (var CurrentDocumentText in FTSItems1)
+                foreach (var CurrentDocumentText in FTSItems)
                 {
                     CombinedSearchItems.Add(new IxbeLio.ViewModels.SearchResultsViewModel()
                     {
@@ -813,7 +813,7 @@ namespace IxbeLio.UI.Search
 
                 await SetSelectedSearchItem(SelectedSearchResultsItem);
 
-                if ((IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType)SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
+                if (SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
                 {
                     IxbeLio.UI.Document.DocumentPage NP_DocPage = new IxbeLio.UI.Document.DocumentPage(new IxbeLio.ViewModels.FolderViewModel()
                     {
@@ -931,13 +931,13 @@ namespace IxbeLio.UI.Search
         /// Shows folder or document information for the row. Title and text hits open the same
         /// information page.
         /// </summary>
-        private async void ShowI(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
+        private async void ShowItemInformation(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
         {
             try
             {
                 await SetSelectedSearchItem(SelectedSearchResultsItem);
 
-                if ((IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType)SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
+                if (SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
                 {
                     var CabinetDataModel = new global::Cabinet.Portable.Models.CabinetModel();
                     CabinetDataModel.CabinetID = SelectedSearchResultsItem.CabinetID;
@@ -1003,7 +1003,7 @@ namespace IxbeLio.UI.Search
 
         void SearchPageListViewCell_InfoRequested(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
         {
-            this.ShowI(SelectedSearchResultsItem);
+            this.ShowItemInformation(SelectedSearchResultsItem);
         }
 
         /// <summary>
@@ -1012,10 +1012,10 @@ namespace IxbeLio.UI.Search
         /// </summary>
         private async System.Threading.Tasks.Task MainIconTappedAndIsTypeFolder(IxbeLio.ViewModels.SearchResultsViewModel SelectedSearchResultsItem)
         {
-            var ToFavoriteActionOptions = new string[] { "Folder Info", "Edit", "Open Folder", "Route", "Favorite" };
-            string ToFavoriteActionOption = await DisplayActionSheet("Folder Index", "Close", null, ToFavoriteActionOptions);
+            var ActionOptions = new string[] { "Folder Info", "Edit", "Open Folder", "Route", "Favorite" };
+            string SelectedAction = await DisplayActionSheet("Folder Index", "Close", null, ActionOptions);
 
-            switch (ToFavoriteActionOption)
+            switch (SelectedAction)
             {
                 case "Edit":
                     var NP_EditFldPg = new IxbeLio.UI.Folder.AddEditFolderPage(false)
@@ -1123,33 +1123,33 @@ namespace IxbeLio.UI.Search
             var DocInfo = await DocObj.GetDocumentAsync(App.ServerURL, App.Token, CancelSource.Token, SelectedSearchResultsItem.CabinetID, SelectedSearchResultsItem.DocumentID);
 
 
-            string[] LocalFavoriteActionOptions = null;
+            string[] ActionOptions = null;
 
             // Which check-in and checkout actions appear depends on the fetched status and on
             // whether the status user is the current user. The rest of the list is the same in all
             // cases.
-            if (DocInfo.StatusID == 13 && DocInfo.StatusUserID == App.CabinetUserID)
+            if (DocInfo.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && DocInfo.StatusUserID == App.CabinetUserID)
                 {
                     //If Document is checked out and is checked out by this user
-                LocalFavoriteActionOptions = new string[] { "Open In", "Check-In", "Undo Checkout", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
+                ActionOptions = new string[] { "Open In", "Check-In", "Undo Checkout", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
             }
-            else if (DocInfo.StatusID == 13 && DocInfo.StatusUserID != App.CabinetUserID)
+            else if (DocInfo.StatusID == (int)global::Cabinet.Portable.Models.Enumerations.Status.CheckedOut && DocInfo.StatusUserID != App.CabinetUserID)
             {
                 //If Document is checked out but is not checked out by this user
-                LocalFavoriteActionOptions = new string[] { "Open In", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
+                ActionOptions = new string[] { "Open In", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
             }
             else
             {
                 //If Document is not checked out 
-                LocalFavoriteActionOptions = new string[] { "Open In", "Checkout", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
+                ActionOptions = new string[] { "Open In", "Checkout", "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
             }
 
             // The overlay is hidden before the sheet opens so the sheet is not covered. If the
             // fetch throws, the caller's catch and finally hide it instead.
             this.ViewTapOut.IsVisible = false;
 
-            var DocOptsActionSheetSelItems = await DisplayActionSheet("Document Title", "Close", null, LocalFavoriteActionOptions);
-            switch (DocOptsActionSheetSelItems)
+            var SelectedAction = await DisplayActionSheet("Document Title", "Close", null, ActionOptions);
+            switch (SelectedAction)
             {
                 case "Open In":
                     SharedDocLoader.OpenInForDocument(SelectedSearchResultsItem.CabinetID, SelectedSearchResultsItem.DocumentID, false);
@@ -1281,10 +1281,10 @@ namespace IxbeLio.UI.Search
         {
             // Full-text hits offer no check-in or checkout actions, so no status fetch is needed
             // before the sheet.
-            string[] LocalFavoriteActionOptions = new string[] { "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
+            string[] ActionOptions = new string[] { "Folder Information", "Open Folder", "Document Information", "Preview Document", "Route", "Favorite" };
 
-            string localFavoriteActionOption = await DisplayActionSheet("Document Full Text", "Close", null, LocalFavoriteActionOptions);
-            switch (localFavoriteActionOption)
+            string SelectedAction = await DisplayActionSheet("Document Full Text", "Close", null, ActionOptions);
+            switch (SelectedAction)
             {
                 case "Folder Information":
                     var CabinetDataModel = new global::Cabinet.Portable.Models.CabinetModel();
@@ -1411,7 +1411,7 @@ namespace IxbeLio.UI.Search
             {
                 await SetSelectedSearchItem(SelectedSearchResultsItem);
 
-                if ((IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType)SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
+                if (SelectedSearchResultsItem.ItemType == IxbeLio.ViewModels.SearchResultsViewModel.SearchItemType.Folder)
                 {
                     await MainIconTappedAndIsTypeFolder(SelectedSearchResultsItem);
                 }
