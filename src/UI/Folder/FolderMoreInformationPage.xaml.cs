@@ -88,9 +88,9 @@ namespace IxbeLio.UI.Folder
                 lstFolderMoreInformationItems.Add(new CommonTwoItemModel { DataName = "Updated On:", DataValue1 = FolderExtraInfo.UpdatedOn.ToString("d") });
                 lstFolderMoreInformationItems.Add(new CommonTwoItemModel { DataName = "Locked By:", DataValue1 = FolderExtraInfo.LockedBy });
 
-                // A lock date is shown only when StatusID is 5. Any other status shows "Not
+                // A lock date is shown only when StatusID is Locked. Any other status shows "Not
                 // Locked" instead of LockedOn.
-                if (FolderExtraInfo.StatusID == 5)
+                if (FolderExtraInfo.StatusID == (int)Enumerations.Status.Locked)
                 {
                     lstFolderMoreInformationItems.Add(new CommonTwoItemModel { DataName = "Locked On:", DataValue1 = FolderExtraInfo.LockedOn.ToString("d") });
                 }
