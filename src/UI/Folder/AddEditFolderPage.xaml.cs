@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using Cabinet.Portable.Models;
+using Cabinet.Portable.Models.FolderIndexingSupportModel;
 using IxbeLio.ViewModels;
 using IxbeLio.SharedUI;
 using IxbeLio.Common;
@@ -227,7 +228,7 @@ namespace IxbeLio.UI.Folder
                         // example "12|2024-01-31T00:00:00" for a date.
                         switch (Idx.IndexModel.TypeID)
                         {
-                            case 5: // Datetime
+                            case (int)FieldType.Date: // Datetime
                                 try
                                 {
                                     if (string.IsNullOrWhiteSpace(Idx.Value))
@@ -253,7 +254,7 @@ namespace IxbeLio.UI.Folder
                                     throw new Exception($"Index: '{Idx.Name}' value is not a proper date format.  Value was '{Idx.Value}'");
                                 }
                                 break;
-                            case 4: // Currency
+                            case (int)FieldType.Amount: // Currency
                                 try
                                 {
                                     //Empty Value
@@ -291,7 +292,7 @@ namespace IxbeLio.UI.Folder
                                     throw new Exception($"Index: '{Idx.Name}' value is not a proper currency format.  Value was '{Idx.Value}'. Acceptable values are {currencyMin.ToString("C", CultureInfo.CurrentCulture)} to {currencyMax.ToString("C", CultureInfo.CurrentCulture)}");
                                 }
                                 break;
-                            case 3: // Decimal
+                            case (int)FieldType.Double: // Decimal
                                 try
                                 {
                                     //Empty Value
@@ -324,7 +325,7 @@ namespace IxbeLio.UI.Folder
                                 }
 
                                 break;
-                            case 2: // Integer
+                            case (int)FieldType.Numeric: // Integer
                                 try
                                 {
                                     //Empty Value

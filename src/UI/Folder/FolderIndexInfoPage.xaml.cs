@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Cabinet.Portable.Models.FolderIndexingSupportModel;
 using Xamarin.Forms;
 
 namespace IxbeLio.UI.Folder
@@ -66,7 +67,7 @@ namespace IxbeLio.UI.Folder
 
                     switch (Index.Type)
                     {
-                        case 5:
+                        case (int)FieldType.Date:
                             try
                             {
                                 // The date is parsed with the current culture. If parsing fails,
@@ -81,7 +82,7 @@ namespace IxbeLio.UI.Folder
 
                             break;
 
-                        case 4:
+                        case (int)FieldType.Amount:
                             try
                             {
                                 // The invariant-culture parse with only AllowDecimalPoint accepts
@@ -97,7 +98,7 @@ namespace IxbeLio.UI.Folder
                             }
                             break;
 
-                        case 3:
+                        case (int)FieldType.Double:
                             try
                             {
                                 double MyDouble = double.Parse(Index.IndexValue, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
@@ -109,7 +110,7 @@ namespace IxbeLio.UI.Folder
                             break;
 
 
-                        case 2:
+                        case (int)FieldType.Numeric:
                             try
                             {
                                 double MyDouble = double.Parse(Index.IndexValue, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
