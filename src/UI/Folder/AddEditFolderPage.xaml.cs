@@ -93,8 +93,7 @@ namespace IxbeLio.UI.Folder
                     CancelSource = new CancellationTokenSource();
                 }
 
-                bool userHasRights = await new global::Cabinet.Portable.clsFolder().FolderActionCheckAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, FolderID, global::Cabinet.Portable.Enumerations.FolderAction.Edit);
-                return userHasRights;                
+                return await new global::Cabinet.Portable.clsFolder().FolderActionCheckAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, FolderID, global::Cabinet.Portable.Enumerations.FolderAction.Edit);
             }
             catch (Exception)
             {

@@ -140,8 +140,7 @@ namespace IxbeLio.UI.Folder
 					// Send, or the message is not delivered.
 					MessagingCenter.Subscribe<FolderViewModel>(this, "ShowFolderInformation", (sender) =>
 					{
-						FolderViewModel theFvm = sender;
-						ShowFolderInformation(theFvm);
+						ShowFolderInformation(sender);
 					});
 					MessagingCenter.Subscribe<string>(this, "PullToRefreshRequested", (sender) =>
 					{
@@ -156,15 +155,13 @@ namespace IxbeLio.UI.Folder
 					});
 					MessagingCenter.Subscribe<FolderViewModel>(this, "ShowFolderMenu", (sender) =>
 					{
-						FolderViewModel theFvm = sender;
-						ShowFolderContextMenu(theFvm);
+						ShowFolderContextMenu(sender);
 					});
 					MessagingCenter.Subscribe<FolderViewModel>(this, "OpenFolder", (sender) =>
 					{
 						try
 						{
-							FolderViewModel theFvm = sender;
-							OpenFolder(theFvm);
+							OpenFolder(sender);
 						}
 						catch (Exception)
 						{
@@ -689,8 +686,7 @@ namespace IxbeLio.UI.Folder
 				// keeps its own choice. For example, cabinet 12 gives "…12SortIndexID". The
 				// cabinet's DefaultIndex is used when nothing is stored.
 				string SettingsKey = $"{App.ConnectTo}{CurrentCabinetMdl.CabinetID}SortIndexID";
-				int IndexID = CrossSettings.Current.GetValueOrDefault(SettingsKey, CurrentCabinetMdl.DefaultIndex);
-				return IndexID;
+				return CrossSettings.Current.GetValueOrDefault(SettingsKey, CurrentCabinetMdl.DefaultIndex);
 			}
 			catch (Exception)
 			{
@@ -703,8 +699,7 @@ namespace IxbeLio.UI.Folder
 			{
 
 				string SettingsKey = $"{App.ConnectTo}{CurrentCabinetMdl.CabinetID}ReferenceIndexID";
-				int IndexID = CrossSettings.Current.GetValueOrDefault(SettingsKey, CurrentCabinetMdl.ReferenceIndex);
-				return IndexID;
+				return CrossSettings.Current.GetValueOrDefault(SettingsKey, CurrentCabinetMdl.ReferenceIndex);
 			}
 			catch (Exception)
 			{
@@ -981,8 +976,7 @@ namespace IxbeLio.UI.Folder
 
 			try
 			{
-				var SortOnColumn = (IxbeLio.Helpers.Settings.SortDirectionForFolderList == "Ascending" ? global::Cabinet.Portable.Enumerations.FolderSortOn.DefaultIndexAscending : global::Cabinet.Portable.Enumerations.FolderSortOn.DefaultIndexDescending);
-				return SortOnColumn;
+				return IxbeLio.Helpers.Settings.SortDirectionForFolderList == "Ascending" ? global::Cabinet.Portable.Enumerations.FolderSortOn.DefaultIndexAscending : global::Cabinet.Portable.Enumerations.FolderSortOn.DefaultIndexDescending;
 			}
 			catch (Exception)
 			{
