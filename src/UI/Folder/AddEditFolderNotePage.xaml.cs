@@ -279,7 +279,7 @@ namespace IxbeLio.UI.Folder
                     Note = Note,
                     IsAlert = swIsAlert.IsToggled,
                     Description = Subject,
-                    CreateDateTime = Convert.ToDateTime(CreateDateTime),
+                    CreateDateTime = CreateDateTime,
                     NoteType = global::Cabinet.Portable.Enumerations.NoteType.FolderNote
                 };
 
