@@ -1113,11 +1113,11 @@ namespace IxbeLio.UI.Folder
 						fmdl.DisplayIndexB = CachedReferenceIndexID;
 					}
 
-					foreach (FolderModel dmdl in theModelFolders)
+					foreach (FolderModel fmdl in theModelFolders)
 					{
 						// The JSON round trip copies each FolderModel into a FolderViewModel by
 						// matching property names, including the values set just above.
-						this.fvms.Add(JsonConvert.DeserializeObject(JsonConvert.SerializeObject(dmdl), typeof(FolderViewModel)) as FolderViewModel);
+						this.fvms.Add(JsonConvert.DeserializeObject(JsonConvert.SerializeObject(fmdl), typeof(FolderViewModel)) as FolderViewModel);
 					}
 
 					if (theModelFolders.Count > 0)
