@@ -29,8 +29,7 @@ namespace IxbeLio.UI.Folder
                 // If item is not a FolderIndexViewModel, or IndexModel is null, the dereference
                 // throws and the catch returns TextTemplate.
                 FolderIndexViewModel fivm = item as FolderIndexViewModel;
-                var i = fivm.IndexModel.ListType;
-                switch (i)
+                switch (fivm.IndexModel.ListType)
                 {
                     case ListTypeEnum.NoList:
                         // TypeID 1 gives plain text, 5 a date and 6 an ID; the same mapping
