@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using IxbeLio.ViewModels;
 using static Cabinet.Portable.FolderIndexModel;
+using Cabinet.Portable.Models.FolderIndexingSupportModel;
 
 namespace IxbeLio.UI.Folder
 {
@@ -37,7 +38,7 @@ namespace IxbeLio.UI.Folder
                         switch (fivm.IndexModel.TypeID)
                         {
                             case 1: return TextTemplate;
-                            case 5: return DateTemplate;
+                            case (int)FieldType.Date: return DateTemplate;
                             case 6: return IDTemplate;
                             default: return TextTemplate;
                         }
@@ -47,7 +48,7 @@ namespace IxbeLio.UI.Folder
                             // Only TypeID 1 gets a list layout; dates and IDs keep their own
                             // layouts even when a list is set.
                             case 1: return ComboPickOnlyTemplate;
-                            case 5: return DateTemplate;
+                            case (int)FieldType.Date: return DateTemplate;
                             case 6: return IDTemplate;
                             default: return TextTemplate;
                         }
@@ -56,7 +57,7 @@ namespace IxbeLio.UI.Folder
                         switch (fivm.IndexModel.TypeID)
                         {
                             case 1: return ComboPickAndFreeTypeTemplate;
-                            case 5: return DateTemplate;
+                            case (int)FieldType.Date: return DateTemplate;
                             case 6: return IDTemplate;
                             default: return TextTemplate;
                         }
