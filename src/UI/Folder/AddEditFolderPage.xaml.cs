@@ -265,9 +265,9 @@ namespace IxbeLio.UI.Folder
                                     // The text is sent as typed, so it is checked the way the
                                     // server reads it: invariant culture, "." as the decimal mark
                                     // and no group separators. A value like "1,5" is refused here.
-                                    if (decimal.TryParse(Idx.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal convertedInt))
+                                    if (decimal.TryParse(Idx.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal convertedDecimal))
                                     {
-                                        if (convertedInt < currencyMin || convertedInt > currencyMax)
+                                        if (convertedDecimal < currencyMin || convertedDecimal > currencyMax)
                                         {
                                             // Both this throw and the one in the else branch are
                                             // caught just below. They are rethrown with a message
@@ -300,11 +300,11 @@ namespace IxbeLio.UI.Folder
                                         Idx.Value = "0";
                                     }
 
-                                    if (decimal.TryParse(Idx.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal convertedInt))
+                                    if (decimal.TryParse(Idx.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal convertedDecimal))
                                     {
                                         // Decimal values must stay within ±9999999999999999.99,
                                         // which is 16 integer digits and 2 fraction digits.
-                                        if ((convertedInt < decimalMin) || (convertedInt > decimalMax))
+                                        if ((convertedDecimal < decimalMin) || (convertedDecimal > decimalMax))
                                         {
                                             throw new Exception();
                                         }
