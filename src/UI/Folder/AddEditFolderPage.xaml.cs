@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using Cabinet.Portable.Models;
+using Cabinet.Portable.Models.FolderIndexingSupportModel;
 using IxbeLio.ViewModels;
 using IxbeLio.SharedUI;
 using IxbeLio.Common;
@@ -92,8 +93,7 @@ namespace IxbeLio.UI.Folder
                     CancelSource = new CancellationTokenSource();
                 }
 
-                bool userHasRights = await new global::Cabinet.Portable.clsFolder().FolderActionCheckAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, FolderID, global::Cabinet.Portable.Enumerations.FolderAction.Edit);
-                return userHasRights;                
+                return await new global::Cabinet.Portable.clsFolder().FolderActionCheckAsync(App.ServerURL, App.Token, CancelSource.Token, CabinetID, FolderID, global::Cabinet.Portable.Enumerations.FolderAction.Edit);
             }
             catch (Exception)
             {
@@ -227,7 +227,7 @@ namespace IxbeLio.UI.Folder
                         // example "12|2024-01-31T00:00:00" for a date.
                         switch (Idx.IndexModel.TypeID)
                         {
-                            case 5: // Datetime
+                            case (int)FieldType.Date: // Datetime
                                 try
                                 {
                                     if (string.IsNullOrWhiteSpace(Idx.Value))
@@ -253,7 +253,7 @@ namespace IxbeLio.UI.Folder
                                     throw new Exception($"Index: '{Idx.Name}' value is not a proper date format.  Value was '{Idx.Value}'");
                                 }
                                 break;
-                            case 4: // Currency
+                            case (int)FieldType.Amount: // Currency
                                 try
                                 {
                                     //Empty Value
@@ -265,9 +265,9 @@ namespace IxbeLio.UI.Folder
                                     // The text is sent as typed, so it is checked the way the
                                     // server reads it: invariant culture, "." as the decimal mark
                                     // and no group separators. A value like "1,5" is refused here.
-                                    if (decimal.TryParse(Idx.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal convertedInt))
+                                    if (decimal.TryParse(Idx.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal convertedDecimal))
                                     {
-                                        if (convertedInt < currencyMin || convertedInt > currencyMax)
+                                        if (convertedDecimal < currencyMin || convertedDecimal > currencyMax)
                                         {
                                             // Both this throw and the one in the else branch are
                                             // caught just below. They are rethrown with a message
@@ -291,7 +291,7 @@ namespace IxbeLio.UI.Folder
                                     throw new Exception($"Index: '{Idx.Name}' value is not a proper currency format.  Value was '{Idx.Value}'. Acceptable values are {currencyMin.ToString("C", CultureInfo.CurrentCulture)} to {currencyMax.ToString("C", CultureInfo.CurrentCulture)}");
                                 }
                                 break;
-                            case 3: // Decimal
+                            case (int)FieldType.Double: // Decimal
                                 try
                                 {
                                     //Empty Value
@@ -300,11 +300,11 @@ namespace IxbeLio.UI.Folder
                                         Idx.Value = "0";
                                     }
 
-                                    if (decimal.TryParse(Idx.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal convertedInt))
+                                    if (decimal.TryParse(Idx.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal convertedDecimal))
                                     {
                                         // Decimal values must stay within ±9999999999999999.99,
                                         // which is 16 integer digits and 2 fraction digits.
-                                        if ((convertedInt < decimalMin) || (convertedInt > decimalMax))
+                                        if ((convertedDecimal < decimalMin) || (convertedDecimal > decimalMax))
                                         {
                                             throw new Exception();
                                         }
@@ -324,7 +324,7 @@ namespace IxbeLio.UI.Folder
                                 }
 
                                 break;
-                            case 2: // Integer
+                            case (int)FieldType.Numeric: // Integer
                                 try
                                 {
                                     //Empty Value

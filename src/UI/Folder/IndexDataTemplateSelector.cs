@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using IxbeLio.ViewModels;
 using static Cabinet.Portable.FolderIndexModel;
+using Cabinet.Portable.Models.FolderIndexingSupportModel;
 
 namespace IxbeLio.UI.Folder
 {
@@ -29,8 +30,7 @@ namespace IxbeLio.UI.Folder
                 // If item is not a FolderIndexViewModel, or IndexModel is null, the dereference
                 // throws and the catch returns TextTemplate.
                 FolderIndexViewModel fivm = item as FolderIndexViewModel;
-                var i = fivm.IndexModel.ListType;
-                switch (i)
+                switch (fivm.IndexModel.ListType)
                 {
                     case ListTypeEnum.NoList:
                         // TypeID 1 gives plain text, 5 a date and 6 an ID; the same mapping
@@ -38,7 +38,7 @@ namespace IxbeLio.UI.Folder
                         switch (fivm.IndexModel.TypeID)
                         {
                             case 1: return TextTemplate;
-                            case 5: return DateTemplate;
+                            case (int)FieldType.Date: return DateTemplate;
                             case 6: return IDTemplate;
                             default: return TextTemplate;
                         }
@@ -48,7 +48,7 @@ namespace IxbeLio.UI.Folder
                             // Only TypeID 1 gets a list layout; dates and IDs keep their own
                             // layouts even when a list is set.
                             case 1: return ComboPickOnlyTemplate;
-                            case 5: return DateTemplate;
+                            case (int)FieldType.Date: return DateTemplate;
                             case 6: return IDTemplate;
                             default: return TextTemplate;
                         }
@@ -57,7 +57,7 @@ namespace IxbeLio.UI.Folder
                         switch (fivm.IndexModel.TypeID)
                         {
                             case 1: return ComboPickAndFreeTypeTemplate;
-                            case 5: return DateTemplate;
+                            case (int)FieldType.Date: return DateTemplate;
                             case 6: return IDTemplate;
                             default: return TextTemplate;
                         }
