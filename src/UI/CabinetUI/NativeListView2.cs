@@ -39,11 +39,11 @@ namespace IxbeLio.UI.CabinetUI
                     // No-op when no handler is attached; handler exceptions are swallowed too.
                     this.InfoRequested?.Invoke(model);
                 }
-                catch (Exception xxx)
+                catch (Exception)
                 { }
 
             }
-            catch (Exception emm)
+            catch (Exception)
             { }
 
         }
