@@ -183,10 +183,10 @@ namespace IxbeLio.UI.Cabinet
         {
             try
             {
-                ObservableCollection<CabinetViewModel> tHots = lstCabinets.ItemsSource as ObservableCollection<CabinetViewModel>;
-                if (tHots != null)
+                ObservableCollection<CabinetViewModel> CabinetItems = lstCabinets.ItemsSource as ObservableCollection<CabinetViewModel>;
+                if (CabinetItems != null)
                 {
-                    foreach (CabinetViewModel ivm in tHots)
+                    foreach (CabinetViewModel ivm in CabinetItems)
                     {
                         if (ivm.CabinetID != CabinetVM.CabinetID)
                         {
