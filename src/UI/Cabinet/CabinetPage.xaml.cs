@@ -115,14 +115,12 @@ namespace IxbeLio.UI.Cabinet
                     MessagingCenter.Subscribe<CabinetViewModel>(this, "ShowCabinetInformation",
                     sender =>
                     {
-                        CabinetViewModel cvm = sender;
-                        CabinetPageListViewCell_InfoRequested(cvm);
+                        CabinetPageListViewCell_InfoRequested(sender);
                     });
                     MessagingCenter.Subscribe<CabinetViewModel>(this, "OpenCabinet",
                     sender =>
                     {
-                        CabinetViewModel cvm = sender;
-                        OpenCabinet(cvm);
+                        OpenCabinet(sender);
                     });
 
                 }
