@@ -97,8 +97,7 @@ namespace IxbeLio.ViewUI
                 this.lstFolders.ItemTapped += lstFolders_OnItemTapped;
                 this.lstFolders.ItemAppearing += lstFolders_ItemAppearing;
                 MessagingCenter.Subscribe<FolderViewModel>(this, "ShowFolderInformation", (sender) => {
-                    FolderViewModel mdl = sender as FolderViewModel;
-                    ShowFolderInformation(mdl);
+                    ShowFolderInformation(sender);
                 });
                 MessagingCenter.Subscribe<string>(this, "PullToRefreshRequested", (sender) => {
                     this.DoInitalSearch();
