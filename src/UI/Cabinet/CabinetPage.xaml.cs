@@ -115,14 +115,12 @@ namespace IxbeLio.UI.Cabinet
                     MessagingCenter.Subscribe<CabinetViewModel>(this, "ShowCabinetInformation",
                     sender =>
                     {
-                        CabinetViewModel cvm = sender;
-                        CabinetPageListViewCell_InfoRequested(cvm);
+                        CabinetPageListViewCell_InfoRequested(sender);
                     });
                     MessagingCenter.Subscribe<CabinetViewModel>(this, "OpenCabinet",
                     sender =>
                     {
-                        CabinetViewModel cvm = sender;
-                        OpenCabinet(cvm);
+                        OpenCabinet(sender);
                     });
 
                 }
@@ -183,10 +181,10 @@ namespace IxbeLio.UI.Cabinet
         {
             try
             {
-                ObservableCollection<CabinetViewModel> tHots = lstCabinets.ItemsSource as ObservableCollection<CabinetViewModel>;
-                if (tHots != null)
+                ObservableCollection<CabinetViewModel> CabinetItems = lstCabinets.ItemsSource as ObservableCollection<CabinetViewModel>;
+                if (CabinetItems != null)
                 {
-                    foreach (CabinetViewModel ivm in tHots)
+                    foreach (CabinetViewModel ivm in CabinetItems)
                     {
                         if (ivm.CabinetID != CabinetVM.CabinetID)
                         {
