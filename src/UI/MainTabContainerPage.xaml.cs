@@ -10,7 +10,7 @@ namespace IxbeLio.UI
         {
             this.Title = "TabbedPage";
 
-            var XamlPage = new ContentPage
+            var SamplePage = new ContentPage
             {
                 Title = "Blue and Red",
                 Content = new StackLayout
@@ -24,7 +24,7 @@ namespace IxbeLio.UI
 
             // Each tab's page is wrapped in a NavigationPage, so the tab shows a navigation bar
             // and the Title and IconImageSource set here.
-            var XamlPageNavigation = new NavigationPage(XamlPage)
+            var SamplePageNavigation = new NavigationPage(SamplePage)
             {
                 Title = "Blue and Red",
                 IconImageSource = ImageSource.FromFile("Cabinet.png")
@@ -32,17 +32,17 @@ namespace IxbeLio.UI
 
             // The settings page is built when the tab container is built. Its settings load and
             // its biometric check start at app startup, not when the tab is opened.
-            var XamlPage2 = new GlobalSettingsPage();
+            var SettingsPage = new GlobalSettingsPage();
 
-            var XamlPage2a = new NavigationPage(XamlPage2)
+            var SettingsPageNavigation = new NavigationPage(SettingsPage)
             {
                 Title = "Settings",
                 IconImageSource = ImageSource.FromFile("Cabinet.png")
             };
 
             // Tabs appear in the order they are added: the sample page first, then settings.
-            Children.Add(XamlPageNavigation);
-            Children.Add(XamlPage2a);
+            Children.Add(SamplePageNavigation);
+            Children.Add(SettingsPageNavigation);
         }
     }
 }
