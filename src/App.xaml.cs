@@ -785,14 +785,12 @@ namespace IxbeLio
                 // file name is taken from.
                 MessagingCenter.Subscribe<IxbeLio.ViewModels.HandleIncomingFileModel>(this, "HandleIncommingIOSFile", (sender) =>
                 {
-                    var SentFile = sender as IxbeLio.ViewModels.HandleIncomingFileModel;
-                    HandleIncommingFile(SentFile.FilePathFull, SentFile.CabinetID, SentFile.DocumentID);
+                    HandleIncommingFile(sender.FilePathFull, sender.CabinetID, sender.DocumentID);
                 });
 
                 MessagingCenter.Subscribe<IxbeLio.ViewModels.HandleIncomingFileModel>(this, "HandleIncommingDroidFile", (sender) =>
                 {
-                    var SentFile = sender as IxbeLio.ViewModels.HandleIncomingFileModel;
-                    HandleIncommingFile(SentFile.FileStream, Path.GetFileName(SentFile.FilePathFull), SentFile.CabinetID, SentFile.DocumentID);
+                    HandleIncommingFile(sender.FileStream, Path.GetFileName(sender.FilePathFull), sender.CabinetID, sender.DocumentID);
                 });
 
                 MessagingCenter.Subscribe<string>(this, "ShowPage", async (sender) =>
