@@ -546,7 +546,7 @@ namespace IxbeLio
         {
             // The returned task is discarded, so the caller continues before the pop completes and
             // any exception from it goes unobserved.
-            var x = MainPage.Navigation.PopAsync();
+            _ = MainPage.Navigation.PopAsync();
         }
         /// <summary>
         /// Logs out of the application
