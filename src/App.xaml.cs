@@ -755,8 +755,8 @@ namespace IxbeLio
 		/// </summary>
 		protected override void OnStart()
 		{
-            string CurType = Xamarin.Essentials.VersionTracking.CurrentVersion;
-            string PrevType = Xamarin.Essentials.VersionTracking.PreviousBuild;
+            string CurVersion = Xamarin.Essentials.VersionTracking.CurrentVersion;
+            string PrevBuild = Xamarin.Essentials.VersionTracking.PreviousBuild;
 
             if (Xamarin.Essentials.VersionTracking.IsFirstLaunchEver)
             {
