@@ -100,11 +100,8 @@ namespace IxbeLio.UI
                     // The unlock credentials are copied from the saved login each time the page is
                     // saved with the switch on, so they follow the latest saved UserName and
                     // Password.
-                    var username = IxbeLio.Helpers.Settings.UserName;
-                    var password = IxbeLio.Helpers.Settings.Password;
-
-                    IxbeLio.Helpers.Settings.FingerPrintUnlockUsername = username;
-                    IxbeLio.Helpers.Settings.FingerPrintUnlockPassword = password;
+                    IxbeLio.Helpers.Settings.FingerPrintUnlockUsername = IxbeLio.Helpers.Settings.UserName;
+                    IxbeLio.Helpers.Settings.FingerPrintUnlockPassword = IxbeLio.Helpers.Settings.Password;
                 }
                 else
                 {
