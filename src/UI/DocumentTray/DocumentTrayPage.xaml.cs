@@ -266,9 +266,7 @@ namespace IxbeLio.UI.DocumentTray
                     return;
                 }
                 //Fire event if the item is picked
-                TrayItemPickedEventHandler myEvent = this.TrayItemPicked;
-
-                myEvent?.Invoke(ItemMdl);
+                this.TrayItemPicked?.Invoke(ItemMdl);
             }
             catch (Exception ex)
             {
