@@ -546,7 +546,7 @@ namespace IxbeLio
         {
             // The returned task is discarded, so the caller continues before the pop completes and
             // any exception from it goes unobserved.
-            var x = MainPage.Navigation.PopAsync();
+            _ = MainPage.Navigation.PopAsync();
         }
         /// <summary>
         /// Logs out of the application
@@ -755,8 +755,8 @@ namespace IxbeLio
 		/// </summary>
 		protected override void OnStart()
 		{
-            string CurType = Xamarin.Essentials.VersionTracking.CurrentVersion;
-            string PrevType = Xamarin.Essentials.VersionTracking.PreviousBuild;
+            string CurVersion = Xamarin.Essentials.VersionTracking.CurrentVersion;
+            string PrevBuild = Xamarin.Essentials.VersionTracking.PreviousBuild;
 
             if (Xamarin.Essentials.VersionTracking.IsFirstLaunchEver)
             {
@@ -785,14 +785,12 @@ namespace IxbeLio
                 // file name is taken from.
                 MessagingCenter.Subscribe<IxbeLio.ViewModels.HandleIncomingFileModel>(this, "HandleIncommingIOSFile", (sender) =>
                 {
-                    var SentFile = sender as IxbeLio.ViewModels.HandleIncomingFileModel;
-                    HandleIncommingFile(SentFile.FilePathFull, SentFile.CabinetID, SentFile.DocumentID);
+                    HandleIncommingFile(sender.FilePathFull, sender.CabinetID, sender.DocumentID);
                 });
 
                 MessagingCenter.Subscribe<IxbeLio.ViewModels.HandleIncomingFileModel>(this, "HandleIncommingDroidFile", (sender) =>
                 {
-                    var SentFile = sender as IxbeLio.ViewModels.HandleIncomingFileModel;
-                    HandleIncommingFile(SentFile.FileStream, Path.GetFileName(SentFile.FilePathFull), SentFile.CabinetID, SentFile.DocumentID);
+                    HandleIncommingFile(sender.FileStream, Path.GetFileName(sender.FilePathFull), sender.CabinetID, sender.DocumentID);
                 });
 
                 MessagingCenter.Subscribe<string>(this, "ShowPage", async (sender) =>
