@@ -6,9 +6,9 @@ using Xamarin.Forms.Xaml;
 namespace IxbeLio.Common
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class Page1 : ContentView
+    public partial class PickListView : ContentView
     {
-        public Page1()
+        public PickListView()
         {
             InitializeComponent();
         }
