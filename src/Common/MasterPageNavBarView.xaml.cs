@@ -50,7 +50,7 @@ namespace IxbeLio.Common
         /// <summary>
         /// Replaces the logo with bold green text; after this the button shows only text.
         /// </summary>
-        public void RemoveBescriptionButtonImageAndSetText(string TextToSet)
+        public void RemoveDescriptionButtonImageAndSetText(string TextToSet)
         {
             btnDescription.ImageSource = null;
             btnDescription.FontAttributes = FontAttributes.Bold;

@@ -55,7 +55,7 @@ namespace IxbeLio.UI.Document
                 {
                     // Full screen mode will always have a back button
                     MyNavBar.IsSettingsVisible = true;
-                    MyNavBar.RemoveBescriptionButtonImageAndSetText("Done");
+                    MyNavBar.RemoveDescriptionButtonImageAndSetText("Done");
                     MyNavBar.SetBoxSeparatorBackgroundColor();
                     MyNavBar.IsVisible = true;
                 }
