@@ -17,7 +17,7 @@ namespace IxbeLio.TabletUI
         {
             if (Device.RuntimePlatform == "iOS")
             {
-                Padding = new Thickness(0, (double)35, 0, 0); //top for ios, for the bluetooth thingy.
+                Padding = new Thickness(0, 35, 0, 0); //top for ios, for the bluetooth thingy.
             }
             else
             {
