@@ -28,7 +28,7 @@ namespace IxbeLio.SharedUI
             lblOSVersion.Text = "OS Version: " + CrossDeviceInfo.Current.Version;
             lblDeviceModel.Text = "Device Model: " + CrossDeviceInfo.Current.Model;
             lblIxbeLioVersion.Text = "Galtarix SellaLix Mobile Version: " + strVersionShortName;
-			// This is a placeholder until GetWebVersionAndEmailAddress replaces it with the server
+			// This is a placeholder until GetOpenAPIVersion replaces it with the server
 			// answer or "unknown".
 			lblOpenAPIVersion.Text = "Galtarix SellaLix OpenAPI Version: Loading";
 			lblUserName.Text = "Username: " + App.CabinetUserName;
@@ -36,7 +36,7 @@ namespace IxbeLio.SharedUI
 			lblDatabaseConnectTo.Text = string.Empty;
 
 			//Get Web Version
-			GetWebVersionAndEmailAddress();
+			GetOpenAPIVersion();
 		}
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace IxbeLio.SharedUI
         /// <summary>
         /// Gets the API version from the server
         /// </summary>
-        private async void GetWebVersionAndEmailAddress()
+        private async void GetOpenAPIVersion()
         {
             // The method is async void, so nothing awaits it; any exception must be caught here or
             // it escapes to the UI thread.
