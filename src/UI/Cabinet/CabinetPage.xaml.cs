@@ -27,7 +27,7 @@ namespace IxbeLio.UI.Cabinet
         /// </summary>
         public ILoginManager iml;
         private CancellationTokenSource CancelSource = null;
-        private PickListView p1 = null;
+        private PickListView RepositoryPickList = null;
         private ToolbarItem mnuItmMenu = new ToolbarItem();
         private bool IsFirstAppear = true;
         private bool IsInitialLoad = false;
@@ -517,25 +517,25 @@ namespace IxbeLio.UI.Cabinet
             {
                 // PickListView is a grid that is composed on the number of items
                 // in the list and its created in PickListView.xaml.cs
-                p1 = new PickListView();
-                p1.ItemSelected += p1_ItemSelected;
-                p1.SetItems(pkRepositories.ItemsSource);
+                RepositoryPickList = new PickListView();
+                RepositoryPickList.ItemSelected += RepositoryPickList_ItemSelected;
+                RepositoryPickList.SetItems(pkRepositories.ItemsSource);
                 //Add the picklist to the main grid so that the picklist appears as a fullscreen
-                mainGrid.Children.Add(p1);
+                mainGrid.Children.Add(RepositoryPickList);
             }
             catch (Exception)
             {
             }
         }
         //When the user selects an item from the dynamically built-up PickListView, this function gets triggered.
-        private void p1_ItemSelected(int IndexPicked)
+        private void RepositoryPickList_ItemSelected(int IndexPicked)
         {
             // Setting SelectedIndex raises SelectedIndexChanged, which saves the choice and
             // reloads the cabinets.
             this.pkRepositories.SelectedIndex = IndexPicked; //Set the picker list to the item picked in the PickListView.
             // The picker grid was added to mainGrid in btnPickRep_Clicked, and is removed here
             // once a choice is made.
-            mainGrid.Children.Remove(p1);
+            mainGrid.Children.Remove(RepositoryPickList);
         }
         private async void pkRepositories_SelectedIndexChanged(object sender, EventArgs e)
         {
