@@ -26,9 +26,9 @@ namespace Cabinet.Portable.Models
         public int DisplayIndexB { get; set; }
         public CabinetModel CabinetInfo { get; set; }
 
-        /// <summary>Value of the cabinet's default index; "" until CabinetInfo is set.</summary>
+        /// <summary>Value of the cabinet's default index; the server's DefaultFolderName ("" when none) while CabinetInfo is null.</summary>
         [JsonIgnore]
-        public string DefaultIndex => CabinetInfo == null ? "" : GetFolderIndexValueByID(CabinetInfo.DefaultIndex, true);
+        public string DefaultIndex => CabinetInfo == null ? DefaultFolderName ?? "" : GetFolderIndexValueByID(CabinetInfo.DefaultIndex, true);
 
         /// <summary>Value of the cabinet's reference index; "" until CabinetInfo is set.</summary>
         [JsonIgnore]

@@ -73,6 +73,9 @@ public class FavoriteCheckoutTrayJobTests : IAsyncLifetime
     {
         Start();
         app.SignIn();
+        // Favorites is open already, so it lists the new rows as the app names them, not as the server does.
+        Section("Favorites");
+        Section("Cabinets");
         Run("tap Clients");
         string s = Run("row Baxter");
         Run("tap " + Icon(s, "Framework agreement", "pdf.png"));
