@@ -45,11 +45,18 @@ public class DocumentJobTests : IAsyncLifetime
         return screen;
     }
 
-    string Open(string cabinet, string folder)
+    /// <summary>Signs in (through url when given) and opens the cabinet; returns its folder list once the folder shows.</summary>
+    string OpenCabinet(string cabinet, string folder, string url = null)
     {
         app.Start();
-        app.SignIn();
-        Until("tap " + cabinet, folder);
+        app.SignIn(url: url);
+        Until("screen", cabinet);
+        return Until("tap " + cabinet, folder);
+    }
+
+    string Open(string cabinet, string folder, string url = null)
+    {
+        OpenCabinet(cabinet, folder, url);
         return Until("tap \"" + folder + "\"", "Total: ");
     }
 
@@ -104,10 +111,7 @@ public class DocumentJobTests : IAsyncLifetime
     public void AListReloadedWhileAPageIsLoadingGetsNoRowsOfTheOldRequest()
     {
         using var proxy = new HoldingProxy(app.Server.Url, request => request.Contains("\"TabID\":0"));
-        app.Start();
-        app.SignIn(url: proxy.Url);
-        Until("screen", "Clients");
-        Until("tap Clients", "Acme");
+        OpenCabinet("Clients", "Acme", proxy.Url);
         app.Phone.MaxWait = TimeSpan.FromSeconds(2);
         Assert.Contains("tap-area: Loading.", app.Run("tap Acme"));
         app.Phone.MaxWait = TimeSpan.FromSeconds(30);
@@ -180,11 +184,7 @@ public class DocumentJobTests : IAsyncLifetime
     public void PreviewLoadingOverlayCancels()
     {
         using var proxy = new HoldingProxy(app.Server.Url, request => request.Contains("Action=getpreview"));
-        app.Start();
-        app.SignIn(url: proxy.Url);
-        Until("screen", "Projects");
-        Until("tap Projects", "Warehouse");
-        Until("tap Warehouse", "Total: ");
+        Open("Projects", "Warehouse", proxy.Url);
         app.Phone.MaxWait = TimeSpan.FromSeconds(2);
         Assert.Contains("tap-area: Loading.", app.Run("tap \"Warehouse plan large format\""));
         app.Phone.MaxWait = TimeSpan.FromSeconds(30);
